@@ -1,0 +1,475 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Catalog.Tables;
+using CarAPILib;
+using CarExchangeStorageLib;
+using Diagnostics2;
+using ECUConfiguratorLib;
+using ExchangeScripting;
+using RallaRix;
+using RallaRix.Properties;
+using RangeAllocation;
+using ScriptAPILib;
+using SegmentCatalog;
+using StringResources;
+
+namespace App.Ecu.Data
+{
+	internal class EcuDataReader : ECUHelper
+	{
+		private ExchangeScriptWriter scriptWriter;
+
+		private TableCatalog tableCatalog;
+
+		public override ECUHelper.ECUFunctions[] ecuFunctions
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get
+			{
+				// The array has two slots. Only the first is set, and the second keeps the enum's
+				// default value.
+				ECUHelper.ECUFunctions[] result = new ECUHelper.ECUFunctions[2];
+				result[0] = ECUHelper.ECUFunctions.Write;
+				return result;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override string GetProtocolData()
+		{
+			return (string)GetProtocolResource();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override bool GenerateReadSequence(ref List<IExchangeStorage> storages, object protocolManagerObject)
+		{
+			if (storages == null)
+			{
+				return false;
+			}
+			// These segment sizes and session flags are set on the catalog before the column list
+			// is read, so the checklist reflects them.
+			SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(104), 0u);
+			SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), 0u);
+			SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(4708), StringLookup.JmQt6vXGC4(104), 0u);
+			// The extra segment size is set only when the catalog already contains that table.
+			if (CheckStatusFlag(tableCatalog, StringLookup.JmQt6vXGC4(4776)))
+			{
+				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(4794), StringLookup.JmQt6vXGC4(104), 0u);
+			}
+			SetSessionState(tableCatalog, true, true);
+			ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(4708), true, false);
+			bool hasFlags = false;
+			uint[] columnFlags = null;
+			// hasFlags decides the column layout of the checklist. columnFlags gives the items
+			// shown as ticked at the start.
+			string[] columnNames = tableCatalog.GetFlaggedColumnNames(ref hasFlags, ref columnFlags);
+			// One column at 100, or two columns at 70 and 30 when the items carry flags.
+			uint[] columnWidths = new uint[1] { 100u };
+			if (hasFlags)
+			{
+				columnWidths = new uint[2] { 70u, 30u };
+			}
+			CoScriptUtilities scriptUtilities = new CoScriptUtilitiesClass();
+			string selection = (string)PromptCheckList(scriptUtilities, StringLookup.JmQt6vXGC4(222), StringLookup.JmQt6vXGC4(268), columnWidths, columnNames, columnFlags, true, StringLookup.JmQt6vXGC4(348));
+			if (IsNullOrEmptyString(selection))
+			{
+				return true;
+			}
+			// The checklist returns the ticked items joined by '|'. They are split back into names
+			// and flagged in the catalog before the read sequences are built.
+			LogLines(tableCatalog, SplitString(selection, new char[1] { '|' }));
+			// protocolManagerObject must be a string here, because the cast throws otherwise. The
+			// first table is read in 4096-byte blocks. The second, in 256-byte blocks, is added
+			// only if the first succeeded.
+			if (!AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.JmQt6vXGC4(64), 4096u))
+			{
+				return false;
+			}
+			return AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.JmQt6vXGC4(4776), 256u);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private bool AddTableReadSequence(ref List<IExchangeStorage> storages, TableCatalog catalog, string protocolKey, string tableName, uint blockSize)
+		{
+			RangeAllocator allocator;
+			List<SegmentIndex.SourceEntry> sources;
+			catalog.U5DtNeedAW(tableName, protocolKey, out allocator, out sources);
+			if (GetBlockCount(allocator.ranges) <= 0 && GetStorageCount(sources) <= 0)
+			{
+				return true;
+			}
+			IExchangeStorage storage = new CoExchangeStorageClass();
+			storages.Add(storage);
+			if (!ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(354)))
+			{
+				return false;
+			}
+			if (GetBlockCount(allocator.ranges) > 0)
+			{
+				if (!ValidateStorageEntry(scriptWriter, storage, ConcatStrings(StringLookup.JmQt6vXGC4(414), tableName, StringLookup.JmQt6vXGC4(450))))
+				{
+					return false;
+				}
+				foreach (RangeAllocator.RangeEntry range in allocator.ranges)
+				{
+					uint offset = 0u;
+					// Splits each range into blocks of at most blockSize. A range of 10000 bytes
+					// with blockSize 4096 gives blocks of 4096, 4096 and 1808 at offsets 0, 4096
+					// and 8192. A zero-length range gives no entries. blockSize must be above
+					// zero, otherwise offset never advances.
+					while (offset < range.Length)
+					{
+						// uint arithmetic is unchecked by default, so Start plus offset wraps past
+						// 0xFFFFFFFF instead of throwing.
+						uint address = range.Start + offset;
+						uint chunk = range.Length - offset;
+						if (chunk >= blockSize)
+						{
+							chunk = blockSize;
+						}
+						// The format gets the address as argument 0 and the block length as
+						// argument 1.
+						if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.JmQt6vXGC4(476), tableName, StringLookup.JmQt6vXGC4(508)), address, chunk)))
+						{
+							return false;
+						}
+						offset += chunk;
+					}
+				}
+			}
+			if (GetStorageCount(sources) > 0)
+			{
+				foreach (SegmentIndex.SourceEntry source in sources)
+				{
+					// Segments are numbered from 0 in the order the segments dictionary yields its
+					// values. The text starts from a fixed prefix and grows one formatted entry
+					// per segment.
+					string segmentText = StringLookup.JmQt6vXGC4(598);
+					int segmentIndex = 0;
+					foreach (SegmentIndex.SegmentInfo segment in source.segments.Values)
+					{
+						segmentText = (string)AppendString(segmentText, FormatStringArray(StringLookup.JmQt6vXGC4(4852), new object[4]
+						{
+							segmentIndex,
+							segment.SegmentOffset,
+							segment.SegmentLength,
+							segment.SegmentEnd
+						}));
+						segmentIndex++;
+					}
+					// One script entry per source: the collected segment text, the table header,
+					// the target path with one substring replaced, and a fixed suffix, joined in
+					// that order.
+					if (!ValidateStorageEntry(scriptWriter, storage, JoinFourStrings(segmentText, FormatStringArray(ConcatStrings(StringLookup.JmQt6vXGC4(414), tableName, StringLookup.JmQt6vXGC4(1182)), new object[0]), ReplaceText(source.TargetPath, StringLookup.JmQt6vXGC4(1512), StringLookup.JmQt6vXGC4(1518)), StringLookup.JmQt6vXGC4(1526))))
+					{
+						return false;
+					}
+				}
+			}
+			// The closing entry is written only after every range and source entry succeeded.
+			return ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(1580));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private bool AddTableDualReadSequence(ref List<IExchangeStorage> storages, TableCatalog catalog, string protocolKey, string tableName, uint firstBlockSize, uint secondBlockSize)
+		{
+			RangeAllocator allocator;
+			List<SegmentIndex.SourceEntry> sources;
+			catalog.U5DtNeedAW(tableName, protocolKey, out allocator, out sources);
+			if (GetBlockCount(allocator.ranges) <= 0 && GetStorageCount(sources) <= 0)
+			{
+				return true;
+			}
+			IExchangeStorage storage = new CoExchangeStorageClass();
+			storages.Add(storage);
+			if (!ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(354)))
+			{
+				return false;
+			}
+			if (GetStorageCount(sources) > 0)
+			{
+				if (!ValidateStorageEntry(scriptWriter, storage, ConcatStrings(StringLookup.JmQt6vXGC4(414), tableName, StringLookup.JmQt6vXGC4(450))))
+				{
+					return false;
+				}
+				foreach (SegmentIndex.SourceEntry source in sources)
+				{
+					foreach (SegmentIndex.SegmentInfo segment in source.segments.Values)
+					{
+						if (!ValidateStorageEntry(scriptWriter, storage, FormatStringArray(ConcatStrings(StringLookup.JmQt6vXGC4(414), tableName, StringLookup.JmQt6vXGC4(1960)), new object[4]
+						{
+							ReplaceText(source.SourcePath, StringLookup.JmQt6vXGC4(1512), StringLookup.JmQt6vXGC4(1518)),
+							segment.SegmentEnd,
+							segment.SegmentLength,
+							segment.SegmentOffset
+						})))
+						{
+							return false;
+						}
+					}
+				}
+			}
+			if (GetBlockCount(allocator.ranges) > 0)
+			{
+				// Each range is read twice: once with firstBlockSize and once with
+				// secondBlockSize, each pass under its own script prefix.
+				foreach (RangeAllocator.RangeEntry range in allocator.ranges)
+				{
+					// A firstBlockSize of zero skips the first pass for every range.
+					if (firstBlockSize > 0u)
+					{
+						uint firstOffset = 0u;
+						while (firstOffset < range.Length)
+						{
+							uint address = range.Start + firstOffset;
+							uint chunk = range.Length - firstOffset;
+							if (chunk >= firstBlockSize)
+							{
+								chunk = firstBlockSize;
+							}
+							if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.JmQt6vXGC4(2300), tableName, StringLookup.JmQt6vXGC4(508)), address, chunk)))
+							{
+								return false;
+							}
+							firstOffset += chunk;
+						}
+					}
+					uint secondOffset = 0u;
+					// The same min(remaining, block size) split as the first pass. With a range of
+					// 600 bytes and secondBlockSize 256 this gives 256, 256 and 88.
+					while (secondOffset < range.Length)
+					{
+						uint address = range.Start + secondOffset;
+						uint chunk = range.Length - secondOffset;
+						if (chunk >= secondBlockSize)
+						{
+							chunk = secondBlockSize;
+						}
+						if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.JmQt6vXGC4(2334), tableName, StringLookup.JmQt6vXGC4(508)), address, chunk)))
+						{
+							return false;
+						}
+						secondOffset += chunk;
+					}
+				}
+			}
+			return ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(1580));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void InitializeResources()
+		{
+			AppBootstrap.LUFF9tbzhGBCW();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void RaiseEcuError(object helper, object args)
+		{
+			((ECUHelper)helper).FireOnError((RallaRix.ErrorEventArgs)args);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object GetProtocolResource()
+		{
+			return Resources.rLgoCgTRg();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object GetManagerProtocol(object protocolManager)
+		{
+			return ((CarAPILib.IProtocolManager)protocolManager).Protocol;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object GetProtocolScript(object protocol)
+		{
+			return ((ECUConfiguratorLib.IProtocol)protocol).Script;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object GetScriptHost(object script)
+		{
+			return ((ECUConfiguratorLib.IScript)script).ScriptHost;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object EvaluateScript(object scriptHost, object expression, double value)
+		{
+			return ((ScriptAPILib.IScriptHost)scriptHost).Evaluate((string)expression, value);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object ParseXml(object text)
+		{
+			return XDocument.Parse((string)text);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object GetXmlRoot(object document)
+		{
+			return ((XDocument)document).Root;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object ToXName(object name)
+		{
+			return (XName)(string)name;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object GetXmlAttribute(object element, object name)
+		{
+			return ((XElement)element).Attribute((XName)name);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object GetAttributeValue(object attribute)
+		{
+			return ((XAttribute)attribute).Value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static uint ParseHexUInt(object text, int fromBase)
+		{
+			return Convert.ToUInt32((string)text, fromBase);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void SelectStorage(object catalog, object tableName)
+		{
+			((TableCatalog)catalog).AddTable((string)tableName);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void ConfigureDataTransfer(object catalog, object tableName, object columnName, object columnType, bool firstFlag, bool secondFlag, object description)
+		{
+			((TableCatalog)catalog).AddColumn((string)tableName, (string)columnName, (string)columnType, firstFlag, secondFlag, (string)description);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void TransferBlock(object catalog, object tableName, object columnName, object segmentName, uint start, uint length, uint size)
+		{
+			((TableCatalog)catalog).ReserveContiguousRange((string)tableName, (string)columnName, (string)segmentName, start, length, size);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void SendCommand(object catalog, object tableName, object segmentName, uint size)
+		{
+			((TableCatalog)catalog).SetSegmentSize((string)tableName, (string)segmentName, size);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static bool CheckStatusFlag(object catalog, object tableName)
+		{
+			return ((TableCatalog)catalog).ContainsTable((string)tableName);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void SetSessionState(object catalog, bool firstFlag, bool secondFlag)
+		{
+			((TableCatalog)catalog).SetAllColumnFlags(firstFlag, secondFlag);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void ApplyOption(object catalog, object tableName, bool firstFlag, bool secondFlag)
+		{
+			((TableCatalog)catalog).f7otso7VjX((string)tableName, firstFlag, secondFlag);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object PromptCheckList(object scriptUtilities, object title, object caption, object widths, object items, object checkedItems, bool multiSelect, object separator)
+		{
+			return ((ScriptAPILib.IScriptUtilities)scriptUtilities).ShowCheckList((string)title, (string)caption, widths, items, checkedItems, multiSelect, (string)separator);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static bool IsNullOrEmptyString(object text)
+		{
+			return string.IsNullOrEmpty((string)text);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object SplitString(object text, object separators)
+		{
+			// An empty segment between two '|' characters yields an empty name in the result.
+			return ((string)text).Split((char[])separators);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void LogLines(object catalog, object names)
+		{
+			((TableCatalog)catalog).FlagColumnsByName((string[])names);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static int GetBlockCount(object ranges)
+		{
+			return ((List<RangeAllocator.RangeEntry>)ranges).Count;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static int GetStorageCount(object sources)
+		{
+			return ((List<SegmentIndex.SourceEntry>)sources).Count;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static bool ValidateStorageEntry(object writer, object storage, object script)
+		{
+			return ((ExchangeScriptWriter)writer).StoreScriptExchange((IExchangeStorage)storage, (string)script);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object ConcatStrings(object first, object second, object third)
+		{
+			return string.Concat((string)first, (string)second, (string)third);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object FormatString(object format, object first, object second)
+		{
+			return string.Format((string)format, first, second);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object FormatStringArray(object format, object args)
+		{
+			return string.Format((string)format, (object[])args);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object AppendString(object first, object second)
+		{
+			return string.Concat((string)first, (string)second);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object ReplaceText(object text, object oldValue, object newValue)
+		{
+			return ((string)text).Replace((string)oldValue, (string)newValue);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static object JoinFourStrings(object first, object second, object third, object fourth)
+		{
+			return string.Concat((string)first, (string)second, (string)third, (string)fourth);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static long GetFileLength(object file)
+		{
+			return ((FileInfo)file).Length;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static DialogResult ShowMessage(object text)
+		{
+			return MessageBox.Show((string)text);
+		}
+	}
+}

@@ -1,0 +1,271 @@
+using System;
+using System.Windows.Forms;
+using System.Linq;
+using CarAPILib;
+using CarExchangeStorageLib;
+using ECUConfiguratorLib;
+
+namespace RallaRix
+{
+    public partial class RallaRix : Form
+    {
+        private void HandleConnectionState(ConnectionState newConnectionState, double progress)
+        {
+            string sAutoDetectPort;
+            switch (newConnectionState)
+            {
+                case ConnectionState.Connecting:
+                    statusLabel.Text = "connecting...";
+                    ResetEntryValues();
+                    break;
+                case ConnectionState.ConnectionOK:
+                    statusLabel.Text = "OK!";
+                    StartButton.Text = StringResources.StringLookup.GetString(14552);
+                    deviceComboBox.Enabled = false;
+                    // If the unit check fails, the device is disconnected. Its message is shown
+                    // only when it is non-empty.
+                    if (ecuHelper != null && !ecuHelper.OnECUConnected(out sAutoDetectPort))
+                    {
+                        DisconnectDevice();
+                        if (!string.IsNullOrEmpty(sAutoDetectPort))
+                            MessageBox.Show(sAutoDetectPort);
+                        // Returning here skips the progress bar update at the end of the method.
+                        return;
+                    }
+                    // The stored sequence starts only when the connection reports full progress. A
+                    // ConnectionOK with lower progress just updates the labels and the bar.
+                    if (progress == 100)
+                        ProcessExchangeStep();
+                    break;
+                case ConnectionState.Connected_AutoDetected:
+                    statusLabel.Text = "n/a";
+                    break;
+                case ConnectionState.Connected_ManualPort:
+                    statusLabel.Text = "manual";
+                    break;
+                case ConnectionState.ConnectionFailed:
+                    statusLabel.Text = "connection failed!";
+                    break;
+                case ConnectionState.DisconnectedAutomatically:
+                    statusLabel.Text = "looking for COM port...";
+                    break;
+                case ConnectionState.DisconnectedManually:
+                    statusLabel.Text = "n/a";
+                    StartButton.Text = StringResources.StringLookup.GetString(14702);
+                    deviceComboBox.Enabled = true;
+                    break;
+            }
+
+            progressBar.Value = (int)progress;
+        }
+
+        private void ProcessExchangeStep()
+        {
+            if (exchangeStorages == null)
+                return;
+            if (exchangeStorages.Count == 0)
+                return;
+            if (isBusy)
+                return;
+            // retryCount is used as the index of the current storage. An empty storage sends
+            // nothing and shows no error.
+            if (exchangeStorages[retryCount].Count == 0)
+                return;
+
+            // The stopwatch restarts only for the first storage, so it times the whole sequence
+            // rather than each step.
+            if (retryCount == 0)
+            {
+                stepStopwatch.Reset();
+                stepStopwatch.Start();
+            }
+            pollTimer.Enabled = true;
+
+            CarExchangeStorageLib.IExchangeData sndData = exchangeStorages[retryCount].get_Item(0u);
+            // A script packet is unwrapped to its inner data. If that inner data is null, the
+            // connection's current protocol decides the exchange.
+            if (Packet_PacketType.PacketType_Script == sndData.PacketType)
+                sndData = (sndData as CarExchangeStorageLib.IScriptableExchangeData).Data;
+
+            bool success = false;
+            if (sndData != null)
+            {
+                Packet_PacketType packetType = sndData.PacketType;
+                if (packetType == Packet_PacketType.PacketType_KWP2000)
+                    success = TryKwp2000Exchange();
+                else if (packetType == Packet_PacketType.PacketType_ISOTP)
+                    success = TryIsoTpExchange();
+            }
+            else
+            {
+                switch (connectionControl.CurrentProtocol)
+                {
+                    case ProtocolType.ProtocolType_KWP2000:
+                        success = TryKwp2000Exchange();
+                        break;
+                    case ProtocolType.ProtocolType_CAN:
+                        // CAN starts no exchange, so success stays false and the termination
+                        // message follows.
+                        break;
+                    case ProtocolType.ProtocolType_ISOTP:
+                        success = TryIsoTpExchange();
+                        break;
+                    case ProtocolType.ProtocolType_Script:
+                        success = TryScriptExchange();
+                        break;
+                }
+            }
+
+            if (success)
+            {
+                hintLabel.Text = (retryCount + 1) + " / " + exchangeStorages.Count;
+                // isBusy blocks further calls until ProcessSequence clears it after the device
+                // answers.
+                isBusy = true;
+                return;
+            }
+
+            string lastError = (string)carApiUtilities.LastError;
+            MessageBox.Show(string.Concat(new object[]
+            {
+                "Terminate the Setup Exchange?\nMessage #",
+                retryCount + 1,
+                " of ",
+                exchangeStorages.Count,
+                lastError == "" ? "" : " with type " + lastError
+            }));
+            // Clearing the storages ends the sequence. Later calls return at the null check.
+            exchangeStorages = null;
+            isBusy = false;
+        }
+
+        private bool TryKwp2000Exchange()
+        {
+            IKWP2000 sBase = (IKWP2000) connectionControl;
+            IKWP2000Exchange car = (IKWP2000Exchange) connectionControl.ExchangeInterface;
+            // The storage goes through object because it is cast between the two libraries'
+            // IExchangeStorage interfaces.
+            return car.Exchange((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
+                "Unable to Connect to the Controller using KWP2000.", false, sBase.TargetID, sBase.SourceID);
+        }
+
+        private bool TryIsoTpExchange()
+        {
+            IISO15765 sBase = (IISO15765) connectionControl;
+            IISOTP car = (IISOTP) connectionControl.ExchangeInterface;
+            return car.Exchange((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
+                "Unable to Connect to the Controller using ISOTP.", false, sBase.TargetID, sBase.SourceID);
+        }
+
+        private bool TryScriptExchange()
+        {
+            IScript sBase = (IScript) connectionControl;
+            IScriptExchange car = (IScriptExchange) connectionControl.ExchangeInterface;
+            return car.Exchange((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
+                "Unable to Connect to the Controller using ISO15765.", false);
+        }
+
+        private void BeginStepUpdate(CarAPILib.IExchangeStorage exchangeData, object exchangedType, uint sequenceIndex,
+            uint sequenceSize)
+        {
+            SequenceStepHandler handler = new SequenceStepHandler();
+            handler.currentStepIndex = sequenceIndex;
+            handler.sequenceSize = sequenceSize;
+            handler.Owner = this;
+            // An empty exchanged type posts no update. BeginInvoke runs the handler on the form's
+            // UI thread.
+            if (!"".Equals((string) exchangedType))
+            {
+                BeginInvoke(new MethodInvoker(handler.UpdateStepProgress));
+            }
+        }
+
+        private void ReportCompletion(CarAPILib.IExchangeStorage e, object o, bool flag)
+        {
+            ResultHandler handler = new ResultHandler();
+            handler.succeeded = flag;
+            handler.Owner = this;
+            // An empty type string posts no result notification.
+            if (!"".Equals((string) o))
+                BeginInvoke(new MethodInvoker(handler.NotifyResult));
+        }
+
+        private void UpdateProgress(uint codedStepIndex, uint codedStepsCount)
+        {
+            // Example: step 3 of 8 gives 3 * 100 / 8 = 37 with integer division. codedStepsCount
+            // must be non-zero.
+            int num = (int)(codedStepIndex * 100U / codedStepsCount);
+            progressBar.Value = num;
+            statusLabel.Text = $"{num}% done (Message {codedStepIndex} / {codedStepsCount})";
+        }
+
+        private void ProcessSequence(bool submit)
+        {
+            if (submit)
+            {
+                if (exchangeStorages != null)
+                {
+                    // This advances to the next storage without sending it. Example: with Count 3,
+                    // retryCount 1 becomes 2, and at retryCount 2 the sequence finishes. A later
+                    // ProcessExchangeStep call sends the next step once isBusy is false.
+                    if (exchangeStorages.Count - 1 > retryCount)
+                    {
+                        ++retryCount;
+                        isBusy = false;
+                        return;
+                    }
+
+                    exchangeStorages = null;
+                    isBusy = false;
+                    hintLabel.Text = "";
+                    // This repeats what StopTiming does below, so the stopwatch and timer are
+                    // stopped before the completion message.
+                    stepStopwatch.Stop();
+                    pollTimer.Enabled = false;
+                    StopTiming();
+                    MessageBox.Show("End of exchange completion.");
+                    return;
+                }
+
+                // This is the completion path when no sequence is loaded. It resets the same state
+                // and gives the same message.
+                exchangeStorages = null;
+                isBusy = false;
+                hintLabel.Text = "";
+                StopTiming();
+                MessageBox.Show("End of exchange completion.");
+                return;
+            }
+
+            // A failure stops the stopwatch and poll timer before any dialog is shown.
+            StopTiming();
+            string lastError = (string)carApiUtilities.LastError;
+            // With no sequence loaded, only the error text is shown and no termination is offered.
+            if (exchangeStorages == null)
+            {
+                MessageBox.Show(StringResources.StringLookup.GetString(14896) +
+                    (lastError == "" ? "" : " with type " + lastError));
+            }
+            else if (DialogResult.Yes == MessageBox.Show(
+                $"Terminate the Setup Exchange?\nMessage #{retryCount + 1} of {exchangeStorages.Count}{(lastError == "" ? "" : " with type " + lastError)} remaining.",
+                "ALERT", MessageBoxButtons.YesNo))
+            {
+                // Answering Yes runs a Service on the current connection before the state is
+                // cleared.
+                var service = new Service(true, connectionControl);
+                service.Execute();
+            }
+
+            // The sequence state is cleared on both answers, so it cannot be resumed.
+            exchangeStorages = null;
+            isBusy = false;
+            hintLabel.Text = "";
+        }
+
+        private void StopTiming()
+        {
+            stepStopwatch.Stop();
+            pollTimer.Enabled = false;
+        }
+    }
+}
