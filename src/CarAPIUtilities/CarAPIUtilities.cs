@@ -2,7 +2,6 @@ using System;
 using CarAPILib;
 using ServiceAPILib;
 using System.Windows.Forms;
-using ShareData;
 using System.Runtime.CompilerServices;
 
 namespace CarAPIUtilities

@@ -11,6 +11,11 @@ namespace CarEcuProtocol
 {
 	internal partial class CarEcuProtocolHelper : ECUHelper
 	{
+		public CarEcuProtocolHelper(ECUType ecuType) : base(ecuType)
+		{
+			this.exchangeSender = new Kwp2000ExchangeSender(KWP2000Packet_PacketType.KWP2000Packet_PacketType_Request);
+		}
+
 		public override ECUFunctions[] ecuFunctions
 		{
 			get
@@ -63,7 +68,7 @@ namespace CarEcuProtocol
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)exchangeStorage.Items[exchangeStorage.count - 1U];
+			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
 			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(19590) + rangeText + StringLookup.JmQt6vXGC4(19616));
 			uint num = readStart;
 			while (num <= endAddress)
@@ -104,13 +109,13 @@ namespace CarEcuProtocol
 				byte[] array3 = new byte[array2.Length];
 				for (int j = 0; j < array3.Length; j++)
 				{
-					array2[j] = (j < array.Length) ? (byte)255 : (byte)0;
+					array3[j] = (j < array.Length) ? (byte)255 : (byte)0;
 				}
 				if (!CarEcuProtocolHelper.TransportWrite(this.exchangeSender, exchangeStorage, 53, array, array2, array3, true))
 				{
 					return false;
 				}
-				IScriptableExchangeData scriptableExchangeData2 = (IScriptableExchangeData)exchangeStorage.Items[exchangeStorage.count - 1U];
+				IScriptableExchangeData scriptableExchangeData2 = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
 				scriptableExchangeData2.SetScriptEventByName(StringLookup.JmQt6vXGC4(7642), string.Concat(new string[]
 				{
 					StringLookup.JmQt6vXGC4(19624),
@@ -125,7 +130,7 @@ namespace CarEcuProtocol
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData3 = (IScriptableExchangeData)exchangeStorage.Items[exchangeStorage.count - 1U];
+			IScriptableExchangeData scriptableExchangeData3 = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
 			scriptableExchangeData3.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), string.Concat(new string[]
 			{
 				StringLookup.JmQt6vXGC4(19740),
@@ -187,7 +192,7 @@ namespace CarEcuProtocol
 		{
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			@requests.Add(exchangeStorage);
-			if (!this.ILT7d8UIpa(exchangeStorage, CarEcuProtocolHelper.CommChannel.HighFlash, 15000.0))
+			if (!this.EraseChannel(exchangeStorage, CarEcuProtocolHelper.CommChannel.HighFlash, 15000.0))
 			{
 				return false;
 			}
@@ -200,7 +205,7 @@ namespace CarEcuProtocol
 		{
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			@requests.Add(exchangeStorage);
-			if (!this.ILT7d8UIpa(exchangeStorage, CarEcuProtocolHelper.CommChannel.LowFlash, 15000.0))
+			if (!this.EraseChannel(exchangeStorage, CarEcuProtocolHelper.CommChannel.LowFlash, 15000.0))
 			{
 				return false;
 			}
@@ -220,6 +225,27 @@ namespace CarEcuProtocol
 			return true;
 		}
 
+		/// <summary>
+		/// Erases one flash channel: the channel number goes out with service 49 and comes back
+		/// as the reply, and the erase timeout is attached to the request as a script event.
+		/// </summary>
+		private bool EraseChannel(IExchangeStorage taskRequest, CarEcuProtocolHelper.CommChannel channel, double timeout)
+		{
+			if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, taskRequest, 49, new byte[]
+			{
+				(byte)channel
+			}, new byte[]
+			{
+				(byte)channel
+			}, true))
+			{
+				return false;
+			}
+			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
+			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(4344) + timeout + StringLookup.JmQt6vXGC4(4438));
+			return true;
+		}
+
 		private bool WriteConfigBlock(IExchangeStorage taskRequest)
 		{
 			// All zeros, so the 0xFF skip never drops this block and it is always sent.
@@ -228,7 +254,7 @@ namespace CarEcuProtocol
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.Items[taskRequest.count - 1U];
+			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
 			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(20164));
 			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(7642), StringLookup.JmQt6vXGC4(20220));
 			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(4444), StringLookup.JmQt6vXGC4(20220));
@@ -326,7 +352,7 @@ namespace CarEcuProtocol
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.Items[taskRequest.count - 1U];
+			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
 			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(7642), StringLookup.JmQt6vXGC4(20114));
 			return true;
 		}

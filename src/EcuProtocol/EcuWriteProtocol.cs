@@ -12,12 +12,22 @@ using RallaRix.Properties;
 using ECUConfiguratorLib;
 using IsoTpMessaging;
 using StringResources;
+using IExchangeStorage = CarExchangeStorageLib.IExchangeStorage;
 
 namespace EcuProtocol
 {
     class EcuWriteProtocol : ECUHelper
     {
         private object mco;
+
+        public EcuWriteProtocol(ECUType ecuType) : base(ecuType)
+        {
+            // GM CAN unit: requests go out on 0x7E0 and the unit answers on 0x7E8.
+            IsoTpExchangeSender sender = new IsoTpExchangeSender(ISOTPPacket_PacketType.ISOTPPacket_PacketType_Request, ISOTPPacket_TargetAddressType.ISOTPPacket_TargetAddressType_Physical);
+            sender.SetSourceAddress(0x7E0);
+            sender.SetTargetAddress(0x7E8);
+            mco = sender;
+        }
 
         public override ECUFunctions[] ecuFunctions
         {

@@ -15,7 +15,7 @@ using ExchangeScripting;
 using RangeAllocation;
 using SegmentCatalog;
 using StringResources;
-using Diagnostics2;
+using IExchangeStorage = CarExchangeStorageLib.IExchangeStorage;
 
 namespace EcuProtocolScripts
 {
@@ -40,6 +40,57 @@ namespace EcuProtocolScripts
 		private uint parameter6;
 
 		private uint parameter7;
+
+		/// <summary>
+		/// Memory map of each Delphi type: the flash image (lookup 64) from parameter1 with
+		/// parameter2 bytes, the calibration (5550) from parameter3 with parameter4 bytes, the boot
+		/// block (4708) from parameter5 with parameter6 bytes, and parameter7 the calibration's
+		/// place in a full image.
+		/// </summary>
+		public EcuProtocolHandler(ECUType ecuType) : base(ecuType)
+		{
+			this.scriptWriter = new ExchangeScriptWriter();
+			this.tableCatalog = new TableCatalog();
+			switch (ecuType)
+			{
+			case ECUType.Delphi_MR140:
+			case ECUType.Delphi_MR140_Repair:
+				this.parameter1 = 0x0u;
+				this.parameter2 = 0x80000u;
+				this.parameter3 = 0x10000u;
+				this.parameter4 = 0x10000u;
+				this.parameter5 = 0x0u;
+				this.parameter6 = 0x10000u;
+				this.parameter7 = 0x10000u;
+				break;
+			case ECUType.Delphi_HV240:
+			case ECUType.Delphi_HV240_Repair:
+				this.parameter1 = 0x0u;
+				this.parameter2 = 0x100000u;
+				this.parameter3 = 0x20000u;
+				this.parameter4 = 0x20000u;
+				this.parameter5 = 0x0u;
+				this.parameter6 = 0x20000u;
+				this.parameter7 = 0x20000u;
+				break;
+			case ECUType.Delphi_MT05_opdot2:
+				this.parameter1 = 0x0u;
+				this.parameter2 = 0x100000u;
+				this.parameter3 = 0xE0000u;
+				this.parameter4 = 0x20000u;
+				this.parameter5 = 0x0u;
+				this.parameter6 = 0x20000u;
+				this.parameter7 = 0xE0000u;
+				break;
+			}
+			NotifyStatus(this.tableCatalog, StringLookup.Get(64));
+			SendCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(64), "", false, false, StringLookup.Get(64));
+			SendCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(5550), "", false, false, StringLookup.Get(5550));
+			SendCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(4708), "", false, false, StringLookup.Get(4708));
+			SendBlockCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(64), StringLookup.Get(5498), this.parameter1, this.parameter2, 0u);
+			SendBlockCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(5550), StringLookup.Get(104), this.parameter3, this.parameter4, 0u);
+			SendBlockCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(4708), StringLookup.Get(5498), this.parameter5, this.parameter6, 0u);
+		}
 
 		public override ECUFunctions[] ecuFunctions
 		{
@@ -111,11 +162,56 @@ namespace EcuProtocolScripts
 			return true;
 		}
 
+		/// <summary>
+		/// The file size picks the columns: the full image or the calibration alone. Any other
+		/// size shows both and fails. Repair types write the flash and boot block through their
+		/// ranges, the others leave them to the scripts.
+		/// </summary>
+		public override bool GenerateWriteSequence(ref List<IExchangeStorage> exchanges, byte[] data, object parameter)
+		{
+			if (exchanges == null)
+			{
+				return false;
+			}
+			bool repair = base.ecuType == ECUType.Delphi_MR140_Repair || base.ecuType == ECUType.Delphi_HV240_Repair;
+			SetFlag(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(5498), repair);
+			SetFlag(this.tableCatalog, StringLookup.Get(4708), StringLookup.Get(5498), repair);
+			long length = GetFileLength(new FileInfo((string)parameter));
+			SetModes(this.tableCatalog, false, false);
+			if (length == this.parameter2)
+			{
+				SetFileFlags(this.tableCatalog, StringLookup.Get(64), true, true);
+				SetFileFlags(this.tableCatalog, StringLookup.Get(5550), true, false);
+				SetParameterValue(this.tableCatalog, StringLookup.Get(5550), StringLookup.Get(104), this.parameter7);
+			}
+			else if (length == this.parameter4)
+			{
+				SetFileFlags(this.tableCatalog, StringLookup.Get(5550), true, true);
+				SetParameterValue(this.tableCatalog, StringLookup.Get(5550), StringLookup.Get(104), 0u);
+			}
+			else
+			{
+				ShowMessageBox(FormatThree(StringLookup.Get(10918), this.parameter2, this.parameter4));
+				return false;
+			}
+			bool flag = false;
+			uint[] array = null;
+			string[] array2 = ((TableCatalog)this.tableCatalog).GetFlaggedColumnNames(ref flag, ref array);
+			uint[] input = flag ? new uint[] { 70u, 30u } : new uint[] { 100u };
+			string text = (string)ShowCheckListDialog(new CoScriptUtilitiesClass(), StringLookup.Get(1832), StringLookup.Get(1878), input, array2, array, true, StringLookup.Get(348));
+			if (IsEmptyString(text))
+			{
+				return true;
+			}
+			AddLines(this.tableCatalog, SplitString(text, new char[] { '|' }));
+			return this.BuildSegmentExchangeSequence(ref exchanges, (TableCatalog)this.tableCatalog, (string)parameter, StringLookup.Get(64), 512u);
+		}
+
 		private bool BuildExchangeSequence(ref List<IExchangeStorage> exchanges, TableCatalog catalog, string sourceName, string fileName, uint blockSize)
 		{
 			RangeAllocator allocator = null;
 			List<SegmentIndex.SourceEntry> list = null;
-			catalog.ResolveSegments(fileName, sourceName, out allocator, out list);
+			catalog.GetRangeLists(fileName, sourceName, out allocator, out list);
 			// The storage is only created and added to exchanges when there is at least one range
 			// or one source entry. With nothing to transfer, the method reports success and leaves
 			// exchanges untouched.
@@ -213,7 +309,7 @@ namespace EcuProtocolScripts
 		{
 			RangeAllocator allocator = null;
 			List<SegmentIndex.SourceEntry> list = null;
-			catalog.ResolveSegments(fileName, sourceName, out allocator, out list);
+			catalog.GetRangeLists(fileName, sourceName, out allocator, out list);
 			// This uses the same empty check as BuildExchangeSequence. Nothing is added to
 			// exchanges when there are no ranges and no source entries.
 			if (allocator.ranges.Count <= 0 && list.Count <= 0)
@@ -277,11 +373,6 @@ namespace EcuProtocolScripts
 				}
 			}
 			return CheckStorage(this.scriptWriter, exchangeStorage, StringLookup.Get(7034));
-		}
-
-		internal static void InitializeLibrary()
-		{
-			AppBootstrap.Initialize();
 		}
 
 		internal static void RaiseError(object helper, object args)
@@ -474,7 +565,7 @@ namespace EcuProtocolScripts
 
 		internal static void SetFileFlags(object catalog, object name, bool first, bool second)
 		{
-			((TableCatalog)catalog).SetFileFlags((string)name, first, second);
+			((TableCatalog)catalog).SetColumnFlags((string)name, first, second);
 		}
 
 		internal static DialogResult ShowMessageBox(object text)

@@ -6,13 +6,16 @@ namespace EcuWriteSequences
     using System.Collections.Generic;
     using System.Diagnostics;
     using CarExchangeStorageLib;
-    using Diagnostics2;
     using RallaRix;
     using RallaRix.Properties;
     using StringResources;
 
     internal partial class WriteSequenceHelper : ECUHelper
     {
+        public WriteSequenceHelper(ECUType ecuType) : base(ecuType)
+        {
+        }
+
         public override ECUFunctions[] ecuFunctions
         {
             get
@@ -54,6 +57,7 @@ namespace EcuWriteSequences
                     }
 
                 case ECUType.ME17_9_7_VAZ:
+                case ECUType.ME17_9_71:
                     {
                         return this.GenerateVazSequence(ref storages, data);
                     }
@@ -276,7 +280,7 @@ namespace EcuWriteSequences
             if (!verify)
                 return true;
 
-            if (!this.s6fTBjcSHP(storage, startAddress, downloadEndAddress, data, dataOffset, verifyOption, verifyTimeout))
+            if (!this.VerifyRange(storage, startAddress, downloadEndAddress, data, dataOffset, verifyOption, verifyTimeout))
                 return false;
 
             return true;
@@ -369,6 +373,38 @@ namespace EcuWriteSequences
         }
 
         /// <summary>
+        /// Checksum request as ExchangeStorageWriter.VerifyBlock sends it: 0x01, start and end address,
+        /// then the CRC-32 of the downloaded bytes, each most significant first, and the routine
+        /// result request. The timeout goes on the checksum request as EraseRange attaches its own.
+        /// </summary>
+        private bool VerifyRange(IExchangeStorage storage, uint startAddress, uint endAddress, byte[] data, uint dataOffset, bool verifyOption, double timeout)
+        {
+            IScriptableExchangeData item;
+            uint checksum;
+
+            if (!this.CheckAddressRange(startAddress, endAddress))
+                return false;
+
+            checksum = ExchangeStorageSupport.ExchangeStorageWriter.ComputeCrc32(data, dataOffset, (endAddress - startAddress) + 1U);
+            if (!this.AddRequest(storage, 49, new byte[] { 0x01, GetByte(startAddress, 2), GetByte(startAddress, 1), GetByte(startAddress, 0), GetByte(endAddress, 2), GetByte(endAddress, 1), GetByte(endAddress, 0), GetByte(checksum, 3), GetByte(checksum, 2), GetByte(checksum, 1), GetByte(checksum, 0) }, new byte[] { 0x01 }, true))
+                return false;
+
+            item = (IScriptableExchangeData)storage.get_Items(storage.count - 1U);
+            item.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(4344) + timeout + StringLookup.JmQt6vXGC4(4438));
+
+            if (!this.AddRequest(storage, 51, new byte[] { 0x01 }, new byte[] { 0x01 }, true))
+                return false;
+
+            item = (IScriptableExchangeData)storage.get_Items(storage.count - 1U);
+            // With verifyOption the routine result is compared through a mask over its first byte.
+            if (verifyOption)
+                SetDataVerificationMask(GetResponse(GetExchangeData(item)), new byte[] { 0xFF });
+            item.SetScriptEventByName(StringLookup.JmQt6vXGC4(4444), StringLookup.JmQt6vXGC4(9990));
+
+            return true;
+        }
+
+        /// <summary>
         /// This queues two requests, a reset with 0x01 and then a request with no expected
         /// response.
         /// </summary>
@@ -449,11 +485,6 @@ namespace EcuWriteSequences
             }
 
             return true;
-        }
-
-        internal static void InitializeHelpers()
-        {
-            AppBootstrap.LUFF9tbzhGBCW();
         }
 
         internal static void RaiseOnError(object helper, object args)

@@ -15,6 +15,12 @@ namespace ExchangeStorageSupport
 	{
 		// ECU functions supported by this vendor
 		private object exchangeSender;
+
+		public ExchangeStorageWriter(RallaRix.ECUHelper.ECUType ecuType) : base(ecuType)
+		{
+			exchangeSender = new Kwp2000ExchangeSender(KWP2000Packet_PacketType.KWP2000Packet_PacketType_Request);
+		}
+
 		public override RallaRix.ECUHelper.ECUFunctions[] ecuFunctions
 		{
 			get

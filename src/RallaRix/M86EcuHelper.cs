@@ -13,7 +13,7 @@ using StringResources;
 
 namespace RallaRix
 {
-    class M86EcuHelper : RallaRix.ECUHelper
+    class M86EcuHelper : ECUHelper
     {
         private ExchangeScriptWriter scriptWriter;
         private TableCatalog tableCatalog;
@@ -25,7 +25,31 @@ namespace RallaRix
         private uint segmentEnd;
         private uint reducedImageSize;
 
-        public override RallaRix.ECUHelper.ECUFunctions[] ecuFunctions
+        /// <summary>
+        /// Memory map: the full image is the flash from segmentStart, the reduced image is the
+        /// calibration from segmentEnd, and the area holds the extra block.
+        /// </summary>
+        public M86EcuHelper(ECUType ecuType) : base(ecuType)
+        {
+            this.scriptWriter = new ExchangeScriptWriter();
+            this.tableCatalog = new TableCatalog();
+            this.fullImageSize = 0x80000u;
+            this.segmentStart = 0x0u;
+            this.segmentEnd = 0x10000u;
+            this.reducedImageSize = 0x10000u;
+            this.areaStart = 0x80000u;
+            this.areaSize = 0x8000u;
+            string table = StringLookup.Get(64);
+            this.tableCatalog.AddTable(table);
+            this.tableCatalog.AddColumn(table, StringLookup.Get(64), "", false, false, StringLookup.Get(64));
+            this.tableCatalog.AddColumn(table, StringLookup.Get(116), "", false, false, StringLookup.Get(116));
+            this.tableCatalog.AddColumn(table, StringLookup.Get(4708), "", false, false, StringLookup.Get(4708));
+            this.tableCatalog.ReserveContiguousRange(table, StringLookup.Get(64), StringLookup.Get(104), this.segmentStart, this.fullImageSize, 0u);
+            this.tableCatalog.ReserveContiguousRange(table, StringLookup.Get(116), StringLookup.Get(104), this.segmentEnd, this.reducedImageSize, 0u);
+            this.tableCatalog.ReserveContiguousRange(table, StringLookup.Get(4708), StringLookup.Get(104), this.areaStart, this.areaSize, 0u);
+        }
+
+        public override ECUHelper.ECUFunctions[] ecuFunctions
         {
             get
             {
@@ -47,7 +71,7 @@ namespace RallaRix
             }
             this.tableCatalog.SetSegmentSize(StringLookup.Get(116), StringLookup.Get(104), 0u);
             this.tableCatalog.SetAllColumnFlags(true, true);
-            this.tableCatalog.SetColumnFlag(StringLookup.Get(4708), true, false);
+            this.tableCatalog.SetColumnFlags(StringLookup.Get(4708), true, false);
             bool splitColumns = false;
             uint[] flags = null;
             string[] columns = this.tableCatalog.GetFlaggedColumnNames(ref splitColumns, ref flags);
@@ -77,7 +101,7 @@ namespace RallaRix
         {
             RangeAllocator allocator = null;
             List<SegmentIndex.SourceEntry> sources = null;
-            catalog.ResolveSegments(tableName, fileName, out allocator, out sources);
+            catalog.GetRangeLists(tableName, fileName, out allocator, out sources);
             // If both the ranges and the sources are empty, nothing is added to storage and the
             // call counts as a success.
             if (allocator.ranges.Count <= 0 && sources.Count <= 0)
@@ -155,14 +179,14 @@ namespace RallaRix
             // table with a zero segment size. Any other size stops here with a message.
             if (fileLength == this.fullImageSize)
             {
-                this.tableCatalog.SetColumnFlag(StringLookup.Get(64), true, true);
-                this.tableCatalog.SetColumnFlag(StringLookup.Get(116), true, false);
+                this.tableCatalog.SetColumnFlags(StringLookup.Get(64), true, true);
+                this.tableCatalog.SetColumnFlags(StringLookup.Get(116), true, false);
                 // The unsigned subtraction wraps round if segmentEnd is below segmentStart.
                 this.tableCatalog.SetSegmentSize(StringLookup.Get(116), StringLookup.Get(104), this.segmentEnd - this.segmentStart);
             }
             else if (fileLength == this.reducedImageSize)
             {
-                this.tableCatalog.SetColumnFlag(StringLookup.Get(116), true, true);
+                this.tableCatalog.SetColumnFlags(StringLookup.Get(116), true, true);
                 this.tableCatalog.SetSegmentSize(StringLookup.Get(116), StringLookup.Get(104), 0u);
             }
             else
@@ -199,7 +223,7 @@ namespace RallaRix
         {
             RangeAllocator allocator = null;
             List<SegmentIndex.SourceEntry> sources = null;
-            catalog.ResolveSegments(tableName, fileName, out allocator, out sources);
+            catalog.GetRangeLists(tableName, fileName, out allocator, out sources);
             if (allocator.ranges.Count <= 0 && sources.Count <= 0)
             {
                 return true;

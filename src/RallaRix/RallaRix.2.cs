@@ -22,25 +22,25 @@ namespace RallaRix
  for (index = 0; index < this.deviceComboBox.Items.Count; ++index)
  {
  item = (RallaRix.ComboBoxItem)this.deviceComboBox.Items[index];
- item.IsAvailable = false;
+ item.Available = false;
  }
  device = new DiscoAPILib.CoDiscoAPIClass();
  deviceLogin = StringResources.StringLookup.JmQt6vXGC4(13538);
  devicePassword = StringResources.StringLookup.JmQt6vXGC4(13552);
- if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.Exclusive, DiscoAPILib.DeviceUpdateMode.None))
+ if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.opExclusive, DiscoAPILib.DeviceUpdateMode.upWantMessages))
  {
  return;
  }
- hardwareId = (byte[])device.HardwareId;
+ hardwareId = (byte[])device.GUID;
  // The adapter is closed right after its id is read, before the dongle check, because it was
  // opened in exclusive mode.
- device.Close();
+ device.Uninit();
  senselock = new ServiceAPILib.CoSenselockUtilityClass();
  try
  {
- // SearchEx receives the adapter's hardware id, so the dongle check is tied to the adapter that
+ // Open receives the adapter's hardware id, so the dongle check is tied to the adapter that
  // was just opened.
- if (!senselock.SearchEx(hardwareId))
+ if (!senselock.Open(hardwareId))
  {
  MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(13558));
  return;
@@ -54,14 +54,14 @@ namespace RallaRix
  for (index = 0; index < this.deviceComboBox.Items.Count; ++index)
  {
  item = (RallaRix.ComboBoxItem)this.deviceComboBox.Items[index];
- // Free unit types need no licence; hidden ones that are not free keep IsAvailable false.
- if (item.IsFree)
+ // Free unit types need no licence; hidden ones that are not free keep Available false.
+ if (item.PermanentlyAvailable)
  {
- item.IsAvailable = true;
+ item.Available = true;
  }
- else if (!item.IsHidden)
+ else if (!item.GroupItem)
  {
- item.IsAvailable = senselock.CheckModule((object)item.ModuleId);
+ item.Available = senselock.CheckLicense((object)item.LicenseIndex);
  }
  }
  senselock.Close();
@@ -77,7 +77,7 @@ namespace RallaRix
  return;
  }
  // The same button toggles: when already connected, a click disconnects instead of connecting.
- if (carApiUtilities.isConnected)
+ if (carApiUtilities.DeviceOpened())
  {
  DisconnectDevice();
  return;
@@ -97,16 +97,16 @@ namespace RallaRix
  string devicePassword = StringResources.StringLookup.JmQt6vXGC4(13552);
  byte[] hardwareId = new byte[0];
  ServiceAPILib.CoSenselockUtilityClass senselock = null;
- if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.Exclusive, DiscoAPILib.DeviceUpdateMode.None))
+ if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.opExclusive, DiscoAPILib.DeviceUpdateMode.upWantMessages))
  {
  return false;
  }
- hardwareId = (byte[])device.HardwareId;
- device.Close();
+ hardwareId = (byte[])device.GUID;
+ device.Uninit();
  senselock = new ServiceAPILib.CoSenselockUtilityClass();
  try
  {
- if (!senselock.SearchEx(hardwareId))
+ if (!senselock.Open(hardwareId))
  {
  MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(13558));
  return false;
@@ -126,7 +126,7 @@ namespace RallaRix
  return false;
  }
  // The adapter credentials are looked up again from the same string keys used for InitEx above.
- if (!carApiUtilities.CarConnect(CarAPILib.DeviceType.Kline, StringResources.StringLookup.JmQt6vXGC4(13538), StringResources.StringLookup.JmQt6vXGC4(13552)))
+ if (!carApiUtilities.CarConnect(CarAPILib.DeviceType.DEVICE_TYPE_SCAN_MASTER, StringResources.StringLookup.JmQt6vXGC4(13538), StringResources.StringLookup.JmQt6vXGC4(13552)))
  {
  MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(14096));
  return false;
@@ -143,8 +143,8 @@ namespace RallaRix
  }
  // The current protocol is cast to IConnectionControl; that cast throws if it does not implement
  // it, which the catch below reports.
- connectionControl = (CarAPILib.IConnectionControl)carApiUtilities.protocolManager.current;
- sequenceExecutor = (CoSequenceExecutor)connectionControl.sequenceExecutor;
+ connectionControl = (CarAPILib.IConnectionControl)((CarAPILib.IPrioritySender)carApiUtilities.protocolManager.PrioritySender).ConnectionControl;
+ sequenceExecutor = (CoSequenceExecutor)((CarAPILib.IExchange)connectionControl.Exchange).SequenceExecutor;
  OnEcuConnected();
  UpdateControls();
  // OnEcuConnected and UpdateControls have already run even when the connection turns out not to be
@@ -209,10 +209,10 @@ namespace RallaRix
  }
  private bool DisconnectDevice()
  {
- ((CarAPILib.IConnectionControl)carApiUtilities.protocolManager.current).Disconnect();
+ ((CarAPILib.IConnectionControl)((CarAPILib.IPrioritySender)carApiUtilities.protocolManager.PrioritySender).ConnectionControl).Disconnect();
  // Busy-waits on the calling thread with no timeout until the connection reports Idle, so a
  // connection that never reaches Idle blocks here indefinitely.
- while(connectionControl.connectionState != CarAPILib.ConnectionState.Idle)
+ while(connectionControl.ConnectionState != CarAPILib.ConnectionState.Idle)
  {
  Thread.Sleep(10);
  }

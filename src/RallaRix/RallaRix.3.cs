@@ -69,7 +69,7 @@ namespace RallaRix
                 return;
             // retryCount is used as the index of the current storage. An empty storage sends
             // nothing and shows no error.
-            if (exchangeStorages[retryCount].Count == 0)
+            if (exchangeStorages[retryCount].count == 0)
                 return;
 
             // The stopwatch restarts only for the first storage, so it times the whole sequence
@@ -81,16 +81,16 @@ namespace RallaRix
             }
             pollTimer.Enabled = true;
 
-            CarExchangeStorageLib.IExchangeData sndData = exchangeStorages[retryCount].get_Item(0u);
+            CarExchangeStorageLib.IExchangeData sndData = exchangeStorages[retryCount].get_Items(0u);
             // A script packet is unwrapped to its inner data. If that inner data is null, the
             // connection's current protocol decides the exchange.
-            if (Packet_PacketType.PacketType_Script == sndData.PacketType)
-                sndData = (sndData as CarExchangeStorageLib.IScriptableExchangeData).Data;
+            if (Packet_PacketType.PacketType_Script == sndData.Type)
+                sndData = (sndData as CarExchangeStorageLib.IScriptableExchangeData).exchangeData;
 
             bool success = false;
             if (sndData != null)
             {
-                Packet_PacketType packetType = sndData.PacketType;
+                Packet_PacketType packetType = sndData.Type;
                 if (packetType == Packet_PacketType.PacketType_KWP2000)
                     success = TryKwp2000Exchange();
                 else if (packetType == Packet_PacketType.PacketType_ISOTP)
@@ -98,7 +98,7 @@ namespace RallaRix
             }
             else
             {
-                switch (connectionControl.CurrentProtocol)
+                switch (connectionControl.ProtocolType)
                 {
                     case ProtocolType.ProtocolType_KWP2000:
                         success = TryKwp2000Exchange();
@@ -142,26 +142,26 @@ namespace RallaRix
         private bool TryKwp2000Exchange()
         {
             IKWP2000 sBase = (IKWP2000) connectionControl;
-            IKWP2000Exchange car = (IKWP2000Exchange) connectionControl.ExchangeInterface;
+            IKWP2000Exchange car = (IKWP2000Exchange) connectionControl.Exchange;
             // The storage goes through object because it is cast between the two libraries'
             // IExchangeStorage interfaces.
-            return car.Exchange((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
-                "Unable to Connect to the Controller using KWP2000.", false, sBase.TargetID, sBase.SourceID);
+            return car.ProcessSequence((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
+                "Unable to Connect to the Controller using KWP2000.", false, sBase.ecuID, sBase.TesterID);
         }
 
         private bool TryIsoTpExchange()
         {
             IISO15765 sBase = (IISO15765) connectionControl;
-            IISOTP car = (IISOTP) connectionControl.ExchangeInterface;
-            return car.Exchange((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
-                "Unable to Connect to the Controller using ISOTP.", false, sBase.TargetID, sBase.SourceID);
+            IISOTP car = (IISOTP) connectionControl.Exchange;
+            return car.ProcessSequence((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
+                "Unable to Connect to the Controller using ISOTP.", false, sBase.ecuID, sBase.TesterID);
         }
 
         private bool TryScriptExchange()
         {
             IScript sBase = (IScript) connectionControl;
-            IScriptExchange car = (IScriptExchange) connectionControl.ExchangeInterface;
-            return car.Exchange((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
+            IScriptExchange car = (IScriptExchange) connectionControl.Exchange;
+            return car.ProcessSequence((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
                 "Unable to Connect to the Controller using ISO15765.", false);
         }
 
@@ -253,7 +253,7 @@ namespace RallaRix
                 // Answering Yes runs a Service on the current connection before the state is
                 // cleared.
                 var service = new Service(true, connectionControl);
-                service.Execute();
+                service.ShowDialog();
             }
 
             // The sequence state is cleared on both answers, so it cannot be resumed.

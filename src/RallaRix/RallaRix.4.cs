@@ -17,7 +17,7 @@ namespace RallaRix
             // The folder resolves against the executable's directory, not the working directory.
             string url = StringResources.StringLookup.JmQt6vXGC4(15324)
                 + Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), StringResources.StringLookup.JmQt6vXGC4(15356)))
-                + e.URL;
+                + e.HelpPath;
 
             // Skipping an identical URL keeps a reselected device from reloading the page.
             if (helpBrowser.Url == null || helpBrowser.Url.ToString() != url)
@@ -46,21 +46,21 @@ namespace RallaRix
         /// <param name="item">The selected combo box item.</param>
         private void OnItemSelected(object item)
         {
-            // Tag must hold a boxed int or the cast throws. Saving here lets FillItems restore it
+            // Value must hold a boxed int or the cast throws. Saving here lets FillItems restore it
             // next start.
-            Properties.AppSettings.Default.LastEcuType = (int)((ComboBoxItem)item).Tag;
-            Properties.AppSettings.Default.Save();
+            Properties.Settings.Default.LastECUType = (int)((ComboBoxItem)item).Value;
+            Properties.Settings.Default.Save();
         }
         /// <summary>
         /// Selects the item that matches the last used ECU type.
         /// </summary>
         private void FillItems()
         {
-            int lastEcuType = Properties.AppSettings.Default.LastEcuType;
+            int lastEcuType = Properties.Settings.Default.LastECUType;
             foreach (object item in deviceComboBox.Items)
             {
                 // The first match wins. With none, the selection stays as it was.
-                if ((int)((ComboBoxItem)item).Tag == lastEcuType)
+                if ((int)((ComboBoxItem)item).Value == lastEcuType)
                 {
                     deviceComboBox.SelectedItem = item;
                     break;

@@ -10,6 +10,7 @@ using ServiceAPILib;
 using CarAPILib;
 using CarExchangeStorageLib;
 using CarAPIUtilities;
+using IExchangeStorage = CarExchangeStorageLib.IExchangeStorage;
 
 namespace RallaRix
 {
@@ -78,7 +79,7 @@ namespace RallaRix
 
             // The version string is logged before it becomes the window title, so the log records
             // "N/A" too when the file could not be read.
-            logHelper.start(LogStringType.LogString, statusMessage);
+            logHelper.PostString(LogStringType.LogString, statusMessage);
             Text = statusMessage;
             // The list is filled first, before ReadEcuData, ResizeForBrowser and
             // CompleteInitialization run.
@@ -97,8 +98,8 @@ namespace RallaRix
 
             //ME17.9.7
             group = new ComboBoxItem("--- ME17.9.7.\"UAZ\".M/ME.E4 ---", ECUHelper.ECUType.GROUP_M_opE_17_9_7_op1, 65535, false, "", null);
-            // Every header is marked Selected, not only the first one.
-            group.Selected = true;
+            // Every header is marked GroupItem, not only the first one.
+            group.GroupItem = true;
             deviceComboBox.Items.Add(group);
             deviceComboBox.Items.Add(new ComboBoxItem("ME17.9.7.\"VAZ\".ME.E3 (VAZ)", ECUHelper.ECUType.ME17_9_7_VAZ, 0, false, "ECU Type - 17_9_7", group));
             deviceComboBox.Items.Add(new ComboBoxItem("ME17.9.7.\"UAZ\".M (Mos)", ECUHelper.ECUType.ME17_9_7_UAZ_M_E3, 0, false, "ECU Type - 17_9_7", group));
@@ -113,7 +114,7 @@ namespace RallaRix
 
             //M74
             group = new ComboBoxItem("--- Bosch M74[.5] ---", ECUHelper.ECUType.GROUP_M74_op5_opCAN, 65535, false, "", null);
-            group.Selected = true;
+            group.GroupItem = true;
             deviceComboBox.Items.Add(group);
             // All four M74 entries share value 5, even though their ECU types and hints differ.
             deviceComboBox.Items.Add(new ComboBoxItem("M9.75 (1.4MI) OBD (GM)", ECUHelper.ECUType.M74_orCAN, 5, false, "ECU Type - M74", group));
@@ -123,14 +124,14 @@ namespace RallaRix
 
             //M7.5
             group = new ComboBoxItem("M7.5 (1.2M) OBD (GM)", ECUHelper.ECUType.GROUP_M75, 65535, false, "", null);
-            group.Selected = true;
+            group.GroupItem = true;
             deviceComboBox.Items.Add(group);
             deviceComboBox.Items.Add(new ComboBoxItem("M7.5 (1.2M) OBD (GM)", ECUHelper.ECUType.M75, 6, false, "ECU Type - M75", group));
             deviceComboBox.Items.Add(new ComboBoxItem("M9.75 - M70.9.9 (1.2M) No protect (GM)", ECUHelper.ECUType.M75_Repair, 6, false, "ECU Type - M75", group));
 
             //Mikas 12
             group = new ComboBoxItem("Mikas 12 Unprotected (GM)", ECUHelper.ECUType.GROUP_Mikas12, 65535, false, "", null);
-            group.Selected = true;
+            group.GroupItem = true;
             deviceComboBox.Items.Add(group);
             // Value 6 is also used by the M7.5, Mikas 12 and M8.6 entries, so it does not single
             // out one family.
@@ -139,7 +140,7 @@ namespace RallaRix
 
             //M8.6
             group = new ComboBoxItem("--- Bosch M8.6 ---", ECUHelper.ECUType.GROUP_M86, 65535, false, "", null);
-            group.Selected = true;
+            group.GroupItem = true;
             deviceComboBox.Items.Add(group);
             deviceComboBox.Items.Add(new ComboBoxItem("M8.6 (2.0Ni) Unprotected (GM)", ECUHelper.ECUType.M86_NoProtect, 6, false, "ECU Type - M86", group));
             deviceComboBox.Items.Add(new ComboBoxItem("M8.6 (2.0Ni) Protected (GM)", ECUHelper.ECUType.M86_Protect, 6, false, "ECU Type - M86", group));
@@ -149,7 +150,7 @@ namespace RallaRix
 
             //Delphi
             group = new ComboBoxItem("--- Delphi ---", ECUHelper.ECUType.GROUP_Delphi, 65535, false, "", null);
-            group.Selected = true;
+            group.GroupItem = true;
             deviceComboBox.Items.Add(group);
             deviceComboBox.Items.Add(new ComboBoxItem("MR 140 GU (Delphi)", ECUHelper.ECUType.Delphi_MR140, 7, false, "ECU Type - MR140", group));
             deviceComboBox.Items.Add(new ComboBoxItem("HV 240 (Delphi)", ECUHelper.ECUType.Delphi_HV240, 7, false, "Only for HV240", group));

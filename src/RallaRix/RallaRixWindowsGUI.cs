@@ -76,8 +76,8 @@ namespace RallaRix
             catch (Exception ex)
             {
                 ServiceAPILib.CoLogHelper _CoLogHelper = new ServiceAPILib.CoLogHelperClass();
-                _CoLogHelper.LogString(ServiceAPILib.LogStringType.LOGSTR_ERROR, ConcatStrings("Problem in writing sequence. ", ex.ToString()));
-                _CoLogHelper.DumpObject(this.openFileDialog.FileName, buffer);
+                _CoLogHelper.PostString(ServiceAPILib.LogStringType.LOGSTR_ERROR, ConcatStrings("Problem in writing sequence. ", ex.ToString()));
+                _CoLogHelper.PostData(this.openFileDialog.FileName, buffer);
             }
             this.retryCount = 0;
             this.isBusy = false;
@@ -97,7 +97,7 @@ namespace RallaRix
             MSXML2.IXMLDOMNode main = (MSXML2.IXMLDOMNode)xml.documentElement;
             foreach (IExchangeStorage usi in storages)
             {
-                CarExchangeStorageLib.IXMLDOMNode req = (CarExchangeStorageLib.IXMLDOMNode)usi.SerializeToXML();
+                CarExchangeStorageLib.IXMLDOMNode req = (CarExchangeStorageLib.IXMLDOMNode)usi.ExportToXML();
                 // The node comes from the storage library's own DOM interface and is recast to
                 // MSXML through object so it can be appended to this document.
                 main.appendChild((MSXML2.IXMLDOMNode)(object)req);
@@ -150,13 +150,13 @@ namespace RallaRix
             Font boldFont = ((ComboBox)sender).Font;
             Font font;
             Brush brush;
-            if (item.IsSupported)
+            if (item.Available)
             {
                 brush = Brushes.Black;
                 // A new Font is created on every draw and is never disposed.
                 font = new Font(boldFont, FontStyle.Regular);
             }
-            else if (item.IsGroup)
+            else if (item.GroupItem)
             {
                 brush = Brushes.Black;
                 font = new Font(boldFont, FontStyle.Bold);
@@ -182,7 +182,7 @@ namespace RallaRix
         void UpdateButtonStates(object sender, EventArgs e)
         {
             ComboBoxItem item = (ComboBoxItem)((ComboBox)sender).SelectedItem;
-            if (item == null || !item.IsSupported)
+            if (item == null || !item.Available)
             {
                 this.StartButton.Enabled = false;
                 this.ActionButton.Enabled = false;
@@ -199,7 +199,7 @@ namespace RallaRix
                 {
                     this.ActionButton.Enabled = false;
                     this.CancelButton.Enabled = false;
-                    ECUHelper.ECUFunctions[] recs = _helper.Functions;
+                    ECUHelper.ECUFunctions[] recs = _helper.ecuFunctions;
                     for (int i = 0; i < recs.Length; i++)
                     {
                         ECUHelper.ECUFunctions functions = recs[i];
@@ -225,6 +225,7 @@ namespace RallaRix
         void InvokeOnUiThread(object sender, EventArgs e)
         {
             ComboBoxSelectionHandler handler = new ComboBoxSelectionHandler();
+            handler.Owner = this;
             handler.sender = sender;
             // Invoke blocks until the selection is applied on the UI thread.
             Invoke(new Action(handler.ApplySelection));

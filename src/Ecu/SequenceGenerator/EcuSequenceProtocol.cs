@@ -16,6 +16,38 @@ namespace Ecu.SequenceGenerator
 	internal class EcuSequenceProtocol : ECUHelper
 	{
 		/// <summary>
+		/// Memory map: the flash from regionStart, the calibration from regionEnd, the program
+		/// (lookup 64) and the boot block (lookup 4708). Only the M74_5 variants accept a
+		/// calibration file with a trailer.
+		/// </summary>
+		public EcuSequenceProtocol(ECUType ecuType) : base(ecuType)
+		{
+			this.scriptWriter = new ExchangeScriptWriter();
+			TableCatalog catalog = new TableCatalog();
+			this.tableCatalog = catalog;
+			this.flashSize = 0x80000u;
+			this.regionStart = 0x0u;
+			this.regionEnd = 0x10000u;
+			this.calibrationSize = 0x10000u;
+			switch (ecuType)
+			{
+			case ECUType.M74_5:
+			case ECUType.M74_5_CAN:
+			case ECUType.M74_5_Repair:
+				this.trailerSize = 0x100u;
+				break;
+			}
+			string table = StringLookup.GetString(64);
+			catalog.AddTable(table);
+			catalog.AddColumn(table, StringLookup.GetString(64), "", false, false, StringLookup.GetString(64));
+			catalog.AddColumn(table, StringLookup.GetString(116), "", false, false, StringLookup.GetString(116));
+			catalog.AddColumn(table, StringLookup.GetString(4708), "", false, false, StringLookup.GetString(4708));
+			catalog.ReserveContiguousRange(table, StringLookup.GetString(64), StringLookup.GetString(5498), 0x20000u, 0x60000u, 0u);
+			catalog.ReserveContiguousRange(table, StringLookup.GetString(116), StringLookup.GetString(104), this.regionEnd, this.calibrationSize, 0u);
+			catalog.ReserveContiguousRange(table, StringLookup.GetString(4708), StringLookup.GetString(5498), this.regionStart, 0x10000u, 0u);
+		}
+
+		/// <summary>
 		/// Index 0 keeps the enum's default value, and index 1 is Write.
 		/// </summary>
 		public override ECUFunctions[] ecuFunctions
@@ -70,7 +102,7 @@ namespace Ecu.SequenceGenerator
 			catalog.SetSegmentFlag(StringLookup.GetString(4708), StringLookup.GetString(5498), true);
 			catalog.SetSegmentSize(StringLookup.GetString(116), StringLookup.GetString(104), 0u);
 			catalog.SetAllColumnFlags(true, true);
-			catalog.SetTableFlags(StringLookup.GetString(4708), true, false);
+			catalog.SetColumnFlags(StringLookup.GetString(4708), true, false);
 			bool hasDetails = false;
 			uint[] flaggedIndices = null;
 			string[] names = catalog.GetFlaggedColumnNames(ref hasDetails, ref flaggedIndices);
@@ -87,7 +119,7 @@ namespace Ecu.SequenceGenerator
 			CoScriptUtilities coScriptUtilities = new CoScriptUtilitiesClass();
 			string text = (string)((IScriptUtilities)coScriptUtilities).ShowCheckList(StringLookup.GetString(222), StringLookup.GetString(268), columnWidths, names, flaggedIndices, true, StringLookup.GetString(348));
 			// The checklist returns the chosen names joined by '|'. Those names decide which
-			// columns are included when LoadSequenceData builds the sequence.
+			// columns are included when GetRangeLists builds the sequence.
 			catalog.FlagColumnsByName(text.Split(new char[]
 			{
 				'|'
@@ -99,7 +131,7 @@ namespace Ecu.SequenceGenerator
 		{
 			RangeAllocator allocator = null;
 			List<SegmentIndex.SourceEntry> sources = null;
-			catalog.LoadSequenceData(seqName, fileName, out allocator, out sources);
+			catalog.GetRangeLists(seqName, fileName, out allocator, out sources);
 			// If there are no ranges and no sources, this returns true without adding any storage,
 			// so the caller gets an empty collection.
 			if (allocator.ranges.Count <= 0 && sources.Count <= 0)
@@ -238,8 +270,8 @@ namespace Ecu.SequenceGenerator
 			// accepted sizes and fails without writing anything.
 			if (num == (long)((ulong)this.flashSize))
 			{
-				catalog.SetTableFlags(StringLookup.GetString(64), true, true);
-				catalog.SetTableFlags(StringLookup.GetString(116), true, false);
+				catalog.SetColumnFlags(StringLookup.GetString(64), true, true);
+				catalog.SetColumnFlags(StringLookup.GetString(116), true, false);
 				// For a whole-flash image the segment size is regionEnd minus regionStart. If
 				// regionEnd were below regionStart, the uint result would wrap to a very large
 				// value.
@@ -247,11 +279,11 @@ namespace Ecu.SequenceGenerator
 			}
 			else if (num == (long)((ulong)usedSpan))
 			{
-				catalog.SetTableFlags(StringLookup.GetString(64), true, true);
+				catalog.SetColumnFlags(StringLookup.GetString(64), true, true);
 			}
 			else if (num == (long)((ulong)this.calibrationSize))
 			{
-				catalog.SetTableFlags(StringLookup.GetString(116), true, true);
+				catalog.SetColumnFlags(StringLookup.GetString(116), true, true);
 				// A calibration-only write sets the segment size to zero, the same value the read
 				// path sets.
 				catalog.SetSegmentSize(StringLookup.GetString(116), StringLookup.GetString(104), 0u);
@@ -285,7 +317,7 @@ namespace Ecu.SequenceGenerator
 		{
 			RangeAllocator allocator = null;
 			List<SegmentIndex.SourceEntry> sources = null;
-			catalog.LoadSequenceData(seqName, fileName, out allocator, out sources);
+			catalog.GetRangeLists(seqName, fileName, out allocator, out sources);
 			if (allocator.ranges.Count <= 0 && sources.Count <= 0)
 			{
 				return true;

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using Catalog.Tables;
 using CarAPILib;
 using CarExchangeStorageLib;
-using Diagnostics2;
 using ECUConfiguratorLib;
 using ExchangeScripting;
 using RallaRix;
@@ -16,6 +15,7 @@ using RangeAllocation;
 using ScriptAPILib;
 using SegmentCatalog;
 using StringResources;
+using IExchangeStorage = CarExchangeStorageLib.IExchangeStorage;
 
 namespace App.Ecu.Data
 {
@@ -24,6 +24,27 @@ namespace App.Ecu.Data
 		private ExchangeScriptWriter scriptWriter;
 
 		private TableCatalog tableCatalog;
+
+		/// <summary>
+		/// Memory map: the flash image (lookup 64), its calibration (116) and boot block (4708),
+		/// and the EEPROM (table 4776, column 4794).
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public EcuDataReader(ECUHelper.ECUType ecuType) : base(ecuType)
+		{
+			scriptWriter = new ExchangeScriptWriter();
+			tableCatalog = new TableCatalog();
+			SelectStorage(tableCatalog, StringLookup.JmQt6vXGC4(64));
+			ConfigureDataTransfer(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(64), "", false, false, StringLookup.JmQt6vXGC4(64));
+			ConfigureDataTransfer(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(116), "", false, false, StringLookup.JmQt6vXGC4(116));
+			ConfigureDataTransfer(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(4708), "", false, false, StringLookup.JmQt6vXGC4(4708));
+			TransferBlock(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(104), 0x0u, 0x80000u, 0u);
+			TransferBlock(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), 0x10000u, 0x10000u, 0u);
+			TransferBlock(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(4708), StringLookup.JmQt6vXGC4(104), 0x0u, 0x10000u, 0u);
+			SelectStorage(tableCatalog, StringLookup.JmQt6vXGC4(4776));
+			ConfigureDataTransfer(tableCatalog, StringLookup.JmQt6vXGC4(4776), StringLookup.JmQt6vXGC4(4794), "", false, false, StringLookup.JmQt6vXGC4(4794));
+			TransferBlock(tableCatalog, StringLookup.JmQt6vXGC4(4776), StringLookup.JmQt6vXGC4(4794), StringLookup.JmQt6vXGC4(104), 0x0u, 0x200u, 0u);
+		}
 
 		public override ECUHelper.ECUFunctions[] ecuFunctions
 		{
@@ -93,12 +114,62 @@ namespace App.Ecu.Data
 			return AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.JmQt6vXGC4(4776), 256u);
 		}
 
+		/// <summary>
+		/// The file size picks the columns: the full image (the span of lookup 64) or the
+		/// calibration alone (the span of 116). Any other size shows both and fails.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override bool GenerateWriteSequence(ref List<IExchangeStorage> storages, byte[] data, object fileName)
+		{
+			if (storages == null)
+			{
+				return false;
+			}
+			long fileLength = GetFileLength(new FileInfo((string)fileName));
+			tableCatalog.GetUsedBounds(StringLookup.JmQt6vXGC4(64), out uint fullStart, out uint fullSize);
+			tableCatalog.GetUsedBounds(StringLookup.JmQt6vXGC4(116), out uint calibrationStart, out uint calibrationSize);
+			SetSessionState(tableCatalog, false, false);
+			if (fileLength == fullSize)
+			{
+				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(64), true, true);
+				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(116), true, false);
+				// In a full image the calibration sits at its distance from the image start.
+				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), calibrationStart - fullStart);
+			}
+			else if (fileLength == calibrationSize)
+			{
+				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(116), true, true);
+				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), 0u);
+			}
+			else
+			{
+				ShowMessage(FormatString(StringLookup.JmQt6vXGC4(10918), fullSize, calibrationSize));
+				return false;
+			}
+			bool hasFlags = false;
+			uint[] columnFlags = null;
+			string[] columnNames = tableCatalog.GetFlaggedColumnNames(ref hasFlags, ref columnFlags);
+			uint[] columnWidths = new uint[1] { 100u };
+			if (hasFlags)
+			{
+				columnWidths = new uint[2] { 70u, 30u };
+			}
+			CoScriptUtilities scriptUtilities = new CoScriptUtilitiesClass();
+			string selection = (string)PromptCheckList(scriptUtilities, StringLookup.JmQt6vXGC4(1832), StringLookup.JmQt6vXGC4(1878), columnWidths, columnNames, columnFlags, true, StringLookup.JmQt6vXGC4(348));
+			if (IsNullOrEmptyString(selection))
+			{
+				return true;
+			}
+			LogLines(tableCatalog, SplitString(selection, new char[1] { '|' }));
+			return AddTableDualReadSequence(ref storages, tableCatalog, (string)fileName, StringLookup.JmQt6vXGC4(64), 32768u, 4096u);
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool AddTableReadSequence(ref List<IExchangeStorage> storages, TableCatalog catalog, string protocolKey, string tableName, uint blockSize)
 		{
 			RangeAllocator allocator;
 			List<SegmentIndex.SourceEntry> sources;
-			catalog.U5DtNeedAW(tableName, protocolKey, out allocator, out sources);
+			catalog.GetRangeLists(tableName, protocolKey, out allocator, out sources);
 			if (GetBlockCount(allocator.ranges) <= 0 && GetStorageCount(sources) <= 0)
 			{
 				return true;
@@ -180,7 +251,7 @@ namespace App.Ecu.Data
 		{
 			RangeAllocator allocator;
 			List<SegmentIndex.SourceEntry> sources;
-			catalog.U5DtNeedAW(tableName, protocolKey, out allocator, out sources);
+			catalog.GetRangeLists(tableName, protocolKey, out allocator, out sources);
 			if (GetBlockCount(allocator.ranges) <= 0 && GetStorageCount(sources) <= 0)
 			{
 				return true;
@@ -259,12 +330,6 @@ namespace App.Ecu.Data
 				}
 			}
 			return ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(1580));
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void InitializeResources()
-		{
-			AppBootstrap.LUFF9tbzhGBCW();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -378,7 +443,7 @@ namespace App.Ecu.Data
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static void ApplyOption(object catalog, object tableName, bool firstFlag, bool secondFlag)
 		{
-			((TableCatalog)catalog).f7otso7VjX((string)tableName, firstFlag, secondFlag);
+			((TableCatalog)catalog).SetColumnFlags((string)tableName, firstFlag, secondFlag);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -1,0 +1,57 @@
+using System.Security.Principal;
+using CarAPILib;
+
+namespace CarAPIUtilities
+{
+    public partial class CarAPIUtilities
+    {
+        /*********************************************************/
+        public bool OpenDevice(DeviceType deviceType, string port, string securityPort)
+        {
+            switch (deviceType)
+            {
+                case DeviceType.DEVICE_TYPE_SCAN_MASTER:
+                    return openVas(port, securityPort);
+                case DeviceType.DEVICE_TYPE_COM:
+                    return openScanMaster(port, securityPort);
+                case DeviceType.DEVICE_TYPE_ELM327:
+                    return openElm327(port, securityPort);
+                case DeviceType.DEVICE_TYPE_SCAN_MASTER_CAN:
+                    return openScanMasterCAN(port, securityPort);
+            }
+            return false;
+        }
+
+        /*********************************************************/
+        public bool CarConnect(DeviceType deviceType, string port, string securityPort)
+        {
+            // An already opened device is kept.
+            if (DeviceOpened())
+                return true;
+            return OpenDevice(deviceType, port, securityPort);
+        }
+
+        /*********************************************************/
+        public void CarDisconnect()
+        {
+            CloseDevice();
+        }
+
+        /*********************************************************/
+        void DetachProtocol()
+        {
+            protocolManager.DetachConnection();
+        }
+
+        // True when the process runs with administrator rights (on Mono: as root).
+        public bool IsAdmin
+        {
+            get { return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator); }
+        }
+
+        public object LastError
+        {
+            get { return protocolManager.LastError; }
+        }
+    }
+}
