@@ -89,8 +89,6 @@ namespace CarExchangeStorageLib
         IExchangeData exchangeData { get; set; }
 
         void SetScriptEventByName(string name, string script);
-
-        string GetScriptEventByName(string name);
     }
 
     public interface IExchangeStorage
@@ -231,12 +229,6 @@ namespace CarExchangeStorageLib
         public void SetScriptEventByName(string name, string script)
         {
             scriptEvents[name] = script;
-        }
-
-        public string GetScriptEventByName(string name)
-        {
-            string script;
-            return scriptEvents.TryGetValue(name, out script) ? script : null;
         }
     }
 

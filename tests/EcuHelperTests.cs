@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using CarExchangeStorageLib;
 using ExchangeStorageSupport;
 using Xunit;
@@ -51,7 +52,13 @@ namespace RallaRix.Tests
         static IGeneralExchangeData Exchange(IExchangeStorage storage, int index) =>
             (IGeneralExchangeData)((Item(storage, index) as IScriptableExchangeData)?.exchangeData ?? Item(storage, index));
 
-        static string Event(IExchangeStorage storage, int index, string name) => ((IScriptableExchangeData)Item(storage, index)).GetScriptEventByName(name);
+        /// <summary>Each item's script events, as the storage exports them.</summary>
+        static Dictionary<string, string>[] Events(IExchangeStorage storage) =>
+            XElement.Parse(((IXMLDOMNode)storage.ExportToXML()).xml).Elements("Item")
+                .Select(item => item.Elements("ScriptEvent").ToDictionary(e => (string)e.Attribute("name"), e => e.Value)).ToArray();
+
+        static string Event(IExchangeStorage storage, int index, string name) =>
+            Events(storage)[index].TryGetValue(name, out string script) ? script : null;
 
         static string Hex(object bytes) => BitConverter.ToString((byte[])bytes).Replace("-", "");
 
@@ -61,7 +68,8 @@ namespace RallaRix.Tests
             var parts = new List<string>();
             string last = null;
             int count = 0;
-            foreach (string text in Enumerable.Range(0, (int)storage.count).Select(i => Describe(storage, i)).Concat(new string[] { null }))
+            Dictionary<string, string>[] events = Events(storage);
+            foreach (string text in Enumerable.Range(0, (int)storage.count).Select(i => Describe(storage, i, events[i])).Concat(new string[] { null }))
             {
                 if (text == last) { count++; continue; }
                 if (last != null) parts.Add(count > 1 ? last + "*" + count : last);
@@ -71,10 +79,10 @@ namespace RallaRix.Tests
             return string.Join(" ", parts);
         }
 
-        static string Describe(IExchangeStorage storage, int index)
+        static string Describe(IExchangeStorage storage, int index, Dictionary<string, string> events)
         {
             if (Item(storage, index) is IScriptableExchangeData script && script.exchangeData == null)
-                return script.GetScriptEventByName("WPE");
+                return events.TryGetValue("WPE", out string wpe) ? wpe : null;
             IPacket request = Exchange(storage, index).Request;
             byte[] data = (byte[])request.data;
             return request.SID.ToString("X2") + (data.Length > 12 ? "[" + data.Length + "]" : ":" + Hex(data));
