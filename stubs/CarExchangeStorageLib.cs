@@ -30,8 +30,7 @@ namespace CarExchangeStorageLib
 
     public enum ISOTPPacket_TargetAddressType
     {
-        ISOTPPacket_TargetAddressType_Physical,
-        ISOTPPacket_TargetAddressType_Functional
+        ISOTPPacket_TargetAddressType_Physical
     }
 
     public interface IXMLDOMNode
