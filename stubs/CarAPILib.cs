@@ -317,6 +317,7 @@ namespace CarAPILib
     class ConnectionControl : IConnectionControl, _IConnectionControlEvents_Event, IKWP2000, IISO15765, ECUConfiguratorLib.IScript
     {
         readonly SequenceExchange exchange;
+        readonly object gate = new object();
         volatile ConnectionState state = ConnectionState.Idle;
         int generation;
 
@@ -366,19 +367,25 @@ namespace CarAPILib
 
         internal void Stop()
         {
-            state = ConnectionState.Idle;
-            Interlocked.Increment(ref generation);
+            lock (gate)
+            {
+                state = ConnectionState.Idle;
+                Interlocked.Increment(ref generation);
+            }
         }
 
         void Run(int current)
         {
             Thread.Sleep(100);
             Report(current, ConnectionState.Connecting, 0);
-            if (current != generation)
+            lock (gate)
             {
-                return;
+                if (current != generation)
+                {
+                    return;
+                }
+                state = ConnectionState.ConnectionOK;
             }
-            state = ConnectionState.ConnectionOK;
             while (Report(current, ConnectionState.ConnectionOK, 100))
             {
                 Thread.Sleep(1000);
