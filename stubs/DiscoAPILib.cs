@@ -9,6 +9,7 @@ namespace DiscoAPILib
 
     public enum DeviceUpdateMode
     {
+        None,
         upWantMessages
     }
 

@@ -11,12 +11,12 @@ namespace RallaRix.Tests
         [InlineData(DeviceType.DEVICE_TYPE_ELM327, "COM1", true)]
         [InlineData(DeviceType.DEVICE_TYPE_SCAN_MASTER_CAN, "COM7", true)]
         [InlineData(DeviceType.DEVICE_TYPE_SCAN_MASTER_CAN, "com7", false)]
-        public void CarConnect_OpensEachDeviceKind_AndCarDisconnectClosesIt(DeviceType type, string port, bool opens)
+        public void OpenDevice_OpensEachDeviceKind_AndCloseDeviceClosesIt(DeviceType type, string port, bool opens)
         {
             var api = new CarAPIUtilities.CarAPIUtilities();
-            Assert.Equal(opens, api.CarConnect(type, port, port));
+            Assert.Equal(opens, api.OpenDevice(type, port, port));
             Assert.Equal(opens, api.DeviceOpened());
-            api.CarDisconnect();
+            api.CloseDevice();
             Assert.False(api.DeviceOpened());
             Assert.Null(api.securityDiagDevice);
         }
@@ -33,7 +33,7 @@ namespace RallaRix.Tests
             Assert.True(api.OpenDevice(DeviceType.DEVICE_TYPE_SCAN_MASTER_CAN, "COM7", "COM7"));
             CoDiagnosticsDevice_ScanMasterCANClass.BatteryVoltage = volts;
             try { Assert.Equal(expected, api.CheckPowerSupply()); }
-            finally { CoDiagnosticsDevice_ScanMasterCANClass.BatteryVoltage = 12.6; api.CarDisconnect(); }
+            finally { CoDiagnosticsDevice_ScanMasterCANClass.BatteryVoltage = 12.6; api.CloseDevice(); }
         }
     }
 }

@@ -26,10 +26,10 @@ namespace RallaRix.Tests
                 return TestSupport.CreateEcuHelper(form, type);
         }
 
-        /// <summary>Runs a read (image null) or write of type; dialogs get answer (OK by default), their texts go to seen.</summary>
-        static List<IExchangeStorage> Run(ECUType type, byte[] image, bool expected, List<string> seen = null, Func<string, DialogResult?> answer = null, bool tickAll = false)
+        /// <summary>Runs a read (image null) or write of type (on helper, else a new one); dialogs get answer (OK by default), their texts go to seen.</summary>
+        static List<IExchangeStorage> Run(ECUType type, byte[] image, bool expected, List<string> seen = null, Func<string, DialogResult?> answer = null, bool tickAll = false, ECUHelper helper = null)
         {
-            ECUHelper helper = Create(type);
+            helper = helper ?? Create(type);
             var storages = new List<IExchangeStorage>();
             string path = "F";
             if (image != null)
@@ -239,7 +239,7 @@ namespace RallaRix.Tests
         }
 
         [Theory]
-        [InlineData(ECUType.Delphi_MT05_opdot2, 0x100000, true, "#6696 #414#64#450 #414#64#6860*2 #2300#64#508 #2334#64#508*256 #7034")]
+        [InlineData(ECUType.Delphi_MT05_opdot2, 0x100000, true, "#6696 #414#64#450 #414#64#6860*2 #2300#64#508 #2334#64#508*2048 #7034")]
         [InlineData(ECUType.Delphi_MT05_opdot2, 0x20000, true, "#6696 #414#64#450 #414#64#6860 #2300#64#508 #2334#64#508*256 #7034")]
         [InlineData(ECUType.Delphi_MT05_opdot2, 0x1234, true, null)]
         [InlineData(ECUType.Delphi_MR140_Repair, 0x80000, false, "#6696 #414#64#450 #414#64#6860 #2300#64#508 #2334#64#508*1024 #7034")]
@@ -252,9 +252,13 @@ namespace RallaRix.Tests
         }
 
         [Fact]
-        public void EcuProtocolHandler_ReadsMergedFlash()
+        public void EcuProtocolHandler_ReadsMergedFlash_AlsoAfterAWrite()
         {
             Assert.IsType<EcuFlashProtocol>(Create(ECUType.Delphi_HV240));
+            ECUHelper helper = Create(ECUType.Delphi_MR140);
+            string first = Runs(Run(ECUType.Delphi_MR140, null, true, helper: helper).Single());
+            Run(ECUType.Delphi_MR140, Image(0x80000), true, helper: helper);
+            Assert.Equal(first, Runs(Run(ECUType.Delphi_MR140, null, true, helper: helper).Single()));
             Assert.Equal("#5802 #414#64#450 #5860#64#5906#5954#5990#64#6180#6212#6342 #476#64#508*2048 " + Src + "#64#1526 " + Src + "#5550#1526 " + Src + "#4708#1526 #1580",
                 Runs(Run(ECUType.Delphi_MT05_opdot2, null, true).Single()));
         }

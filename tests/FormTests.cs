@@ -57,7 +57,7 @@ namespace RallaRix.Tests
             ECUHelper helper = TestSupport.CreateEcuHelper(form, type);
             TestSupport.Set(form, "ecuHelper", helper);
             var api = Field<CarAPIUtilities.CarAPIUtilities>(form, "carApiUtilities");
-            Assert.True(api.CarConnect(DeviceType.DEVICE_TYPE_SCAN_MASTER, StringLookup.JmQt6vXGC4(13538), StringLookup.JmQt6vXGC4(13552)));
+            Assert.True(api.OpenDevice(DeviceType.DEVICE_TYPE_SCAN_MASTER, StringLookup.JmQt6vXGC4(13538), StringLookup.JmQt6vXGC4(13552)));
             Assert.True(helper.Initialize(api));
             var control = (IConnectionControl)((IPrioritySender)api.protocolManager.PrioritySender).ConnectionControl;
             TestSupport.Set(form, "connectionControl", control);
@@ -238,6 +238,34 @@ namespace RallaRix.Tests
                 Assert.Equal("End of exchange completion.", seen.Last());
                 Assert.Null(Field<List<Storage>>(form, "exchangeStorages"));
                 Assert.False(Field<Timer>(form, "pollTimer").Enabled);
+                if (!write)   // the read's default file name carries the 24-hour clock
+                    Assert.Contains(DateTime.Now.ToString("_yyyy-MM-dd_HH-"), Field<SaveFileDialog>(form, "saveFileDialog").FileName);
+            }
+            finally { Close(form); }
+        }
+
+        [Fact]
+        public void ReadAndWrite_WithNoHelperOrAFailingBuild_QueueNothing()
+        {
+            RallaRix form = Start(null);
+            try
+            {
+                var captions = new List<string>();
+                using (DialogAnswerer answerer = TestSupport.Answer(text => DialogResult.OK, dialog => captions.Add(dialog.Text)))
+                {
+                    TestSupport.Call(form, "OnReadClick", null, EventArgs.Empty);
+                    TestSupport.Call(form, "OnWriteClick", null, EventArgs.Empty);
+                    Assert.Equal(new[] { "No storage selected.", "No storage selected." }, answerer.Seen);
+                    Assert.Equal(new[] { "ML 2 Mini", "ML 2 Mini" }, captions);
+                    // A file shorter than the type expects makes GenerateWriteSequence throw.
+                    TestSupport.Set(form, "ecuHelper", TestSupport.CreateEcuHelper(form, ECUType.ME17_9_7_VAZ));
+                    string image = Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "short.bin");
+                    File.WriteAllBytes(image, new byte[0x80000]);
+                    Field<OpenFileDialog>(form, "openFileDialog").FileName = image;
+                    TestSupport.Call(form, "OnWriteClick", null, EventArgs.Empty);
+                    Assert.Equal("Select a valid ECU type", answerer.Seen.Last());
+                }
+                Assert.Null(Field<List<Storage>>(form, "exchangeStorages"));
             }
             finally { Close(form); }
         }

@@ -23,21 +23,6 @@ namespace CarAPIUtilities
         }
 
         /*********************************************************/
-        public bool CarConnect(DeviceType deviceType, string port, string securityPort)
-        {
-            // An already opened device is kept.
-            if (DeviceOpened())
-                return true;
-            return OpenDevice(deviceType, port, securityPort);
-        }
-
-        /*********************************************************/
-        public void CarDisconnect()
-        {
-            CloseDevice();
-        }
-
-        /*********************************************************/
         void DetachProtocol()
         {
             protocolManager.DetachConnection();

@@ -192,7 +192,7 @@ namespace CarEcuProtocol
 		{
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			@requests.Add(exchangeStorage);
-			if (!this.EraseChannel(exchangeStorage, CarEcuProtocolHelper.CommChannel.HighFlash, 15000.0))
+			if (!this.ILT7d8UIpa(exchangeStorage, CarEcuProtocolHelper.CommChannel.HighFlash, 15000.0))
 			{
 				return false;
 			}
@@ -205,7 +205,7 @@ namespace CarEcuProtocol
 		{
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			@requests.Add(exchangeStorage);
-			if (!this.EraseChannel(exchangeStorage, CarEcuProtocolHelper.CommChannel.LowFlash, 15000.0))
+			if (!this.ILT7d8UIpa(exchangeStorage, CarEcuProtocolHelper.CommChannel.LowFlash, 15000.0))
 			{
 				return false;
 			}
@@ -229,7 +229,7 @@ namespace CarEcuProtocol
 		/// Erases one flash channel: the channel number goes out with service 49 and comes back
 		/// as the reply, and the erase timeout is attached to the request as a script event.
 		/// </summary>
-		private bool EraseChannel(IExchangeStorage taskRequest, CarEcuProtocolHelper.CommChannel channel, double timeout)
+		private bool ILT7d8UIpa(IExchangeStorage taskRequest, CarEcuProtocolHelper.CommChannel channel, double timeout)
 		{
 			if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, taskRequest, 49, new byte[]
 			{

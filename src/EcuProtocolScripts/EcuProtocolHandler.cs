@@ -42,10 +42,9 @@ namespace EcuProtocolScripts
 		private uint parameter7;
 
 		/// <summary>
-		/// Memory map of each Delphi type: the flash image (lookup 64) from parameter1 with
-		/// parameter2 bytes, the calibration (5550) from parameter3 with parameter4 bytes, the boot
-		/// block (4708) from parameter5 with parameter6 bytes, and parameter7 the calibration's
-		/// place in a full image.
+		/// Memory map of each Delphi type: lookup 64 from parameter1 with parameter2 bytes,
+		/// lookup 5550 from parameter3 with parameter4 bytes, lookup 4708 from parameter5 with
+		/// parameter6 bytes, and parameter7 the place of 5550 in a file of 64's span.
 		/// </summary>
 		public EcuProtocolHandler(ECUType ecuType) : base(ecuType)
 		{
@@ -163,9 +162,9 @@ namespace EcuProtocolScripts
 		}
 
 		/// <summary>
-		/// The file size picks the columns: the full image or the calibration alone. Any other
-		/// size shows both and fails. Repair types write the flash and boot block through their
-		/// ranges, the others leave them to the scripts.
+		/// The file size picks the columns: the span of lookup 64 or of lookup 5550. Any other
+		/// size shows both and fails. Repair types write lookup 4708 through its range, the
+		/// others leave it to the scripts; only its flag changes, and the read sets it back.
 		/// </summary>
 		public override bool GenerateWriteSequence(ref List<IExchangeStorage> exchanges, byte[] data, object parameter)
 		{
@@ -174,7 +173,6 @@ namespace EcuProtocolScripts
 				return false;
 			}
 			bool repair = base.ecuType == ECUType.Delphi_MR140_Repair || base.ecuType == ECUType.Delphi_HV240_Repair;
-			SetFlag(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(5498), repair);
 			SetFlag(this.tableCatalog, StringLookup.Get(4708), StringLookup.Get(5498), repair);
 			long length = GetFileLength(new FileInfo((string)parameter));
 			SetModes(this.tableCatalog, false, false);

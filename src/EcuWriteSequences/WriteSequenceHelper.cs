@@ -280,7 +280,7 @@ namespace EcuWriteSequences
             if (!verify)
                 return true;
 
-            if (!this.VerifyRange(storage, startAddress, downloadEndAddress, data, dataOffset, verifyOption, verifyTimeout))
+            if (!this.s6fTBjcSHP(storage, startAddress, downloadEndAddress, data, dataOffset, verifyOption, verifyTimeout))
                 return false;
 
             return true;
@@ -377,7 +377,7 @@ namespace EcuWriteSequences
         /// then the CRC-32 of the downloaded bytes, each most significant first, and the routine
         /// result request. The timeout goes on the checksum request as EraseRange attaches its own.
         /// </summary>
-        private bool VerifyRange(IExchangeStorage storage, uint startAddress, uint endAddress, byte[] data, uint dataOffset, bool verifyOption, double timeout)
+        private bool s6fTBjcSHP(IExchangeStorage storage, uint startAddress, uint endAddress, byte[] data, uint dataOffset, bool verifyOption, double timeout)
         {
             IScriptableExchangeData item;
             uint checksum;

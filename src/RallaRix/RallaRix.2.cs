@@ -27,7 +27,7 @@ namespace RallaRix
  device = new DiscoAPILib.CoDiscoAPIClass();
  deviceLogin = StringResources.StringLookup.JmQt6vXGC4(13538);
  devicePassword = StringResources.StringLookup.JmQt6vXGC4(13552);
- if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.opExclusive, DiscoAPILib.DeviceUpdateMode.upWantMessages))
+ if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.opExclusive, DiscoAPILib.DeviceUpdateMode.None))
  {
  return;
  }
@@ -97,7 +97,7 @@ namespace RallaRix
  string devicePassword = StringResources.StringLookup.JmQt6vXGC4(13552);
  byte[] hardwareId = new byte[0];
  ServiceAPILib.CoSenselockUtilityClass senselock = null;
- if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.opExclusive, DiscoAPILib.DeviceUpdateMode.upWantMessages))
+ if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.opExclusive, DiscoAPILib.DeviceUpdateMode.None))
  {
  return false;
  }
@@ -126,7 +126,7 @@ namespace RallaRix
  return false;
  }
  // The adapter credentials are looked up again from the same string keys used for InitEx above.
- if (!carApiUtilities.CarConnect(CarAPILib.DeviceType.DEVICE_TYPE_SCAN_MASTER, StringResources.StringLookup.JmQt6vXGC4(13538), StringResources.StringLookup.JmQt6vXGC4(13552)))
+ if (!carApiUtilities.OpenDevice(CarAPILib.DeviceType.DEVICE_TYPE_SCAN_MASTER, StringResources.StringLookup.JmQt6vXGC4(13538), StringResources.StringLookup.JmQt6vXGC4(13552)))
  {
  MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(14096));
  return false;
@@ -138,7 +138,7 @@ namespace RallaRix
  if (!ecuHelper.Initialize(carApiUtilities))
  {
  MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(14148));
- carApiUtilities.CarDisconnect();
+ carApiUtilities.CloseDevice();
  return false;
  }
  // The current protocol is cast to IConnectionControl; that cast throws if it does not implement
@@ -157,7 +157,7 @@ namespace RallaRix
  catch(Exception)
  {
  MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(14224));
- carApiUtilities.CarDisconnect();
+ carApiUtilities.CloseDevice();
  return false;
  }
  return true;
@@ -222,7 +222,7 @@ namespace RallaRix
  ClearControls();
  connectionControl = null;
  ecuHelper = null;
- carApiUtilities.CarDisconnect();
+ carApiUtilities.CloseDevice();
  return true;
  }
  private void ResetEntryValues()

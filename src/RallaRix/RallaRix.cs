@@ -98,7 +98,6 @@ namespace RallaRix
 
             //ME17.9.7
             group = new ComboBoxItem("--- ME17.9.7.\"UAZ\".M/ME.E4 ---", ECUHelper.ECUType.GROUP_M_opE_17_9_7_op1, 65535, false, "", null);
-            // Every header is marked GroupItem, not only the first one.
             group.GroupItem = true;
             deviceComboBox.Items.Add(group);
             deviceComboBox.Items.Add(new ComboBoxItem("ME17.9.7.\"VAZ\".ME.E3 (VAZ)", ECUHelper.ECUType.ME17_9_7_VAZ, 0, false, "ECU Type - 17_9_7", group));

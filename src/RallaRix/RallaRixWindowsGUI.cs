@@ -19,12 +19,11 @@ namespace RallaRix
             // nothing to build a sequence from.
             if (this.ecuHelper == null)
             {
-                MessageBox.Show("ML 2 Mini", "No storage selected.");
+                MessageBox.Show("No storage selected.", "ML 2 Mini");
                 return;
             }
-            // Default file name is the device text plus a timestamp. "hh" is the 12-hour clock, so
-            // morning and evening reads at the same clock time give the same name.
-            this.saveFileDialog.FileName = string.Concat(this.deviceComboBox.Text, "_", DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss"));
+            // Default file name is the device text plus a timestamp.
+            this.saveFileDialog.FileName = string.Concat(this.deviceComboBox.Text, "_", DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
             if (DialogResult.OK != this.saveFileDialog.ShowDialog())
             {
                 return;
@@ -49,7 +48,7 @@ namespace RallaRix
         {
             if (this.ecuHelper == null)
             {
-                MessageBox.Show("ML 2 Mini", "No storage selected.");
+                MessageBox.Show("No storage selected.", "ML 2 Mini");
                 return;
             }
             if (DialogResult.OK != this.openFileDialog.ShowDialog())
@@ -63,8 +62,7 @@ namespace RallaRix
             byte[] buffer = br.ReadBytes((int)br.BaseStream.Length);
             List<IExchangeStorage> data = new List<IExchangeStorage>();
             // An exception while building the write sequence is logged together with the file name
-            // and its raw bytes. Execution then falls through, so a partly filled or empty list
-            // still becomes the pending sequence.
+            // and its raw bytes, and then ends the click as a failed build does.
             try
             {
                 if (!this.ecuHelper.GenerateWriteSequence(ref data, buffer, this.openFileDialog.FileName))
@@ -78,6 +76,8 @@ namespace RallaRix
                 ServiceAPILib.CoLogHelper _CoLogHelper = new ServiceAPILib.CoLogHelperClass();
                 _CoLogHelper.PostString(ServiceAPILib.LogStringType.LOGSTR_ERROR, ConcatStrings("Problem in writing sequence. ", ex.ToString()));
                 _CoLogHelper.PostData(this.openFileDialog.FileName, buffer);
+                MessageBox.Show("Select a valid ECU type");
+                return;
             }
             this.retryCount = 0;
             this.isBusy = false;

@@ -16,9 +16,8 @@ namespace Ecu.SequenceGenerator
 	internal class EcuSequenceProtocol : ECUHelper
 	{
 		/// <summary>
-		/// Memory map: the flash from regionStart, the calibration from regionEnd, the program
-		/// (lookup 64) and the boot block (lookup 4708). Only the M74_5 variants accept a
-		/// calibration file with a trailer.
+		/// Memory map: regionStart, regionEnd and lookups 64 and 4708. Only the M74_5 variants
+		/// accept a file of calibrationSize with a trailer.
 		/// </summary>
 		public EcuSequenceProtocol(ECUType ecuType) : base(ecuType)
 		{

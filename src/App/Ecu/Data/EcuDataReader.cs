@@ -26,8 +26,7 @@ namespace App.Ecu.Data
 		private TableCatalog tableCatalog;
 
 		/// <summary>
-		/// Memory map: the flash image (lookup 64), its calibration (116) and boot block (4708),
-		/// and the EEPROM (table 4776, column 4794).
+		/// Memory map: lookups 64, 116 and 4708, and table 4776 with column 4794.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public EcuDataReader(ECUHelper.ECUType ecuType) : base(ecuType)
@@ -115,8 +114,8 @@ namespace App.Ecu.Data
 		}
 
 		/// <summary>
-		/// The file size picks the columns: the full image (the span of lookup 64) or the
-		/// calibration alone (the span of 116). Any other size shows both and fails.
+		/// The file size picks the columns: the span of lookup 64 or the span of lookup 116.
+		/// Any other size shows both and fails.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override bool GenerateWriteSequence(ref List<IExchangeStorage> storages, byte[] data, object fileName)
@@ -127,23 +126,23 @@ namespace App.Ecu.Data
 			}
 			long fileLength = GetFileLength(new FileInfo((string)fileName));
 			tableCatalog.GetUsedBounds(StringLookup.JmQt6vXGC4(64), out uint fullStart, out uint fullSize);
-			tableCatalog.GetUsedBounds(StringLookup.JmQt6vXGC4(116), out uint calibrationStart, out uint calibrationSize);
+			tableCatalog.GetUsedBounds(StringLookup.JmQt6vXGC4(116), out uint partStart, out uint partSize);
 			SetSessionState(tableCatalog, false, false);
 			if (fileLength == fullSize)
 			{
 				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(64), true, true);
 				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(116), true, false);
-				// In a full image the calibration sits at its distance from the image start.
-				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), calibrationStart - fullStart);
+				// In a file of lookup 64's span, lookup 116 sits at its distance from 64's start.
+				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), partStart - fullStart);
 			}
-			else if (fileLength == calibrationSize)
+			else if (fileLength == partSize)
 			{
 				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(116), true, true);
 				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), 0u);
 			}
 			else
 			{
-				ShowMessage(FormatString(StringLookup.JmQt6vXGC4(10918), fullSize, calibrationSize));
+				ShowMessage(FormatString(StringLookup.JmQt6vXGC4(10918), fullSize, partSize));
 				return false;
 			}
 			bool hasFlags = false;
