@@ -26,8 +26,8 @@ namespace RallaRix
         private uint reducedImageSize;
 
         /// <summary>
-        /// Memory map: the full image is the flash from segmentStart, the reduced image is the
-        /// calibration from segmentEnd, and the area holds the extra block.
+        /// Memory map: lookup 64 is the full image from segmentStart, lookup 116 the reduced
+        /// image from segmentEnd, and lookup 4708 the area.
         /// </summary>
         public M86EcuHelper(ECUType ecuType) : base(ecuType)
         {
