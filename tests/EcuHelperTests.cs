@@ -123,7 +123,10 @@ namespace RallaRix.Tests
         public void ExchangeStorageWriter_ErasesThenWritesAndVerifiesTwoRegions()
         {
             byte[] image = Image(851968);
-            IExchangeStorage storage = Run(ECUType.M7_9_7, image, true).Single();
+            var storages = new List<IExchangeStorage> { new CoExchangeStorageClass() };   // one queued before: the steps go into the new one
+            Assert.True(Create(ECUType.M7_9_7).GenerateWriteSequence(ref storages, image, "F"));
+            Assert.Equal(0u, storages[0].count);
+            IExchangeStorage storage = storages[1];
             Assert.Equal("31:020000000CFFFF 33:02 34:00000000008000 36[240]*136 36[128] 37: 31:01000000007FFF" + Crc32(image, 0, 0x8000) + " 33:01"
                 + " 34:018000000B8000 36[240]*3140 36[64] 37: 31:010180000CFFFF" + Crc32(image, 98304, 753664) + " 33:01", Runs(storage));
             Assert.Equal("#434415000#4438", Event(storage, 0, "#4316"));
@@ -162,7 +165,7 @@ namespace RallaRix.Tests
             var crc = (ushort)TestSupport.Call(typeof(CarEcuProtocol.CarEcuProtocolHelper), "ComputeCrc", (ushort)0xFFFF, covered, covered.Length, (ushort)0xFFFF);
             Assert.Equal(new[] { (byte)crc, (byte)(crc >> 8) }, frame.Skip(53).ToArray());
             var seen = new List<string>();
-            Assert.Empty(Run(ECUType.EMS3132, new byte[1000], false, seen));
+            Assert.Empty(Run(ECUType.EMS3132, new byte[32751], false, seen));   // one byte short of the low-flash area
             Assert.Equal(new[] { "#19808" }, seen);
         }
 
@@ -175,7 +178,7 @@ namespace RallaRix.Tests
             Assert.Equal(expected, Runs(storage));
             Assert.Equal("#434410000#4438", Event(storage, 0, "#4316"));
             var request = (IISOTPPacket)Exchange(storage, 0).Request;
-            Assert.Equal(new[] { 0x7E0, 0x7E8 }, new int[] { request.TargetAddress, request.SourceAddress });
+            Assert.Equal(new[] { 0x7E0, 0x7E8 }, new int[] { request.SourceAddress, request.TargetAddress });
             var seen = new List<string>();
             Assert.Empty(Run(ECUType.M7_9_8, new byte[1000], false, seen));
             Assert.Equal(new[] { "#4090" }, seen);

@@ -196,12 +196,16 @@ namespace RallaRix.Tests
             finally { Close(form); }
         }
 
-        [Fact]
-        public void Connect_BehindTheLicence_ShowsOk_ThenStartButtonDisconnects()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Connect_BehindTheLicence_ShowsOk_ThenStartButtonOrEscapeDisconnects(bool escape)
         {
             RallaRix form = Start(null);
             try
             {
+                Select(form, ECUType.M7_9_7);
+                TestSupport.Call(form, "OnKeyPress", null, new KeyPressEventArgs((char)27));   // nothing open: nothing to disconnect
                 CarAPIUtilities.CarAPIUtilities api = Connect(form, ECUType.M7_9_7);
                 ComboBox combo = Field<ComboBox>(form, "deviceComboBox");
                 Button start = Field<Button>(form, "StartButton");
@@ -209,7 +213,8 @@ namespace RallaRix.Tests
                 Assert.False(combo.Enabled);
                 Assert.Equal(100, Field<ProgressBar>(form, "progressBar").Value);
 
-                TestSupport.Call(form, "OnConnectClicked", null, EventArgs.Empty);
+                if (escape) TestSupport.Call(form, "OnKeyPress", null, new KeyPressEventArgs((char)27));
+                else TestSupport.Call(form, "OnConnectClicked", null, EventArgs.Empty);
                 Assert.False(api.DeviceOpened());
                 Assert.True(combo.Enabled);
                 Assert.Equal(StringLookup.GetString(14702), start.Text);

@@ -27,6 +27,8 @@ namespace RallaRix.Tests
             Assert.Throws<Exception>(() => allocator.InsertRange(0x200, 0x10, 0x20));
             allocator.InsertRange(0x270, 0x20, 0x180);   // bridges both
             Assert.Equal("100+190@10", Ranges(allocator));
+            allocator.InsertRange(0, 0, 0);              // empty: nothing changes
+            Assert.Equal("100+190@10", Ranges(allocator));
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.Security.Principal;
 using CarAPILib;
 
 namespace CarAPIUtilities
@@ -26,12 +25,6 @@ namespace CarAPIUtilities
         void DetachProtocol()
         {
             protocolManager.DetachConnection();
-        }
-
-        // True when the process runs with administrator rights (on Mono: as root).
-        public bool IsAdmin
-        {
-            get { return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator); }
         }
 
         public object LastError

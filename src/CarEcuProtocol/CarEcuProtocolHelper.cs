@@ -166,9 +166,9 @@ namespace CarEcuProtocol
 					item++;
 				}
 			}
-			// A short image of 32751..32768 bytes is taken as the low-flash area alone, and it is
+			// A short image of 32752..32768 bytes is taken as the low-flash area alone, and it is
 			// written from offset 0.
-			bool rollback = newData.Length >= 32751 && newData.Length <= 32768;
+			bool rollback = newData.Length >= 32752 && newData.Length <= 32768;
 			if (!hasProgram && !rollback)
 			{
 				MessageBox.Show(StringLookup.JmQt6vXGC4(19808), StringLookup.JmQt6vXGC4(4218));

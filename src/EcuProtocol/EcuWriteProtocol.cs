@@ -74,7 +74,7 @@ namespace EcuProtocol
             bool bootAreaUsed = false;
             // Any byte other than 0xFF in the scan means the boot area holds data; an all-0xFF
             // start counts as empty and never triggers the question.
-            for (int i = 0; i < 32767; i++)
+            for (int i = 0; i < 32768; i++)
             {
                 if (slaveData[i] != 0xFF)
                 {
@@ -94,10 +94,9 @@ namespace EcuProtocol
                 }
             }
 
-            // All commands go into this single storage entry, which is always at index 0 because
-            // one is added to the list here.
+            // All commands go into this single storage entry, the one added to the list here.
             mainSequence.Add(new CoExchangeStorageClass());
-            IExchangeStorage iData = mainSequence[0];
+            IExchangeStorage iData = mainSequence[mainSequence.Count - 1];
 
             // Regions are sent in a fixed order: 0x18000-0x9FFFF, then 0xC0000-0xCFFFF, then
             // 0xA0000-0xBFFFF, and the boot area last.

@@ -73,9 +73,8 @@ namespace EcuWriteSequences
         private bool GenerateVazSequence(ref List<IExchangeStorage> storages, byte[] data)
         {
             storages.Add(new CoExchangeStorageClass());
-            // Index 0 assumes the list came in empty. If it already held items, the blocks would
-            // go into the caller's first storage, not the one just added.
-            IExchangeStorage storage = storages[0];
+            // The blocks go into the storage just added, the list's last one.
+            IExchangeStorage storage = storages[storages.Count - 1];
 
             if (!this.WriteBlock(storage, data,
                                  2684354560U, // start address 0xA0000000
@@ -113,7 +112,7 @@ namespace EcuWriteSequences
         private bool GenerateUazMSequence(ref List<IExchangeStorage> storages, byte[] data)
         {
             storages.Add(new CoExchangeStorageClass());
-            IExchangeStorage storage = storages[0];
+            IExchangeStorage storage = storages[storages.Count - 1];
 
             if (!this.WriteBlock(storage, data,
                                  2684354560U, // start address 0xA0000000
@@ -155,7 +154,7 @@ namespace EcuWriteSequences
         private bool GenerateUazMeSequence(ref List<IExchangeStorage> storages, byte[] data)
         {
             storages.Add(new CoExchangeStorageClass());
-            IExchangeStorage storage = storages[0];
+            IExchangeStorage storage = storages[storages.Count - 1];
 
             if (!this.WriteBlock(storage, data,
                                  2684387328U, // start address 0xA0008000
@@ -208,7 +207,7 @@ namespace EcuWriteSequences
         {
             storages.Add(new CoExchangeStorageClass());
 
-            if (!this.WriteBlock(storages[0], data,
+            if (!this.WriteBlock(storages[storages.Count - 1], data,
                                  2684387328U, // start address 0xA0008000
                                  2684436479U, // end address 0xA0013FFF
                                  2684436479U, // download end address 0xA0013FFF
@@ -220,9 +219,7 @@ namespace EcuWriteSequences
 
             storages.Add(new CoExchangeStorageClass());
 
-            // storages[1] is the item just added only if the list was empty on entry; the same
-            // holds for indexes 2 and 3.
-            if (!this.WriteBlock(storages[1], data,
+            if (!this.WriteBlock(storages[storages.Count - 1], data,
                                  2684354560U, // start address 0xA0000000
                                  2684387327U, // end address 0xA0007FFF
                                  2684387327U, // download end address 0xA0007FFF
@@ -234,7 +231,7 @@ namespace EcuWriteSequences
 
             storages.Add(new CoExchangeStorageClass());
 
-            if (!this.WriteBlock(storages[2], data,
+            if (!this.WriteBlock(storages[storages.Count - 1], data,
                                  2684616704U, // start address 0xA0040000
                                  2685403135U, // end address 0xA00FFFFF
                                  2685403135U, // download end address 0xA00FFFFF
@@ -246,7 +243,7 @@ namespace EcuWriteSequences
 
             storages.Add(new CoExchangeStorageClass());
 
-            if (!this.WriteBlock(storages[3], data,
+            if (!this.WriteBlock(storages[storages.Count - 1], data,
                                  2684485632U, // start address 0xA0020000
                                  2684616703U, // end address 0xA003FFFF
                                  2684616703U, // download end address 0xA003FFFF

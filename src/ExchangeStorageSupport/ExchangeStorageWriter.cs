@@ -42,9 +42,8 @@ namespace ExchangeStorageSupport
 				return false;
 			}
 			sequence.Add((IExchangeStorage) new global::CarExchangeStorageLib.CoExchangeStorageClass());
-			// The storage just added is index 0 only when the caller passes an empty list;
-			// otherwise later steps go into the list's first existing storage.
-			IExchangeStorage storage = sequence[0];
+			// Every step goes into the storage just added, the list's last one.
+			IExchangeStorage storage = sequence[sequence.Count - 1];
 			// The erase covers both regions at once and must run before any write. Both endpoints
 			// pass IsValidRange, so the range 32768 to 98303 lying between them is not rejected.
 			if(!EraseMemory(storage, 0u, 851967u, 15000.0))

@@ -104,11 +104,11 @@ namespace IsoTpMessaging
 			SetTargetAddressType(request, this.targetAddressType);
 			if (this.hasSourceAddress)
 			{
-				SetPacketTargetAddress(request, this.sourceAddress);
+				SetPacketSourceAddress(request, this.sourceAddress);
 			}
 			if (this.hasTargetAddress)
 			{
-				SetPacketSourceAddress(request, this.TargetAddress);
+				SetPacketTargetAddress(request, this.TargetAddress);
 			}
 			SetSid(request, sid);
 			// With null request data the request packet is still built to derive the response, but

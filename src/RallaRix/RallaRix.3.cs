@@ -125,6 +125,7 @@ namespace RallaRix
                 return;
             }
 
+            StopTiming();
             string lastError = (string)carApiUtilities.LastError;
             MessageBox.Show(string.Concat(new object[]
             {

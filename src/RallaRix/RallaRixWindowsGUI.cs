@@ -56,10 +56,10 @@ namespace RallaRix
                 return;
             }
             // The whole file is read into memory at once; the cast to int limits it to files under
-            // 2 GB. The reader is never closed here, so the file handle stays open until it is
-            // collected.
+            // 2 GB. The reader is closed once the bytes are read.
             BinaryReader br = new BinaryReader(File.OpenRead(this.openFileDialog.FileName), Encoding.Default);
             byte[] buffer = br.ReadBytes((int)br.BaseStream.Length);
+            br.Close();
             List<IExchangeStorage> data = new List<IExchangeStorage>();
             // An exception while building the write sequence is logged together with the file name
             // and its raw bytes, and then ends the click as a failed build does.
@@ -115,20 +115,20 @@ namespace RallaRix
         void OnLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             Service srv;
-            // A right click always opens the service dialog in admin mode, whatever the user's
-            // rights, and skips the refresh below.
+            // A right click always opens the service dialog in opened-device mode, whether or not
+            // a device is open, and skips the refresh below.
             if (e.Button == MouseButtons.Right)
             {
                 srv = new Service(true, connectionControl);
                 srv.ShowDialog();
                 return;
             }
-            bool isAdmin = carApiUtilities.IsAdmin;
-            srv = new Service(isAdmin, connectionControl);
+            bool deviceOpened = carApiUtilities.DeviceOpened();
+            srv = new Service(deviceOpened, connectionControl);
             srv.ShowDialog();
-            // After a non-admin session the unit list and data are reloaded, since the service
-            // dialog may have changed them.
-            if (isAdmin)
+            // After a session with no device open the unit list and data are reloaded, since the
+            // service dialog may have changed them.
+            if (deviceOpened)
             {
                 return;
             }
@@ -153,7 +153,7 @@ namespace RallaRix
             if (item.Available)
             {
                 brush = Brushes.Black;
-                // A new Font is created on every draw and is never disposed.
+                // A new Font is created on every draw and disposed after the text is drawn.
                 font = new Font(boldFont, FontStyle.Regular);
             }
             else if (item.GroupItem)
@@ -175,6 +175,7 @@ namespace RallaRix
                 extra += 15f;
             }
             e.Graphics.DrawString(item.ToString(), font, brush, new RectangleF(e.Bounds.X + extra, e.Bounds.Y, e.Bounds.Width - extra, e.Bounds.Height));
+            font.Dispose();
             e.DrawFocusRectangle();
         }
 
@@ -241,11 +242,11 @@ namespace RallaRix
             char key = e.KeyChar;
             switch (key)
             {
-                // Enter connects only for non-admin users, Escape disconnects only for admins, and
-                // both then move focus to the start button.
+                // Enter connects only when no device is open, Escape disconnects only when one is,
+                // and both then move focus to the start button.
                 case '\r':
                     {
-                        if (!carApiUtilities.IsAdmin)
+                        if (!carApiUtilities.DeviceOpened())
                         {
                             ConnectEcu((ECUHelper.ECUType)((ComboBoxItem)this.deviceComboBox.SelectedItem).Value);
                         }
@@ -254,7 +255,7 @@ namespace RallaRix
                     }
                 case (char)27:
                     {
-                        if (carApiUtilities.IsAdmin)
+                        if (carApiUtilities.DeviceOpened())
                         {
                             DisconnectDevice();
                         }

@@ -35,8 +35,12 @@ namespace RangeAllocation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InsertRange(uint start, uint length, uint offset)
         {
-            // Inclusive end. A zero length gives end one below start, and a range reaching the top
-            // of the address space wraps around.
+            // A zero-length range covers no address and adds nothing.
+            if (length == 0u)
+            {
+                return;
+            }
+            // Inclusive end. A range reaching the top of the address space wraps around.
             uint end = start + length - 1u;
             bool covered = false;
             for (int i = 0; i < GetRangeCount(this.ranges); i++)
