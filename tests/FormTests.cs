@@ -57,7 +57,7 @@ namespace RallaRix.Tests
             ECUHelper helper = TestSupport.CreateEcuHelper(form, type);
             TestSupport.Set(form, "ecuHelper", helper);
             var api = Field<CarAPIUtilities.CarAPIUtilities>(form, "carApiUtilities");
-            Assert.True(api.OpenDevice(DeviceType.DEVICE_TYPE_SCAN_MASTER, StringLookup.JmQt6vXGC4(13538), StringLookup.JmQt6vXGC4(13552)));
+            Assert.True(api.OpenDevice(DeviceType.DEVICE_TYPE_SCAN_MASTER, StringLookup.GetString(13538), StringLookup.GetString(13552)));
             Assert.True(helper.Initialize(api));
             var control = (IConnectionControl)((IPrioritySender)api.protocolManager.PrioritySender).ConnectionControl;
             TestSupport.Set(form, "connectionControl", control);

@@ -30,7 +30,7 @@ namespace CarEcuProtocol
 
 		public override string GetProtocolData()
 		{
-			return RallaRix.Properties.Resources.JgIZ9JSq4();
+			return RallaRix.Properties.Resources.Ems3132Protocol();
 		}
 
 		/// <summary>
@@ -49,18 +49,18 @@ namespace CarEcuProtocol
 			// endAddress only feed the reported range and the loop bound.
 			uint readStart = 32768U;
 			uint endAddress = 262143U;
-			if (DialogResult.Yes == MessageBox.Show(StringLookup.JmQt6vXGC4(19346), StringLookup.JmQt6vXGC4(19406), MessageBoxButtons.YesNo))
+			if (DialogResult.Yes == MessageBox.Show(StringLookup.GetString(19346), StringLookup.GetString(19406), MessageBoxButtons.YesNo))
 			{
 				startAddress = 32768U;
 				endAddress = 65519U;
 			}
 			string rangeText = string.Concat(new string[]
 			{
-				StringLookup.JmQt6vXGC4(19430),
-				string.Format(StringLookup.JmQt6vXGC4(5480), startAddress),
-				StringLookup.JmQt6vXGC4(19500),
-				string.Format(StringLookup.JmQt6vXGC4(5480), endAddress - startAddress + 1U),
-				StringLookup.JmQt6vXGC4(19562)
+				StringLookup.GetString(19430),
+				string.Format(StringLookup.GetString(5480), startAddress),
+				StringLookup.GetString(19500),
+				string.Format(StringLookup.GetString(5480), endAddress - startAddress + 1U),
+				StringLookup.GetString(19562)
 			});
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			@requests.Add(exchangeStorage);
@@ -69,7 +69,7 @@ namespace CarEcuProtocol
 				return false;
 			}
 			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
-			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(19590) + rangeText + StringLookup.JmQt6vXGC4(19616));
+			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(19590) + rangeText + StringLookup.GetString(19616));
 			uint num = readStart;
 			while (num <= endAddress)
 			{
@@ -116,13 +116,13 @@ namespace CarEcuProtocol
 					return false;
 				}
 				IScriptableExchangeData scriptableExchangeData2 = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
-				scriptableExchangeData2.SetScriptEventByName(StringLookup.JmQt6vXGC4(7642), string.Concat(new string[]
+				scriptableExchangeData2.SetScriptEventByName(StringLookup.GetString(7642), string.Concat(new string[]
 				{
-					StringLookup.JmQt6vXGC4(19624),
-					string.Format(StringLookup.JmQt6vXGC4(5480), num),
-					StringLookup.JmQt6vXGC4(19662),
-					string.Format(StringLookup.JmQt6vXGC4(5480), b),
-					StringLookup.JmQt6vXGC4(19732)
+					StringLookup.GetString(19624),
+					string.Format(StringLookup.GetString(5480), num),
+					StringLookup.GetString(19662),
+					string.Format(StringLookup.GetString(5480), b),
+					StringLookup.GetString(19732)
 				}));
 				num += b;
 			}
@@ -131,15 +131,15 @@ namespace CarEcuProtocol
 				return false;
 			}
 			IScriptableExchangeData scriptableExchangeData3 = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
-			scriptableExchangeData3.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), string.Concat(new string[]
+			scriptableExchangeData3.SetScriptEventByName(StringLookup.GetString(4316), string.Concat(new string[]
 			{
-				StringLookup.JmQt6vXGC4(19740),
-				string.Format(StringLookup.JmQt6vXGC4(5480), startAddress),
-				StringLookup.JmQt6vXGC4(19780),
-				string.Format(StringLookup.JmQt6vXGC4(5480), endAddress - startAddress + 1U),
-				StringLookup.JmQt6vXGC4(19788),
-				((string)__callResultDelegate).Replace(StringLookup.JmQt6vXGC4(1512), StringLookup.JmQt6vXGC4(1518)),
-				StringLookup.JmQt6vXGC4(19798)
+				StringLookup.GetString(19740),
+				string.Format(StringLookup.GetString(5480), startAddress),
+				StringLookup.GetString(19780),
+				string.Format(StringLookup.GetString(5480), endAddress - startAddress + 1U),
+				StringLookup.GetString(19788),
+				((string)__callResultDelegate).Replace(StringLookup.GetString(1512), StringLookup.GetString(1518)),
+				StringLookup.GetString(19798)
 			}));
 			return true;
 		}
@@ -171,12 +171,12 @@ namespace CarEcuProtocol
 			bool rollback = newData.Length >= 32752 && newData.Length <= 32768;
 			if (!hasProgram && !rollback)
 			{
-				MessageBox.Show(StringLookup.JmQt6vXGC4(19808), StringLookup.JmQt6vXGC4(4218));
+				MessageBox.Show(StringLookup.GetString(19808), StringLookup.GetString(4218));
 				return false;
 			}
 			// Answering Yes skips the high-flash write. Any other answer writes high flash first,
 			// then goes on to low flash.
-			if (hasProgram && DialogResult.Yes != MessageBox.Show(StringLookup.JmQt6vXGC4(4234), StringLookup.JmQt6vXGC4(4292), MessageBoxButtons.YesNo))
+			if (hasProgram && DialogResult.Yes != MessageBox.Show(StringLookup.GetString(4234), StringLookup.GetString(4292), MessageBoxButtons.YesNo))
 			{
 				if (!this.ConnectStorageDevice(ref @requests, newData, __callResultDelegate))
 				{
@@ -192,7 +192,7 @@ namespace CarEcuProtocol
 		{
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			@requests.Add(exchangeStorage);
-			if (!this.ILT7d8UIpa(exchangeStorage, CarEcuProtocolHelper.CommChannel.HighFlash, 15000.0))
+			if (!this.EraseChannel(exchangeStorage, CarEcuProtocolHelper.CommChannel.HighFlash, 15000.0))
 			{
 				return false;
 			}
@@ -205,7 +205,7 @@ namespace CarEcuProtocol
 		{
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			@requests.Add(exchangeStorage);
-			if (!this.ILT7d8UIpa(exchangeStorage, CarEcuProtocolHelper.CommChannel.LowFlash, 15000.0))
+			if (!this.EraseChannel(exchangeStorage, CarEcuProtocolHelper.CommChannel.LowFlash, 15000.0))
 			{
 				return false;
 			}
@@ -229,7 +229,7 @@ namespace CarEcuProtocol
 		/// Erases one flash channel: the channel number goes out with service 49 and comes back
 		/// as the reply, and the erase timeout is attached to the request as a script event.
 		/// </summary>
-		private bool ILT7d8UIpa(IExchangeStorage taskRequest, CarEcuProtocolHelper.CommChannel channel, double timeout)
+		private bool EraseChannel(IExchangeStorage taskRequest, CarEcuProtocolHelper.CommChannel channel, double timeout)
 		{
 			if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, taskRequest, 49, new byte[]
 			{
@@ -242,7 +242,7 @@ namespace CarEcuProtocol
 				return false;
 			}
 			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
-			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(4344) + timeout + StringLookup.JmQt6vXGC4(4438));
+			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(4344) + timeout + StringLookup.GetString(4438));
 			return true;
 		}
 
@@ -255,9 +255,9 @@ namespace CarEcuProtocol
 				return false;
 			}
 			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
-			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(20164));
-			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(7642), StringLookup.JmQt6vXGC4(20220));
-			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(4444), StringLookup.JmQt6vXGC4(20220));
+			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(20164));
+			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(7642), StringLookup.GetString(20220));
+			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(4444), StringLookup.GetString(20220));
 			return true;
 		}
 
@@ -353,7 +353,7 @@ namespace CarEcuProtocol
 				return false;
 			}
 			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
-			scriptableExchangeData.SetScriptEventByName(StringLookup.JmQt6vXGC4(7642), StringLookup.JmQt6vXGC4(20114));
+			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(7642), StringLookup.GetString(20114));
 			return true;
 		}
 
@@ -379,7 +379,7 @@ namespace CarEcuProtocol
 			}
 			else
 			{
-				Trace.WriteLine(StringLookup.JmQt6vXGC4(4548));
+				Trace.WriteLine(StringLookup.GetString(4548));
 				result = false;
 			}
 			return result;
@@ -392,7 +392,7 @@ namespace CarEcuProtocol
 			bool flag = InPointerData.Length < InDatalength;
 			if (flag)
 			{
-				throw new Exception(StringLookup.JmQt6vXGC4(20268));
+				throw new Exception(StringLookup.GetString(20268));
 			}
 			for (int i = 0; i < InDatalength; i++)
 			{

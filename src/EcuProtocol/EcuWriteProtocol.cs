@@ -38,7 +38,7 @@ namespace EcuProtocol
         }
         public override string GetProtocolData()
         {
-            return Resources.vb2bIs4fr();
+            return Resources.M7_9_8Protocol();
         }
         public override bool GenerateWriteSequence(ref List<IExchangeStorage> mainSequence, byte[] slaveData, object exchangeParameters)
         {
@@ -66,7 +66,7 @@ namespace EcuProtocol
             // region offset below indexes the image by its own device address.
             if (slaveData.Length != 851968)
             {
-                MessageBox.Show(StringLookup.JmQt6vXGC4(4090), StringLookup.JmQt6vXGC4(4218));
+                MessageBox.Show(StringLookup.GetString(4090), StringLookup.GetString(4218));
                 return false;
             }
 
@@ -88,7 +88,7 @@ namespace EcuProtocol
             {
                 // A full write happens only when the boot area holds data and the answer is
                 // anything other than Yes; otherwise only 0xA0000-0xBFFFF is written.
-                if (DialogResult.Yes != MessageBox.Show(StringLookup.JmQt6vXGC4(4234), StringLookup.JmQt6vXGC4(4292), MessageBoxButtons.YesNo))
+                if (DialogResult.Yes != MessageBox.Show(StringLookup.GetString(4234), StringLookup.GetString(4292), MessageBoxButtons.YesNo))
                 {
                     fullWrite = true;
                 }
@@ -171,7 +171,7 @@ namespace EcuProtocol
                     // The timeout is attached to the command just added, which is the last item in
                     // the storage.
                     data = (IScriptableExchangeData)storage.get_Items(storage.count - 1);
-                    data.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(4344) + TimeOut + StringLookup.JmQt6vXGC4(4438));
+                    data.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(4344) + TimeOut + StringLookup.GetString(4438));
                 }
             }
 

@@ -26,7 +26,7 @@ namespace EcuWriteSequences
 
         public override string GetProtocolData()
         {
-            return Resources.ken5ngjSt();
+            return Resources.Me17_9_7Protocol();
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace EcuWriteSequences
             if (!verify)
                 return true;
 
-            if (!this.s6fTBjcSHP(storage, startAddress, downloadEndAddress, data, dataOffset, verifyOption, verifyTimeout))
+            if (!this.VerifyRange(storage, startAddress, downloadEndAddress, data, dataOffset, verifyOption, verifyTimeout))
                 return false;
 
             return true;
@@ -301,8 +301,8 @@ namespace EcuWriteSequences
             item = (IScriptableExchangeData)storage.get_Items(storage.count - 1U);
             // The erase timeout is joined into the script text as a number, so every call must
             // pass a sensible value. All the sequences here use 15000.0.
-            item.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(4344) + timeout + StringLookup.JmQt6vXGC4(4438));
-            item.SetScriptEventByName(StringLookup.JmQt6vXGC4(7642), StringLookup.JmQt6vXGC4(9956));
+            item.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(4344) + timeout + StringLookup.GetString(4438));
+            item.SetScriptEventByName(StringLookup.GetString(7642), StringLookup.GetString(9956));
 
             // The follow-up request is also scriptable, so a script event can be placed on it
             // right after.
@@ -310,7 +310,7 @@ namespace EcuWriteSequences
                 return false;
 
             item = (IScriptableExchangeData)storage.get_Items(storage.count - 1U);
-            item.SetScriptEventByName(StringLookup.JmQt6vXGC4(4444), StringLookup.JmQt6vXGC4(9990));
+            item.SetScriptEventByName(StringLookup.GetString(4444), StringLookup.GetString(9990));
 
             return true;
         }
@@ -374,7 +374,7 @@ namespace EcuWriteSequences
         /// then the CRC-32 of the downloaded bytes, each most significant first, and the routine
         /// result request. The timeout goes on the checksum request as EraseRange attaches its own.
         /// </summary>
-        private bool s6fTBjcSHP(IExchangeStorage storage, uint startAddress, uint endAddress, byte[] data, uint dataOffset, bool verifyOption, double timeout)
+        private bool VerifyRange(IExchangeStorage storage, uint startAddress, uint endAddress, byte[] data, uint dataOffset, bool verifyOption, double timeout)
         {
             IScriptableExchangeData item;
             uint checksum;
@@ -387,7 +387,7 @@ namespace EcuWriteSequences
                 return false;
 
             item = (IScriptableExchangeData)storage.get_Items(storage.count - 1U);
-            item.SetScriptEventByName(StringLookup.JmQt6vXGC4(4316), StringLookup.JmQt6vXGC4(4344) + timeout + StringLookup.JmQt6vXGC4(4438));
+            item.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(4344) + timeout + StringLookup.GetString(4438));
 
             if (!this.AddRequest(storage, 51, new byte[] { 0x01 }, new byte[] { 0x01 }, true))
                 return false;
@@ -396,7 +396,7 @@ namespace EcuWriteSequences
             // With verifyOption the routine result is compared through a mask over its first byte.
             if (verifyOption)
                 SetDataVerificationMask(GetResponse(GetExchangeData(item)), new byte[] { 0xFF });
-            item.SetScriptEventByName(StringLookup.JmQt6vXGC4(4444), StringLookup.JmQt6vXGC4(9990));
+            item.SetScriptEventByName(StringLookup.GetString(4444), StringLookup.GetString(9990));
 
             return true;
         }
@@ -477,7 +477,7 @@ namespace EcuWriteSequences
                 (0xA0000000U > startAddress) || (0xA0000000U > endAddress) ||
                 (startAddress > 0xA0FFFFFFU) || (endAddress > 0xA0FFFFFFU))
             {
-                Trace.WriteLine(StringLookup.JmQt6vXGC4(4548));
+                Trace.WriteLine(StringLookup.GetString(4548));
                 return false;
             }
 
@@ -491,7 +491,7 @@ namespace EcuWriteSequences
 
         internal static object LoadProtocolResource()
         {
-            return Resources.ken5ngjSt();
+            return Resources.Me17_9_7Protocol();
         }
 
         internal static object GetPrioritySender(object protocolManager)

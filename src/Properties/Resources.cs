@@ -10,18 +10,18 @@ namespace RallaRix.Properties
 
         public static string GetProtocolDefinition() => "@" + nameof(GetProtocolDefinition);
 
-        public static string ken5ngjSt() => "@" + nameof(ken5ngjSt);
+        public static string Me17_9_7Protocol() => "@" + nameof(Me17_9_7Protocol);
 
-        public static string JgIZ9JSq4() => "@" + nameof(JgIZ9JSq4);
+        public static string Ems3132Protocol() => "@" + nameof(Ems3132Protocol);
 
-        public static string vb2bIs4fr() => "@" + nameof(vb2bIs4fr);
+        public static string M7_9_8Protocol() => "@" + nameof(M7_9_8Protocol);
 
-        public static string QYJvVogYO() => "@" + nameof(QYJvVogYO);
+        public static string M74_5Protocol() => "@" + nameof(M74_5Protocol);
 
-        public static string BlcKgeU41() => "@" + nameof(BlcKgeU41);
+        public static string M74_5CanProtocol() => "@" + nameof(M74_5CanProtocol);
 
-        public static string zbkWFV1Gx() => "@" + nameof(zbkWFV1Gx);
+        public static string RepairProtocol() => "@" + nameof(RepairProtocol);
 
-        public static string rLgoCgTRg() => "@" + nameof(rLgoCgTRg);
+        public static string M74Protocol() => "@" + nameof(M74Protocol);
     }
 }

@@ -25,8 +25,8 @@ namespace RallaRix
  item.Available = false;
  }
  device = new DiscoAPILib.CoDiscoAPIClass();
- deviceLogin = StringResources.StringLookup.JmQt6vXGC4(13538);
- devicePassword = StringResources.StringLookup.JmQt6vXGC4(13552);
+ deviceLogin = StringResources.StringLookup.GetString(13538);
+ devicePassword = StringResources.StringLookup.GetString(13552);
  if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.opExclusive, DiscoAPILib.DeviceUpdateMode.None))
  {
  return;
@@ -42,13 +42,13 @@ namespace RallaRix
  // was just opened.
  if (!senselock.Open(hardwareId))
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(13558));
+ MessageBox.Show(StringResources.StringLookup.GetString(13558));
  return;
  }
  }
  catch(Exception)
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(13780));
+ MessageBox.Show(StringResources.StringLookup.GetString(13780));
  return;
  }
  for (index = 0; index < this.deviceComboBox.Items.Count; ++index)
@@ -73,7 +73,7 @@ namespace RallaRix
  footerLabel.Text = "";
  if (deviceComboBox.SelectedItem == null)
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(13978));
+ MessageBox.Show(StringResources.StringLookup.GetString(13978));
  return;
  }
  // The same button toggles: when already connected, a click disconnects instead of connecting.
@@ -93,8 +93,8 @@ namespace RallaRix
  private bool ConnectEcu(ECUHelper.ECUType ecuType)
  {
  DiscoAPILib.IDevice device = new DiscoAPILib.CoDiscoAPIClass();
- string deviceLogin = StringResources.StringLookup.JmQt6vXGC4(13538);
- string devicePassword = StringResources.StringLookup.JmQt6vXGC4(13552);
+ string deviceLogin = StringResources.StringLookup.GetString(13538);
+ string devicePassword = StringResources.StringLookup.GetString(13552);
  byte[] hardwareId = new byte[0];
  ServiceAPILib.CoSenselockUtilityClass senselock = null;
  if (!device.InitEx(ref deviceLogin, ref devicePassword, DiscoAPILib.DeviceOpenMode.opExclusive, DiscoAPILib.DeviceUpdateMode.None))
@@ -108,13 +108,13 @@ namespace RallaRix
  {
  if (!senselock.Open(hardwareId))
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(13558));
+ MessageBox.Show(StringResources.StringLookup.GetString(13558));
  return false;
  }
  }
  catch(Exception)
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(13780));
+ MessageBox.Show(StringResources.StringLookup.GetString(13780));
  return false;
  }
  // The dongle handle is closed only on the success path; the early returns above leave it open.
@@ -122,13 +122,13 @@ namespace RallaRix
  ecuHelper = CreateEcuHelper(ecuType);
  if (ecuHelper == null)
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(14034));
+ MessageBox.Show(StringResources.StringLookup.GetString(14034));
  return false;
  }
  // The adapter credentials are looked up again from the same string keys used for InitEx above.
- if (!carApiUtilities.OpenDevice(CarAPILib.DeviceType.DEVICE_TYPE_SCAN_MASTER, StringResources.StringLookup.JmQt6vXGC4(13538), StringResources.StringLookup.JmQt6vXGC4(13552)))
+ if (!carApiUtilities.OpenDevice(CarAPILib.DeviceType.DEVICE_TYPE_SCAN_MASTER, StringResources.StringLookup.GetString(13538), StringResources.StringLookup.GetString(13552)))
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(14096));
+ MessageBox.Show(StringResources.StringLookup.GetString(14096));
  return false;
  }
  try
@@ -137,7 +137,7 @@ namespace RallaRix
  // connection is left.
  if (!ecuHelper.Initialize(carApiUtilities))
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(14148));
+ MessageBox.Show(StringResources.StringLookup.GetString(14148));
  carApiUtilities.CloseDevice();
  return false;
  }
@@ -156,7 +156,7 @@ namespace RallaRix
  }
  catch(Exception)
  {
- MessageBox.Show(StringResources.StringLookup.JmQt6vXGC4(14224));
+ MessageBox.Show(StringResources.StringLookup.GetString(14224));
  carApiUtilities.CloseDevice();
  return false;
  }
@@ -231,7 +231,7 @@ namespace RallaRix
  foreach(int key in entries.Keys.ToArray())
  {
  EcuSession entry = entries[key];
- entry.Response.Text = StringResources.StringLookup.JmQt6vXGC4(14344);
+ entry.Response.Text = StringResources.StringLookup.GetString(14344);
  entry.Payload = null;
  // EcuSession is written back, which a value type needs for the change to stick.
  entries[key] = entry;
@@ -240,7 +240,7 @@ namespace RallaRix
  }
  private void UpdateSummary()
  {
- string summary = StringResources.StringLookup.JmQt6vXGC4(14354);
+ string summary = StringResources.StringLookup.GetString(14354);
  EcuSession entry;
  string value = "";
  EcuSession[] values = entries.Values.ToArray();
@@ -253,24 +253,24 @@ namespace RallaRix
  }
  if (entry.Response.Visible)
  {
- entry.Response.Text = StringResources.StringLookup.JmQt6vXGC4(14344);
+ entry.Response.Text = StringResources.StringLookup.GetString(14344);
  }
  value = entry.Payload.ToString();
- if (value.IndexOf(StringResources.StringLookup.JmQt6vXGC4(14394)) == 0)
+ if (value.IndexOf(StringResources.StringLookup.GetString(14394)) == 0)
  {
  object[] valueParts = new object[4];
  // Substring(2) skips a two-character prefix before hex parsing; a non-hex remainder throws
  // FormatException out of UpdateSummary.
  valueParts[0] = Convert.ToInt32(value.Substring(2), 16);
- valueParts[1] = StringResources.StringLookup.JmQt6vXGC4(14402);
+ valueParts[1] = StringResources.StringLookup.GetString(14402);
  valueParts[2] = value;
- valueParts[3] = StringResources.StringLookup.JmQt6vXGC4(14410);
+ valueParts[3] = StringResources.StringLookup.GetString(14410);
  value = String.Concat(valueParts);
  }
- string[] lineParts = new string[]{ summary, StringResources.StringLookup.JmQt6vXGC4(14416), (string)entry.Response.Tag, StringResources.StringLookup.JmQt6vXGC4(14436), value, StringResources.StringLookup.JmQt6vXGC4(14458) };
+ string[] lineParts = new string[]{ summary, StringResources.StringLookup.GetString(14416), (string)entry.Response.Tag, StringResources.StringLookup.GetString(14436), value, StringResources.StringLookup.GetString(14458) };
  summary = String.Concat(lineParts);
  }
- summary = String.Concat(summary, StringResources.StringLookup.JmQt6vXGC4(14482));
+ summary = String.Concat(summary, StringResources.StringLookup.GetString(14482));
  ShowSummary(summary);
  }
  private void SetEntryValue(int key, object value, double progress)

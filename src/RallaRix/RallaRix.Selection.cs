@@ -15,8 +15,8 @@ namespace RallaRix
         {
             if (!helpBrowser.Visible) { return; }
             // The folder resolves against the executable's directory, not the working directory.
-            string url = StringResources.StringLookup.JmQt6vXGC4(15324)
-                + Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), StringResources.StringLookup.JmQt6vXGC4(15356)))
+            string url = StringResources.StringLookup.GetString(15324)
+                + Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), StringResources.StringLookup.GetString(15356)))
                 + e.HelpPath;
 
             // Skipping an identical URL keeps a reselected device from reloading the page.

@@ -113,8 +113,8 @@ namespace RallaRix
         {
             if (deviceComboBox.SelectedItem != null)
                 return;
-            helpBrowser.Navigate(StringResources.StringLookup.JmQt6vXGC4(15324)
-                + Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), StringResources.StringLookup.JmQt6vXGC4(15356))));
+            helpBrowser.Navigate(StringResources.StringLookup.GetString(15324)
+                + Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), StringResources.StringLookup.GetString(15356))));
         }
 
         private static string ConcatStrings(string first, string second)

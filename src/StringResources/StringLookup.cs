@@ -7,7 +7,5 @@ namespace StringResources
         public static string GetString(int id) => "#" + id;
 
         public static string Get(int id) => GetString(id);
-
-        public static string JmQt6vXGC4(int id) => GetString(id);
     }
 }

@@ -67,23 +67,23 @@ namespace Ecu.SequenceGenerator
 			switch (ecuType)
 			{
 			case ECUType.M74_5:
-				return (string)Resources.QYJvVogYO();
+				return (string)Resources.M74_5Protocol();
 			case ECUType.M74_5_CAN:
-				return (string)Resources.BlcKgeU41();
+				return (string)Resources.M74_5CanProtocol();
 			case ECUType.M74_5_Repair:
-				return (string)Resources.zbkWFV1Gx();
+				return (string)Resources.RepairProtocol();
 			case ECUType.M75:
-				return (string)Resources.QYJvVogYO();
+				return (string)Resources.M74_5Protocol();
 			case ECUType.M75_Repair:
-				return (string)Resources.zbkWFV1Gx();
+				return (string)Resources.RepairProtocol();
 			case ECUType.Mikas12:
-				return (string)Resources.QYJvVogYO();
+				return (string)Resources.M74_5Protocol();
 			case ECUType.Mikas12_Repair:
-				return (string)Resources.zbkWFV1Gx();
+				return (string)Resources.RepairProtocol();
 			case ECUType.M86_Protect:
-				return (string)Resources.BlcKgeU41();
+				return (string)Resources.M74_5CanProtocol();
 			case ECUType.M86_Protect_Repair:
-				return (string)Resources.zbkWFV1Gx();
+				return (string)Resources.RepairProtocol();
 			}
 			return null;
 		}

@@ -33,16 +33,16 @@ namespace App.Ecu.Data
 		{
 			scriptWriter = new ExchangeScriptWriter();
 			tableCatalog = new TableCatalog();
-			SelectStorage(tableCatalog, StringLookup.JmQt6vXGC4(64));
-			ConfigureDataTransfer(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(64), "", false, false, StringLookup.JmQt6vXGC4(64));
-			ConfigureDataTransfer(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(116), "", false, false, StringLookup.JmQt6vXGC4(116));
-			ConfigureDataTransfer(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(4708), "", false, false, StringLookup.JmQt6vXGC4(4708));
-			TransferBlock(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(104), 0x0u, 0x80000u, 0u);
-			TransferBlock(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), 0x10000u, 0x10000u, 0u);
-			TransferBlock(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(4708), StringLookup.JmQt6vXGC4(104), 0x0u, 0x10000u, 0u);
-			SelectStorage(tableCatalog, StringLookup.JmQt6vXGC4(4776));
-			ConfigureDataTransfer(tableCatalog, StringLookup.JmQt6vXGC4(4776), StringLookup.JmQt6vXGC4(4794), "", false, false, StringLookup.JmQt6vXGC4(4794));
-			TransferBlock(tableCatalog, StringLookup.JmQt6vXGC4(4776), StringLookup.JmQt6vXGC4(4794), StringLookup.JmQt6vXGC4(104), 0x0u, 0x200u, 0u);
+			SelectStorage(tableCatalog, StringLookup.GetString(64));
+			ConfigureDataTransfer(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(64), "", false, false, StringLookup.GetString(64));
+			ConfigureDataTransfer(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(116), "", false, false, StringLookup.GetString(116));
+			ConfigureDataTransfer(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(4708), "", false, false, StringLookup.GetString(4708));
+			TransferBlock(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(64), StringLookup.GetString(104), 0x0u, 0x80000u, 0u);
+			TransferBlock(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(116), StringLookup.GetString(104), 0x10000u, 0x10000u, 0u);
+			TransferBlock(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(4708), StringLookup.GetString(104), 0x0u, 0x10000u, 0u);
+			SelectStorage(tableCatalog, StringLookup.GetString(4776));
+			ConfigureDataTransfer(tableCatalog, StringLookup.GetString(4776), StringLookup.GetString(4794), "", false, false, StringLookup.GetString(4794));
+			TransferBlock(tableCatalog, StringLookup.GetString(4776), StringLookup.GetString(4794), StringLookup.GetString(104), 0x0u, 0x200u, 0u);
 		}
 
 		public override ECUHelper.ECUFunctions[] ecuFunctions
@@ -73,16 +73,16 @@ namespace App.Ecu.Data
 			}
 			// These segment sizes and session flags are set on the catalog before the column list
 			// is read, so the checklist reflects them.
-			SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(64), StringLookup.JmQt6vXGC4(104), 0u);
-			SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), 0u);
-			SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(4708), StringLookup.JmQt6vXGC4(104), 0u);
+			SendCommand(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(104), 0u);
+			SendCommand(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), 0u);
+			SendCommand(tableCatalog, StringLookup.GetString(4708), StringLookup.GetString(104), 0u);
 			// The extra segment size is set only when the catalog already contains that table.
-			if (CheckStatusFlag(tableCatalog, StringLookup.JmQt6vXGC4(4776)))
+			if (CheckStatusFlag(tableCatalog, StringLookup.GetString(4776)))
 			{
-				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(4794), StringLookup.JmQt6vXGC4(104), 0u);
+				SendCommand(tableCatalog, StringLookup.GetString(4794), StringLookup.GetString(104), 0u);
 			}
 			SetSessionState(tableCatalog, true, true);
-			ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(4708), true, false);
+			ApplyOption(tableCatalog, StringLookup.GetString(4708), true, false);
 			bool hasFlags = false;
 			uint[] columnFlags = null;
 			// hasFlags decides the column layout of the checklist. columnFlags gives the items
@@ -95,7 +95,7 @@ namespace App.Ecu.Data
 				columnWidths = new uint[2] { 70u, 30u };
 			}
 			CoScriptUtilities scriptUtilities = new CoScriptUtilitiesClass();
-			string selection = (string)PromptCheckList(scriptUtilities, StringLookup.JmQt6vXGC4(222), StringLookup.JmQt6vXGC4(268), columnWidths, columnNames, columnFlags, true, StringLookup.JmQt6vXGC4(348));
+			string selection = (string)PromptCheckList(scriptUtilities, StringLookup.GetString(222), StringLookup.GetString(268), columnWidths, columnNames, columnFlags, true, StringLookup.GetString(348));
 			if (IsNullOrEmptyString(selection))
 			{
 				return true;
@@ -106,11 +106,11 @@ namespace App.Ecu.Data
 			// protocolManagerObject must be a string here, because the cast throws otherwise. The
 			// first table is read in 4096-byte blocks. The second, in 256-byte blocks, is added
 			// only if the first succeeded.
-			if (!AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.JmQt6vXGC4(64), 4096u))
+			if (!AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.GetString(64), 4096u))
 			{
 				return false;
 			}
-			return AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.JmQt6vXGC4(4776), 256u);
+			return AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.GetString(4776), 256u);
 		}
 
 		/// <summary>
@@ -125,24 +125,24 @@ namespace App.Ecu.Data
 				return false;
 			}
 			long fileLength = GetFileLength(new FileInfo((string)fileName));
-			tableCatalog.GetUsedBounds(StringLookup.JmQt6vXGC4(64), out uint fullStart, out uint fullSize);
-			tableCatalog.GetUsedBounds(StringLookup.JmQt6vXGC4(116), out uint partStart, out uint partSize);
+			tableCatalog.GetUsedBounds(StringLookup.GetString(64), out uint fullStart, out uint fullSize);
+			tableCatalog.GetUsedBounds(StringLookup.GetString(116), out uint partStart, out uint partSize);
 			SetSessionState(tableCatalog, false, false);
 			if (fileLength == fullSize)
 			{
-				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(64), true, true);
-				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(116), true, false);
+				ApplyOption(tableCatalog, StringLookup.GetString(64), true, true);
+				ApplyOption(tableCatalog, StringLookup.GetString(116), true, false);
 				// In a file of lookup 64's span, lookup 116 sits at its distance from 64's start.
-				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), partStart - fullStart);
+				SendCommand(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), partStart - fullStart);
 			}
 			else if (fileLength == partSize)
 			{
-				ApplyOption(tableCatalog, StringLookup.JmQt6vXGC4(116), true, true);
-				SendCommand(tableCatalog, StringLookup.JmQt6vXGC4(116), StringLookup.JmQt6vXGC4(104), 0u);
+				ApplyOption(tableCatalog, StringLookup.GetString(116), true, true);
+				SendCommand(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), 0u);
 			}
 			else
 			{
-				ShowMessage(FormatString(StringLookup.JmQt6vXGC4(10918), fullSize, partSize));
+				ShowMessage(FormatString(StringLookup.GetString(10918), fullSize, partSize));
 				return false;
 			}
 			bool hasFlags = false;
@@ -154,13 +154,13 @@ namespace App.Ecu.Data
 				columnWidths = new uint[2] { 70u, 30u };
 			}
 			CoScriptUtilities scriptUtilities = new CoScriptUtilitiesClass();
-			string selection = (string)PromptCheckList(scriptUtilities, StringLookup.JmQt6vXGC4(1832), StringLookup.JmQt6vXGC4(1878), columnWidths, columnNames, columnFlags, true, StringLookup.JmQt6vXGC4(348));
+			string selection = (string)PromptCheckList(scriptUtilities, StringLookup.GetString(1832), StringLookup.GetString(1878), columnWidths, columnNames, columnFlags, true, StringLookup.GetString(348));
 			if (IsNullOrEmptyString(selection))
 			{
 				return true;
 			}
 			LogLines(tableCatalog, SplitString(selection, new char[1] { '|' }));
-			return AddTableDualReadSequence(ref storages, tableCatalog, (string)fileName, StringLookup.JmQt6vXGC4(64), 32768u, 4096u);
+			return AddTableDualReadSequence(ref storages, tableCatalog, (string)fileName, StringLookup.GetString(64), 32768u, 4096u);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -175,13 +175,13 @@ namespace App.Ecu.Data
 			}
 			IExchangeStorage storage = new CoExchangeStorageClass();
 			storages.Add(storage);
-			if (!ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(354)))
+			if (!ValidateStorageEntry(scriptWriter, storage, StringLookup.GetString(354)))
 			{
 				return false;
 			}
 			if (GetBlockCount(allocator.ranges) > 0)
 			{
-				if (!ValidateStorageEntry(scriptWriter, storage, ConcatStrings(StringLookup.JmQt6vXGC4(414), tableName, StringLookup.JmQt6vXGC4(450))))
+				if (!ValidateStorageEntry(scriptWriter, storage, ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(450))))
 				{
 					return false;
 				}
@@ -204,7 +204,7 @@ namespace App.Ecu.Data
 						}
 						// The format gets the address as argument 0 and the block length as
 						// argument 1.
-						if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.JmQt6vXGC4(476), tableName, StringLookup.JmQt6vXGC4(508)), address, chunk)))
+						if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(476), tableName, StringLookup.GetString(508)), address, chunk)))
 						{
 							return false;
 						}
@@ -219,11 +219,11 @@ namespace App.Ecu.Data
 					// Segments are numbered from 0 in the order the segments dictionary yields its
 					// values. The text starts from a fixed prefix and grows one formatted entry
 					// per segment.
-					string segmentText = StringLookup.JmQt6vXGC4(598);
+					string segmentText = StringLookup.GetString(598);
 					int segmentIndex = 0;
 					foreach (SegmentIndex.SegmentInfo segment in source.segments.Values)
 					{
-						segmentText = (string)AppendString(segmentText, FormatStringArray(StringLookup.JmQt6vXGC4(4852), new object[4]
+						segmentText = (string)AppendString(segmentText, FormatStringArray(StringLookup.GetString(4852), new object[4]
 						{
 							segmentIndex,
 							segment.SegmentOffset,
@@ -235,14 +235,14 @@ namespace App.Ecu.Data
 					// One script entry per source: the collected segment text, the table header,
 					// the target path with one substring replaced, and a fixed suffix, joined in
 					// that order.
-					if (!ValidateStorageEntry(scriptWriter, storage, JoinFourStrings(segmentText, FormatStringArray(ConcatStrings(StringLookup.JmQt6vXGC4(414), tableName, StringLookup.JmQt6vXGC4(1182)), new object[0]), ReplaceText(source.TargetPath, StringLookup.JmQt6vXGC4(1512), StringLookup.JmQt6vXGC4(1518)), StringLookup.JmQt6vXGC4(1526))))
+					if (!ValidateStorageEntry(scriptWriter, storage, JoinFourStrings(segmentText, FormatStringArray(ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(1182)), new object[0]), ReplaceText(source.TargetPath, StringLookup.GetString(1512), StringLookup.GetString(1518)), StringLookup.GetString(1526))))
 					{
 						return false;
 					}
 				}
 			}
 			// The closing entry is written only after every range and source entry succeeded.
-			return ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(1580));
+			return ValidateStorageEntry(scriptWriter, storage, StringLookup.GetString(1580));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -257,13 +257,13 @@ namespace App.Ecu.Data
 			}
 			IExchangeStorage storage = new CoExchangeStorageClass();
 			storages.Add(storage);
-			if (!ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(354)))
+			if (!ValidateStorageEntry(scriptWriter, storage, StringLookup.GetString(354)))
 			{
 				return false;
 			}
 			if (GetStorageCount(sources) > 0)
 			{
-				if (!ValidateStorageEntry(scriptWriter, storage, ConcatStrings(StringLookup.JmQt6vXGC4(414), tableName, StringLookup.JmQt6vXGC4(450))))
+				if (!ValidateStorageEntry(scriptWriter, storage, ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(450))))
 				{
 					return false;
 				}
@@ -271,9 +271,9 @@ namespace App.Ecu.Data
 				{
 					foreach (SegmentIndex.SegmentInfo segment in source.segments.Values)
 					{
-						if (!ValidateStorageEntry(scriptWriter, storage, FormatStringArray(ConcatStrings(StringLookup.JmQt6vXGC4(414), tableName, StringLookup.JmQt6vXGC4(1960)), new object[4]
+						if (!ValidateStorageEntry(scriptWriter, storage, FormatStringArray(ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(1960)), new object[4]
 						{
-							ReplaceText(source.SourcePath, StringLookup.JmQt6vXGC4(1512), StringLookup.JmQt6vXGC4(1518)),
+							ReplaceText(source.SourcePath, StringLookup.GetString(1512), StringLookup.GetString(1518)),
 							segment.SegmentEnd,
 							segment.SegmentLength,
 							segment.SegmentOffset
@@ -302,7 +302,7 @@ namespace App.Ecu.Data
 							{
 								chunk = firstBlockSize;
 							}
-							if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.JmQt6vXGC4(2300), tableName, StringLookup.JmQt6vXGC4(508)), address, chunk)))
+							if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(2300), tableName, StringLookup.GetString(508)), address, chunk)))
 							{
 								return false;
 							}
@@ -320,7 +320,7 @@ namespace App.Ecu.Data
 						{
 							chunk = secondBlockSize;
 						}
-						if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.JmQt6vXGC4(2334), tableName, StringLookup.JmQt6vXGC4(508)), address, chunk)))
+						if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(2334), tableName, StringLookup.GetString(508)), address, chunk)))
 						{
 							return false;
 						}
@@ -328,7 +328,7 @@ namespace App.Ecu.Data
 					}
 				}
 			}
-			return ValidateStorageEntry(scriptWriter, storage, StringLookup.JmQt6vXGC4(1580));
+			return ValidateStorageEntry(scriptWriter, storage, StringLookup.GetString(1580));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -340,7 +340,7 @@ namespace App.Ecu.Data
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object GetProtocolResource()
 		{
-			return Resources.rLgoCgTRg();
+			return Resources.M74Protocol();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
