@@ -125,8 +125,8 @@ namespace RallaRix.Tests
                 Assert.Equal(new[] { StringLookup.GetString(13558) }, seen);
                 Assert.All(Field<ComboBox>(form, "deviceComboBox").Items.Cast<ComboBoxItem>(), item => Assert.False(item.Available));
                 Assert.False(Field<Button>(form, "StartButton").Enabled);
-                Assert.False(Field<Button>(form, "CancelButton").Enabled);
-                Assert.False(Field<Button>(form, "ActionButton").Enabled);
+                Assert.False(Field<Button>(form, "ReadButton").Enabled);
+                Assert.False(Field<Button>(form, "WriteButton").Enabled);
             }
             finally { Close(form); }
         }
@@ -155,8 +155,8 @@ namespace RallaRix.Tests
             try
             {
                 ComboBox combo = Field<ComboBox>(form, "deviceComboBox");
-                Button start = Field<Button>(form, "StartButton"), read = Field<Button>(form, "CancelButton"), write = Field<Button>(form, "ActionButton");
-                Label title = Field<Label>(form, "titleLabel");
+                Button start = Field<Button>(form, "StartButton"), read = Field<Button>(form, "ReadButton"), write = Field<Button>(form, "WriteButton");
+                Label title = Field<Label>(form, "itemInfoLabel");
                 foreach (ComboBoxItem item in combo.Items.Cast<ComboBoxItem>().Where(i => !i.GroupItem))
                 {
                     combo.SelectedIndex = -1;
@@ -305,7 +305,7 @@ namespace RallaRix.Tests
             RallaRix form = Start(null);
             try
             {
-                CheckBox box = Field<CheckBox>(form, "confirmCheckBox");
+                CheckBox box = Field<CheckBox>(form, "alwaysOnTopCheckBox");
                 box.Checked = true;
                 Assert.True(form.TopMost);
                 box.Checked = false;

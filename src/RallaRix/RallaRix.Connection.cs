@@ -277,12 +277,12 @@ namespace RallaRix
  {
  EcuSession entry = entries[key];
  // Payload is compared by reference, so a boxed value equal to the stored one still counts as a
- // change and triggers another CleanUp.
+ // change and triggers another RefreshSummary.
  if (entries[key].Payload != value)
  {
  entry.Payload = value;
  entries[key] = entry;
- this.Invoke(new MethodInvoker(CleanUp));
+ this.Invoke(new MethodInvoker(RefreshSummary));
  }
  }
  private void ReportConnectionProgress(CarAPILib.ConnectionState state, double progress)

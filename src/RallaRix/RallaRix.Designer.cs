@@ -7,15 +7,15 @@ namespace RallaRix
             this.components = new System.ComponentModel.Container();
             this.deviceComboBox = new System.Windows.Forms.ComboBox();
             this.StartButton = new System.Windows.Forms.Button();
-            this.CancelButton = new System.Windows.Forms.Button();
-            this.ActionButton = new System.Windows.Forms.Button();
+            this.ReadButton = new System.Windows.Forms.Button();
+            this.WriteButton = new System.Windows.Forms.Button();
             this.statusLabel = new System.Windows.Forms.Label();
             this.hintLabel = new System.Windows.Forms.Label();
             this.progressBar = new System.Windows.Forms.ProgressBar();
-            this.titleLabel = new System.Windows.Forms.Label();
+            this.itemInfoLabel = new System.Windows.Forms.Label();
             this.footerLabel = new System.Windows.Forms.Label();
-            this.confirmCheckBox = new System.Windows.Forms.CheckBox();
-            this.helpLink = new System.Windows.Forms.LinkLabel();
+            this.alwaysOnTopCheckBox = new System.Windows.Forms.CheckBox();
+            this.serviceLink = new System.Windows.Forms.LinkLabel();
             this.siteLink = new System.Windows.Forms.LinkLabel();
             this.helpBrowser = new System.Windows.Forms.WebBrowser();
             this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
@@ -49,25 +49,25 @@ namespace RallaRix
             this.StartButton.UseVisualStyleBackColor = true;
             this.StartButton.Click += new System.EventHandler(this.OnConnectClicked);
             // 
-            // CancelButton
+            // ReadButton
             // 
-            this.CancelButton.Location = new System.Drawing.Point(98, 29);
-            this.CancelButton.Name = "CancelButton";
-            this.CancelButton.Size = new System.Drawing.Size(88, 23);
-            this.CancelButton.TabIndex = 2;
-            this.CancelButton.Text = "Read";
-            this.CancelButton.UseVisualStyleBackColor = true;
-            this.CancelButton.Click += new System.EventHandler(this.OnReadClick);
+            this.ReadButton.Location = new System.Drawing.Point(98, 29);
+            this.ReadButton.Name = "ReadButton";
+            this.ReadButton.Size = new System.Drawing.Size(88, 23);
+            this.ReadButton.TabIndex = 2;
+            this.ReadButton.Text = "Read";
+            this.ReadButton.UseVisualStyleBackColor = true;
+            this.ReadButton.Click += new System.EventHandler(this.OnReadClick);
             // 
-            // ActionButton
+            // WriteButton
             // 
-            this.ActionButton.Location = new System.Drawing.Point(192, 29);
-            this.ActionButton.Name = "ActionButton";
-            this.ActionButton.Size = new System.Drawing.Size(88, 23);
-            this.ActionButton.TabIndex = 3;
-            this.ActionButton.Text = "Write";
-            this.ActionButton.UseVisualStyleBackColor = true;
-            this.ActionButton.Click += new System.EventHandler(this.OnWriteClick);
+            this.WriteButton.Location = new System.Drawing.Point(192, 29);
+            this.WriteButton.Name = "WriteButton";
+            this.WriteButton.Size = new System.Drawing.Size(88, 23);
+            this.WriteButton.TabIndex = 3;
+            this.WriteButton.Text = "Write";
+            this.WriteButton.UseVisualStyleBackColor = true;
+            this.WriteButton.Click += new System.EventHandler(this.OnWriteClick);
             // 
             // statusLabel
             // 
@@ -91,12 +91,12 @@ namespace RallaRix
             this.progressBar.Size = new System.Drawing.Size(276, 8);
             this.progressBar.TabIndex = 6;
             // 
-            // titleLabel
+            // itemInfoLabel
             // 
-            this.titleLabel.Location = new System.Drawing.Point(4, 79);
-            this.titleLabel.Name = "titleLabel";
-            this.titleLabel.Size = new System.Drawing.Size(276, 15);
-            this.titleLabel.TabIndex = 7;
+            this.itemInfoLabel.Location = new System.Drawing.Point(4, 79);
+            this.itemInfoLabel.Name = "itemInfoLabel";
+            this.itemInfoLabel.Size = new System.Drawing.Size(276, 15);
+            this.itemInfoLabel.TabIndex = 7;
             // 
             // footerLabel
             // 
@@ -105,27 +105,27 @@ namespace RallaRix
             this.footerLabel.Size = new System.Drawing.Size(276, 15);
             this.footerLabel.TabIndex = 8;
             // 
-            // confirmCheckBox
+            // alwaysOnTopCheckBox
             // 
-            this.confirmCheckBox.AutoSize = true;
-            this.confirmCheckBox.Location = new System.Drawing.Point(4, 109);
-            this.confirmCheckBox.Name = "confirmCheckBox";
-            this.confirmCheckBox.Size = new System.Drawing.Size(96, 17);
-            this.confirmCheckBox.TabIndex = 9;
-            this.confirmCheckBox.Text = "Always on top";
-            this.confirmCheckBox.UseVisualStyleBackColor = true;
-            this.confirmCheckBox.CheckedChanged += new System.EventHandler(this.OnCheckBoxChanged);
+            this.alwaysOnTopCheckBox.AutoSize = true;
+            this.alwaysOnTopCheckBox.Location = new System.Drawing.Point(4, 109);
+            this.alwaysOnTopCheckBox.Name = "alwaysOnTopCheckBox";
+            this.alwaysOnTopCheckBox.Size = new System.Drawing.Size(96, 17);
+            this.alwaysOnTopCheckBox.TabIndex = 9;
+            this.alwaysOnTopCheckBox.Text = "Always on top";
+            this.alwaysOnTopCheckBox.UseVisualStyleBackColor = true;
+            this.alwaysOnTopCheckBox.CheckedChanged += new System.EventHandler(this.OnCheckBoxChanged);
             // 
-            // helpLink
+            // serviceLink
             // 
-            this.helpLink.AutoSize = true;
-            this.helpLink.Location = new System.Drawing.Point(110, 111);
-            this.helpLink.Name = "helpLink";
-            this.helpLink.Size = new System.Drawing.Size(43, 13);
-            this.helpLink.TabIndex = 10;
-            this.helpLink.TabStop = true;
-            this.helpLink.Text = "Service";
-            this.helpLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnLinkClicked);
+            this.serviceLink.AutoSize = true;
+            this.serviceLink.Location = new System.Drawing.Point(110, 111);
+            this.serviceLink.Name = "serviceLink";
+            this.serviceLink.Size = new System.Drawing.Size(43, 13);
+            this.serviceLink.TabIndex = 10;
+            this.serviceLink.TabStop = true;
+            this.serviceLink.Text = "Service";
+            this.serviceLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnLinkClicked);
             // 
             // siteLink
             // 
@@ -171,15 +171,15 @@ namespace RallaRix
             this.ClientSize = new System.Drawing.Size(284, 126);
             this.Controls.Add(this.deviceComboBox);
             this.Controls.Add(this.StartButton);
-            this.Controls.Add(this.CancelButton);
-            this.Controls.Add(this.ActionButton);
+            this.Controls.Add(this.ReadButton);
+            this.Controls.Add(this.WriteButton);
             this.Controls.Add(this.statusLabel);
             this.Controls.Add(this.hintLabel);
             this.Controls.Add(this.progressBar);
-            this.Controls.Add(this.titleLabel);
+            this.Controls.Add(this.itemInfoLabel);
             this.Controls.Add(this.footerLabel);
-            this.Controls.Add(this.confirmCheckBox);
-            this.Controls.Add(this.helpLink);
+            this.Controls.Add(this.alwaysOnTopCheckBox);
+            this.Controls.Add(this.serviceLink);
             this.Controls.Add(this.siteLink);
             this.Controls.Add(this.helpBrowser);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;

@@ -11,7 +11,7 @@ namespace RallaRix
     {
         private void HandleConnectionState(ConnectionState newConnectionState, double progress)
         {
-            string sAutoDetectPort;
+            string message;
             switch (newConnectionState)
             {
                 case ConnectionState.Connecting:
@@ -24,11 +24,11 @@ namespace RallaRix
                     deviceComboBox.Enabled = false;
                     // If the unit check fails, the device is disconnected. Its message is shown
                     // only when it is non-empty.
-                    if (ecuHelper != null && !ecuHelper.OnECUConnected(out sAutoDetectPort))
+                    if (ecuHelper != null && !ecuHelper.OnECUConnected(out message))
                     {
                         DisconnectDevice();
-                        if (!string.IsNullOrEmpty(sAutoDetectPort))
-                            MessageBox.Show(sAutoDetectPort);
+                        if (!string.IsNullOrEmpty(message))
+                            MessageBox.Show(message);
                         // Returning here skips the progress bar update at the end of the method.
                         return;
                     }
@@ -67,30 +67,29 @@ namespace RallaRix
                 return;
             if (isBusy)
                 return;
-            // retryCount is used as the index of the current storage. An empty storage sends
-            // nothing and shows no error.
-            if (exchangeStorages[retryCount].count == 0)
+            // An empty storage sends nothing and shows no error.
+            if (exchangeStorages[storageIndex].count == 0)
                 return;
 
             // The stopwatch restarts only for the first storage, so it times the whole sequence
             // rather than each step.
-            if (retryCount == 0)
+            if (storageIndex == 0)
             {
                 stepStopwatch.Reset();
                 stepStopwatch.Start();
             }
             pollTimer.Enabled = true;
 
-            CarExchangeStorageLib.IExchangeData sndData = exchangeStorages[retryCount].get_Items(0u);
+            CarExchangeStorageLib.IExchangeData sendData = exchangeStorages[storageIndex].get_Items(0u);
             // A script packet is unwrapped to its inner data. If that inner data is null, the
             // connection's current protocol decides the exchange.
-            if (Packet_PacketType.PacketType_Script == sndData.Type)
-                sndData = (sndData as CarExchangeStorageLib.IScriptableExchangeData).exchangeData;
+            if (Packet_PacketType.PacketType_Script == sendData.Type)
+                sendData = (sendData as CarExchangeStorageLib.IScriptableExchangeData).exchangeData;
 
             bool success = false;
-            if (sndData != null)
+            if (sendData != null)
             {
-                Packet_PacketType packetType = sndData.Type;
+                Packet_PacketType packetType = sendData.Type;
                 if (packetType == Packet_PacketType.PacketType_KWP2000)
                     success = TryKwp2000Exchange();
                 else if (packetType == Packet_PacketType.PacketType_ISOTP)
@@ -118,7 +117,7 @@ namespace RallaRix
 
             if (success)
             {
-                hintLabel.Text = (retryCount + 1) + " / " + exchangeStorages.Count;
+                hintLabel.Text = (storageIndex + 1) + " / " + exchangeStorages.Count;
                 // isBusy blocks further calls until ProcessSequence clears it after the device
                 // answers.
                 isBusy = true;
@@ -130,7 +129,7 @@ namespace RallaRix
             MessageBox.Show(string.Concat(new object[]
             {
                 "Terminate the Setup Exchange?\nMessage #",
-                retryCount + 1,
+                storageIndex + 1,
                 " of ",
                 exchangeStorages.Count,
                 lastError == "" ? "" : " with type " + lastError
@@ -142,27 +141,26 @@ namespace RallaRix
 
         private bool TryKwp2000Exchange()
         {
-            IKWP2000 sBase = (IKWP2000) connectionControl;
-            IKWP2000Exchange car = (IKWP2000Exchange) connectionControl.Exchange;
-            // The storage goes through object because it is cast between the two libraries'
-            // IExchangeStorage interfaces.
-            return car.ProcessSequence((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
-                "Unable to Connect to the Controller using KWP2000.", false, sBase.ecuID, sBase.TesterID);
+            IKWP2000 kwp2000 = (IKWP2000) connectionControl;
+            IKWP2000Exchange exchange = (IKWP2000Exchange) connectionControl.Exchange;
+            // The storage is cast between the two libraries' IExchangeStorage interfaces.
+            return exchange.ProcessSequence((CarAPILib.IExchangeStorage)exchangeStorages[storageIndex],
+                "Unable to Connect to the Controller using KWP2000.", false, kwp2000.ecuID, kwp2000.TesterID);
         }
 
         private bool TryIsoTpExchange()
         {
-            IISO15765 sBase = (IISO15765) connectionControl;
-            IISOTP car = (IISOTP) connectionControl.Exchange;
-            return car.ProcessSequence((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
-                "Unable to Connect to the Controller using ISOTP.", false, sBase.ecuID, sBase.TesterID);
+            IISO15765 iso15765 = (IISO15765) connectionControl;
+            IISOTP exchange = (IISOTP) connectionControl.Exchange;
+            return exchange.ProcessSequence((CarAPILib.IExchangeStorage)exchangeStorages[storageIndex],
+                "Unable to Connect to the Controller using ISOTP.", false, iso15765.ecuID, iso15765.TesterID);
         }
 
         private bool TryScriptExchange()
         {
-            IScript sBase = (IScript) connectionControl;
-            IScriptExchange car = (IScriptExchange) connectionControl.Exchange;
-            return car.ProcessSequence((CarAPILib.IExchangeStorage)(object)exchangeStorages[retryCount],
+            IScript script = (IScript) connectionControl;
+            IScriptExchange exchange = (IScriptExchange) connectionControl.Exchange;
+            return exchange.ProcessSequence((CarAPILib.IExchangeStorage)exchangeStorages[storageIndex],
                 "Unable to Connect to the Controller using ISO15765.", false);
         }
 
@@ -181,23 +179,23 @@ namespace RallaRix
             }
         }
 
-        private void ReportCompletion(CarAPILib.IExchangeStorage e, object o, bool flag)
+        private void ReportCompletion(CarAPILib.IExchangeStorage exchangeData, object exchangedType, bool succeeded)
         {
             ResultHandler handler = new ResultHandler();
-            handler.succeeded = flag;
+            handler.succeeded = succeeded;
             handler.Owner = this;
             // An empty type string posts no result notification.
-            if (!"".Equals((string) o))
+            if (!"".Equals((string) exchangedType))
                 BeginInvoke(new MethodInvoker(handler.NotifyResult));
         }
 
-        private void UpdateProgress(uint codedStepIndex, uint codedStepsCount)
+        private void UpdateProgress(uint stepIndex, uint stepCount)
         {
-            // Example: step 3 of 8 gives 3 * 100 / 8 = 37 with integer division. codedStepsCount
+            // Example: step 3 of 8 gives 3 * 100 / 8 = 37 with integer division. stepCount
             // must be non-zero.
-            int num = (int)(codedStepIndex * 100U / codedStepsCount);
-            progressBar.Value = num;
-            statusLabel.Text = $"{num}% done (Message {codedStepIndex} / {codedStepsCount})";
+            int percent = (int)(stepIndex * 100U / stepCount);
+            progressBar.Value = percent;
+            statusLabel.Text = $"{percent}% done (Message {stepIndex} / {stepCount})";
         }
 
         private void ProcessSequence(bool submit)
@@ -207,11 +205,11 @@ namespace RallaRix
                 if (exchangeStorages != null)
                 {
                     // This advances to the next storage without sending it. Example: with Count 3,
-                    // retryCount 1 becomes 2, and at retryCount 2 the sequence finishes. A later
+                    // storageIndex 1 becomes 2, and at storageIndex 2 the sequence finishes. A later
                     // ProcessExchangeStep call sends the next step once isBusy is false.
-                    if (exchangeStorages.Count - 1 > retryCount)
+                    if (exchangeStorages.Count - 1 > storageIndex)
                     {
-                        ++retryCount;
+                        ++storageIndex;
                         isBusy = false;
                         return;
                     }
@@ -248,7 +246,7 @@ namespace RallaRix
                     (lastError == "" ? "" : " with type " + lastError));
             }
             else if (DialogResult.Yes == MessageBox.Show(
-                $"Terminate the Setup Exchange?\nMessage #{retryCount + 1} of {exchangeStorages.Count}{(lastError == "" ? "" : " with type " + lastError)} remaining.",
+                $"Terminate the Setup Exchange?\nMessage #{storageIndex + 1} of {exchangeStorages.Count}{(lastError == "" ? "" : " with type " + lastError)} remaining.",
                 "ALERT", MessageBoxButtons.YesNo))
             {
                 // Answering Yes runs a Service on the current connection before the state is

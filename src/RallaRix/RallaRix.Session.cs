@@ -85,7 +85,7 @@ namespace RallaRix
             ShowSummary("");
         }
 
-        private void CleanUp()
+        private void RefreshSummary()
         {
             UpdateSummary();
         }
@@ -102,7 +102,7 @@ namespace RallaRix
 
         private void UpdateItemInfo(ComboBoxItem item)
         {
-            titleLabel.Text = item == null ? "" : item.HelpPath;
+            itemInfoLabel.Text = item == null ? "" : item.HelpPath;
         }
 
         /// <summary>

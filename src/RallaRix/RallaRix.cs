@@ -31,23 +31,23 @@ namespace RallaRix
 
         Dictionary<int, EcuSession> entries = new Dictionary<int, EcuSession>();
         List<IExchangeStorage> exchangeStorages;
-        int retryCount;
+        int storageIndex;
         bool isBusy;
 
         System.ComponentModel.IContainer components;
         Button StartButton;
         Label statusLabel;
         ProgressBar progressBar;
-        Button ActionButton;
+        Button WriteButton;
         OpenFileDialog openFileDialog;
         ComboBox deviceComboBox;
-        Label titleLabel;
+        Label itemInfoLabel;
         Label hintLabel;
-        CheckBox confirmCheckBox;
-        LinkLabel helpLink;
+        CheckBox alwaysOnTopCheckBox;
+        LinkLabel serviceLink;
         WebBrowser helpBrowser;
         LinkLabel siteLink;
-        new Button CancelButton;
+        Button ReadButton;
         SaveFileDialog saveFileDialog;
         Label footerLabel;
         System.Windows.Forms.Timer pollTimer;

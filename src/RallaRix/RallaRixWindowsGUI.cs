@@ -36,9 +36,9 @@ namespace RallaRix
                 MessageBox.Show("Select a valid ECU type");
                 return;
             }
-            // Resetting the retry counter and busy flag before handing over the list lets the
+            // Resetting the storage index and busy flag before handing over the list lets the
             // sequence start from a clean state.
-            this.retryCount = 0;
+            this.storageIndex = 0;
             this.isBusy = false;
             this.exchangeStorages = data;
         }
@@ -73,13 +73,13 @@ namespace RallaRix
             }
             catch (Exception ex)
             {
-                ServiceAPILib.CoLogHelper _CoLogHelper = new ServiceAPILib.CoLogHelperClass();
-                _CoLogHelper.PostString(ServiceAPILib.LogStringType.LOGSTR_ERROR, ConcatStrings("Problem in writing sequence. ", ex.ToString()));
-                _CoLogHelper.PostData(this.openFileDialog.FileName, buffer);
+                ServiceAPILib.CoLogHelper logHelper = new ServiceAPILib.CoLogHelperClass();
+                logHelper.PostString(ServiceAPILib.LogStringType.LOGSTR_ERROR, ConcatStrings("Problem in writing sequence. ", ex.ToString()));
+                logHelper.PostData(this.openFileDialog.FileName, buffer);
                 MessageBox.Show("Select a valid ECU type");
                 return;
             }
-            this.retryCount = 0;
+            this.storageIndex = 0;
             this.isBusy = false;
             this.exchangeStorages = data;
         }
@@ -95,12 +95,12 @@ namespace RallaRix
                 return;
             }
             MSXML2.IXMLDOMNode main = (MSXML2.IXMLDOMNode)xml.documentElement;
-            foreach (IExchangeStorage usi in storages)
+            foreach (IExchangeStorage storage in storages)
             {
-                CarExchangeStorageLib.IXMLDOMNode req = (CarExchangeStorageLib.IXMLDOMNode)usi.ExportToXML();
+                CarExchangeStorageLib.IXMLDOMNode node = (CarExchangeStorageLib.IXMLDOMNode)storage.ExportToXML();
                 // The node comes from the storage library's own DOM interface and is recast to
-                // MSXML through object so it can be appended to this document.
-                main.appendChild((MSXML2.IXMLDOMNode)(object)req);
+                // MSXML so it can be appended to this document.
+                main.appendChild((MSXML2.IXMLDOMNode)node);
             }
             xml.save(path);
         }
@@ -114,18 +114,18 @@ namespace RallaRix
         [MethodImpl(MethodImplOptions.NoInlining)]
         void OnLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            Service srv;
+            Service service;
             // A right click always opens the service dialog in opened-device mode, whether or not
             // a device is open, and skips the refresh below.
             if (e.Button == MouseButtons.Right)
             {
-                srv = new Service(true, connectionControl);
-                srv.ShowDialog();
+                service = new Service(true, connectionControl);
+                service.ShowDialog();
                 return;
             }
             bool deviceOpened = carApiUtilities.DeviceOpened();
-            srv = new Service(deviceOpened, connectionControl);
-            srv.ShowDialog();
+            service = new Service(deviceOpened, connectionControl);
+            service.ShowDialog();
             // After a session with no device open the unit list and data are reloaded, since the
             // service dialog may have changed them.
             if (deviceOpened)
@@ -147,34 +147,34 @@ namespace RallaRix
             // Supported items use the normal style, unsupported groups are bold, and other
             // unsupported items are gray.
             ComboBoxItem item = (ComboBoxItem)((ComboBox)sender).Items[e.Index];
-            Font boldFont = ((ComboBox)sender).Font;
+            Font baseFont = ((ComboBox)sender).Font;
             Font font;
             Brush brush;
             if (item.Available)
             {
                 brush = Brushes.Black;
                 // A new Font is created on every draw and disposed after the text is drawn.
-                font = new Font(boldFont, FontStyle.Regular);
+                font = new Font(baseFont, FontStyle.Regular);
             }
             else if (item.GroupItem)
             {
                 brush = Brushes.Black;
-                font = new Font(boldFont, FontStyle.Bold);
+                font = new Font(baseFont, FontStyle.Bold);
             }
             else
             {
                 brush = Brushes.Gray;
-                font = new Font(boldFont, FontStyle.Regular);
+                font = new Font(baseFont, FontStyle.Regular);
             }
             e.DrawBackground();
-            float extra = 0f;
+            float indent = 0f;
             // Each ancestor adds 15 pixels of indent, so an item two levels deep starts 30 pixels
             // to the right.
             for (ComboBoxItem parent = item.Parent; parent != null; parent = parent.Parent)
             {
-                extra += 15f;
+                indent += 15f;
             }
-            e.Graphics.DrawString(item.ToString(), font, brush, new RectangleF(e.Bounds.X + extra, e.Bounds.Y, e.Bounds.Width - extra, e.Bounds.Height));
+            e.Graphics.DrawString(item.ToString(), font, brush, new RectangleF(e.Bounds.X + indent, e.Bounds.Y, e.Bounds.Width - indent, e.Bounds.Height));
             font.Dispose();
             e.DrawFocusRectangle();
         }
@@ -186,31 +186,31 @@ namespace RallaRix
             if (item == null || !item.Available)
             {
                 this.StartButton.Enabled = false;
-                this.ActionButton.Enabled = false;
-                this.CancelButton.Enabled = false;
+                this.WriteButton.Enabled = false;
+                this.ReadButton.Enabled = false;
             }
             else
             {
                 this.StartButton.Enabled = true;
-                // The buttons follow the functions of the selected type. Read enables CancelButton
-                // and Write enables ActionButton. If no helper can be created, both keep their
+                // The buttons follow the functions of the selected type. Read enables ReadButton
+                // and Write enables WriteButton. If no helper can be created, both keep their
                 // current state.
-                ECUHelper _helper = CreateEcuHelper((ECUHelper.ECUType)item.Value);
-                if (_helper != null)
+                ECUHelper helper = CreateEcuHelper((ECUHelper.ECUType)item.Value);
+                if (helper != null)
                 {
-                    this.ActionButton.Enabled = false;
-                    this.CancelButton.Enabled = false;
-                    ECUHelper.ECUFunctions[] recs = _helper.ecuFunctions;
-                    for (int i = 0; i < recs.Length; i++)
+                    this.WriteButton.Enabled = false;
+                    this.ReadButton.Enabled = false;
+                    ECUHelper.ECUFunctions[] functions = helper.ecuFunctions;
+                    for (int i = 0; i < functions.Length; i++)
                     {
-                        ECUHelper.ECUFunctions functions = recs[i];
-                        switch (functions)
+                        ECUHelper.ECUFunctions function = functions[i];
+                        switch (function)
                         {
                             case ECUHelper.ECUFunctions.Read:
-                                this.CancelButton.Enabled = true;
+                                this.ReadButton.Enabled = true;
                                 break;
                             case ECUHelper.ECUFunctions.Write:
-                                this.ActionButton.Enabled = true;
+                                this.WriteButton.Enabled = true;
                                 break;
                         }
                     }
@@ -276,7 +276,7 @@ namespace RallaRix
         {
             int height;
             ComboBoxItem item;
-            Rectangle rec;
+            Rectangle workingArea;
             if (!show)
             {
                 this.helpBrowser.Visible = false;
@@ -285,8 +285,8 @@ namespace RallaRix
                 return;
             }
             this.helpBrowser.Visible = true;
-            rec = SystemInformation.WorkingArea;
-            height = rec.Height - 50;
+            workingArea = SystemInformation.WorkingArea;
+            height = workingArea.Height - 50;
             // The height is capped at 800 pixels or the working area minus 50, whichever is
             // smaller. On a 768-pixel working area that gives 718.
             this.Size = new Size(700, 800 < height ? 800 : height);
