@@ -35,12 +35,12 @@ namespace CarEcuProtocol
 
 		/// <summary>
 		/// Reads are queued, not sent here. The first and last service-62 entries bracket the block
-		/// reads, and the final one carries the range and the caller's string. __callResultDelegate
+		/// reads, and the final one carries the range and the file name. fileName
 		/// must be a string, or the cast near the end throws.
 		/// </summary>
-		public override bool GenerateReadSequence(ref List<IExchangeStorage> @requests, object __callResultDelegate)
+		public override bool GenerateReadSequence(ref List<IExchangeStorage> requests, object fileName)
 		{
-			if (@requests == null)
+			if (requests == null)
 			{
 				return false;
 			}
@@ -63,90 +63,90 @@ namespace CarEcuProtocol
 				StringLookup.GetString(19562)
 			});
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
-			@requests.Add(exchangeStorage);
-			if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, exchangeStorage, 62, new byte[0], new byte[0], true))
+			requests.Add(exchangeStorage);
+			if (!Send(this.exchangeSender, exchangeStorage, 62, new byte[0], new byte[0], true))
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
-			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(19590) + rangeText + StringLookup.GetString(19616));
-			uint num = readStart;
-			while (num <= endAddress)
+			IScriptableExchangeData openingEntry = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
+			openingEntry.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(19590) + rangeText + StringLookup.GetString(19616));
+			uint address = readStart;
+			while (address <= endAddress)
 			{
-				byte b = 48;
+				byte blockLength = 48;
 				// Trims the last block so the read never passes endAddress. The loop only runs
-				// while num <= endAddress, so the subtraction cannot wrap.
-				if (endAddress + 1U - num < b)
+				// while address <= endAddress, so the subtraction cannot wrap.
+				if (endAddress + 1U - address < blockLength)
 				{
-					b = (byte)(endAddress + 1U - num);
+					blockLength = (byte)(endAddress + 1U - address);
 				}
 				// Steps of 48 from 32768 land exactly on 49136 (341 blocks later). Only 16 bytes
 				// are read there, so the next block starts at 49152.
-				if (num == 49136U)
+				if (address == 49136U)
 				{
-					b = 16;
+					blockLength = 16;
 				}
 				// From 49152, 341 more 48-byte steps land exactly on 65520. The 16 bytes
 				// 65520..65535 are never read; the loop jumps to 65536.
-				if (num == 65520U)
+				if (address == 65520U)
 				{
-					num += 16U;
+					address += 16U;
 					continue;
 				}
-				// Frame layout: channel byte 128 (ReadMemory), three address bytes, then the
+				// Frame layout: channel byte ReadMemory (128), three address bytes, then the
 				// length.
-				byte[] array = new byte[5];
-				array[0] = 128;
-				array[1] = GetByte(num, 2);
-				array[2] = GetByte(num, 1);
-				array[3] = GetByte(num, 0);
-				array[4] = b;
-				byte[] array2 = new byte[array.Length + b + 2];
-				for (int i = 0; i < array2.Length; i++)
+				byte[] request = new byte[5];
+				request[0] = (byte)CommChannel.ReadMemory;
+				request[1] = GetByte(address, 2);
+				request[2] = GetByte(address, 1);
+				request[3] = GetByte(address, 0);
+				request[4] = blockLength;
+				byte[] expectedResponse = new byte[request.Length + blockLength + 2];
+				for (int i = 0; i < expectedResponse.Length; i++)
 				{
-					array2[i] = (i < array.Length) ? array[i] : (byte)0;
+					expectedResponse[i] = (i < request.Length) ? request[i] : (byte)0;
 				}
-				byte[] array3 = new byte[array2.Length];
-				for (int j = 0; j < array3.Length; j++)
+				byte[] mask = new byte[expectedResponse.Length];
+				for (int j = 0; j < mask.Length; j++)
 				{
-					array3[j] = (j < array.Length) ? (byte)255 : (byte)0;
+					mask[j] = (j < request.Length) ? (byte)255 : (byte)0;
 				}
-				if (!CarEcuProtocolHelper.TransportWrite(this.exchangeSender, exchangeStorage, 53, array, array2, array3, true))
+				if (!SendWithVerificationMask(this.exchangeSender, exchangeStorage, 53, request, expectedResponse, mask, true))
 				{
 					return false;
 				}
-				IScriptableExchangeData scriptableExchangeData2 = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
-				scriptableExchangeData2.SetScriptEventByName(StringLookup.GetString(7642), string.Concat(new string[]
+				IScriptableExchangeData blockEntry = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
+				blockEntry.SetScriptEventByName(StringLookup.GetString(7642), string.Concat(new string[]
 				{
 					StringLookup.GetString(19624),
-					string.Format(StringLookup.GetString(5480), num),
+					string.Format(StringLookup.GetString(5480), address),
 					StringLookup.GetString(19662),
-					string.Format(StringLookup.GetString(5480), b),
+					string.Format(StringLookup.GetString(5480), blockLength),
 					StringLookup.GetString(19732)
 				}));
-				num += b;
+				address += blockLength;
 			}
-			if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, exchangeStorage, 62, new byte[0], new byte[0], true))
+			if (!Send(this.exchangeSender, exchangeStorage, 62, new byte[0], new byte[0], true))
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData3 = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
-			scriptableExchangeData3.SetScriptEventByName(StringLookup.GetString(4316), string.Concat(new string[]
+			IScriptableExchangeData closingEntry = (IScriptableExchangeData)exchangeStorage.get_Items(exchangeStorage.count - 1U);
+			closingEntry.SetScriptEventByName(StringLookup.GetString(4316), string.Concat(new string[]
 			{
 				StringLookup.GetString(19740),
 				string.Format(StringLookup.GetString(5480), startAddress),
 				StringLookup.GetString(19780),
 				string.Format(StringLookup.GetString(5480), endAddress - startAddress + 1U),
 				StringLookup.GetString(19788),
-				((string)__callResultDelegate).Replace(StringLookup.GetString(1512), StringLookup.GetString(1518)),
+				((string)fileName).Replace(StringLookup.GetString(1512), StringLookup.GetString(1518)),
 				StringLookup.GetString(19798)
 			}));
 			return true;
 		}
 
-		public override bool GenerateWriteSequence(ref List<IExchangeStorage> @requests, byte[] newData, object __callResultDelegate)
+		public override bool GenerateWriteSequence(ref List<IExchangeStorage> requests, byte[] newData, object fileName)
 		{
-			if (@requests == null)
+			if (requests == null)
 			{
 				return false;
 			}
@@ -155,21 +155,21 @@ namespace CarEcuProtocol
 			// least one non-0xFF byte in 32768..65519.
 			if (newData.Length == 262144)
 			{
-				int item = 32768;
-				while (item < 65520)
+				int offset = 32768;
+				while (offset < 65520)
 				{
-					if (newData[item] != 255)
+					if (newData[offset] != 255)
 					{
 						hasProgram = true;
 						break;
 					}
-					item++;
+					offset++;
 				}
 			}
 			// A short image of 32752..32768 bytes is taken as the low-flash area alone, and it is
 			// written from offset 0.
-			bool rollback = newData.Length >= 32752 && newData.Length <= 32768;
-			if (!hasProgram && !rollback)
+			bool lowFlashOnly = newData.Length >= 32752 && newData.Length <= 32768;
+			if (!hasProgram && !lowFlashOnly)
 			{
 				MessageBox.Show(StringLookup.GetString(19808), StringLookup.GetString(4218));
 				return false;
@@ -178,39 +178,39 @@ namespace CarEcuProtocol
 			// then goes on to low flash.
 			if (hasProgram && DialogResult.Yes != MessageBox.Show(StringLookup.GetString(4234), StringLookup.GetString(4292), MessageBoxButtons.YesNo))
 			{
-				if (!this.ConnectStorageDevice(ref @requests, newData, __callResultDelegate))
+				if (!this.WriteHighFlash(ref requests, newData, fileName))
 				{
 					return false;
 				}
 			}
 			// Low flash, the completion routine and the config block follow in that order. Each
 			// step is queued only if the one before it was queued.
-			return this.TryConnectDevice(ref @requests, newData, rollback, __callResultDelegate);
+			return this.WriteLowFlash(ref requests, newData, lowFlashOnly, fileName);
 		}
 
-		public bool ConnectStorageDevice(ref List<IExchangeStorage> @requests, byte[] newData, object __callResultDelegate)
+		public bool WriteHighFlash(ref List<IExchangeStorage> requests, byte[] newData, object fileName)
 		{
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
-			@requests.Add(exchangeStorage);
-			if (!this.EraseChannel(exchangeStorage, CarEcuProtocolHelper.CommChannel.HighFlash, 15000.0))
+			requests.Add(exchangeStorage);
+			if (!this.EraseChannel(exchangeStorage, CommChannel.HighFlash, 15000.0))
 			{
 				return false;
 			}
 			// Covers 65536..262143: 196608 bytes, which is exactly 4096 blocks of 48. Image
 			// offsets match the addresses.
-			return this.WriteBlocks(exchangeStorage, CarEcuProtocolHelper.CommChannel.HighFlash, 65536U, 262143U, newData, 65536U, 48U, false);
+			return this.WriteBlocks(exchangeStorage, CommChannel.HighFlash, 65536U, 262143U, newData, 65536U, 48U, false);
 		}
 
-		public bool TryConnectDevice(ref List<IExchangeStorage> @requests, byte[] newData, bool rollback, object __callResultDelegate)
+		public bool WriteLowFlash(ref List<IExchangeStorage> requests, byte[] newData, bool lowFlashOnly, object fileName)
 		{
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
-			@requests.Add(exchangeStorage);
-			if (!this.EraseChannel(exchangeStorage, CarEcuProtocolHelper.CommChannel.LowFlash, 15000.0))
+			requests.Add(exchangeStorage);
+			if (!this.EraseChannel(exchangeStorage, CommChannel.LowFlash, 15000.0))
 			{
 				return false;
 			}
 			// Covers 32768..65519: 32752 bytes, which is 682 blocks of 48 and a last block of 16.
-			if (!this.WriteBlocks(exchangeStorage, CarEcuProtocolHelper.CommChannel.LowFlash, 32768U, 65519U, newData, (uint)((!rollback) ? 32768 : 0), 48U, false))
+			if (!this.WriteBlocks(exchangeStorage, CommChannel.LowFlash, 32768U, 65519U, newData, (!lowFlashOnly) ? 32768U : 0U, 48U, false))
 			{
 				return false;
 			}
@@ -229,9 +229,9 @@ namespace CarEcuProtocol
 		/// Erases one flash channel: the channel number goes out with service 49 and comes back
 		/// as the reply, and the erase timeout is attached to the request as a script event.
 		/// </summary>
-		private bool EraseChannel(IExchangeStorage taskRequest, CarEcuProtocolHelper.CommChannel channel, double timeout)
+		private bool EraseChannel(IExchangeStorage storage, CommChannel channel, double timeout)
 		{
-			if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, taskRequest, 49, new byte[]
+			if (!Send(this.exchangeSender, storage, 49, new byte[]
 			{
 				(byte)channel
 			}, new byte[]
@@ -241,102 +241,102 @@ namespace CarEcuProtocol
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
+			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)storage.get_Items(storage.count - 1U);
 			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(4344) + timeout + StringLookup.GetString(4438));
 			return true;
 		}
 
-		private bool WriteConfigBlock(IExchangeStorage taskRequest)
+		private bool WriteConfigBlock(IExchangeStorage storage)
 		{
 			// All zeros, so the 0xFF skip never drops this block and it is always sent.
-			byte[] array = new byte[48];
-			if (!this.WriteBlocks(taskRequest, CarEcuProtocolHelper.CommChannel.Configuration, 0U, 47U, array, 0U, 48U, true))
+			byte[] configData = new byte[48];
+			if (!this.WriteBlocks(storage, CommChannel.Configuration, 0U, 47U, configData, 0U, 48U, true))
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
+			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)storage.get_Items(storage.count - 1U);
 			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(20164));
 			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(7642), StringLookup.GetString(20220));
 			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(4444), StringLookup.GetString(20220));
 			return true;
 		}
 
-		private bool WriteBlocks(IExchangeStorage taskRequest, CarEcuProtocolHelper.CommChannel addr1, uint startaddr, uint endaddr, byte[] data, uint datastart, uint datalen, bool check)
+		private bool WriteBlocks(IExchangeStorage storage, CommChannel channel, uint startAddress, uint endAddress, byte[] data, uint dataOffset, uint blockSize, bool scriptable)
 		{
-			uint num = endaddr - startaddr + 1U;
+			uint totalLength = endAddress - startAddress + 1U;
 			// Only the three fixed areas pass. Any other range fails before anything is queued.
-			if (!CarEcuProtocolHelper.IsValidRange(addr1, startaddr, endaddr))
+			if (!IsValidRange(channel, startAddress, endAddress))
 			{
 				return false;
 			}
 			// The length byte and the per-block buffer both assume 48-byte chunks.
-			if (datalen != 48U)
+			if (blockSize != 48U)
 			{
 				return false;
 			}
-			uint num3 = 0U;
-			while (num3 < num)
+			uint position = 0U;
+			while (position < totalLength)
 			{
-				uint num2 = num - num3;
-				if (num2 > datalen)
+				uint blockLength = totalLength - position;
+				if (blockLength > blockSize)
 				{
-					num2 = datalen;
+					blockLength = blockSize;
 				}
 				bool hasData = false;
-				uint num5 = 0U;
-				while (num5 < num2)
+				uint index = 0U;
+				while (index < blockLength)
 				{
 					// A block that is all 0xFF is treated as empty and no request is queued for
 					// it. The offset still advances past it.
-					if (data[datastart + num3 + num5] != 255)
+					if (data[dataOffset + position + index] != 255)
 					{
 						hasData = true;
 						break;
 					}
-					num5 += 1U;
+					index += 1U;
 				}
 				if (hasData)
 				{
-					uint num4 = startaddr + num3;
+					uint address = startAddress + position;
 					// 5 header bytes, up to 48 data bytes, and 2 CRC bytes.
-					byte[] array = new byte[(long)((ulong)(7U + num2))];
-					array[0] = (byte)addr1;
-					array[1] = GetByte(num4, 2);
-					array[2] = GetByte(num4, 1);
-					array[3] = GetByte(num4, 0);
-					array[4] = (byte)num2;
-					Array.Copy(data, (long)((ulong)(num3 + datastart)), array, 5L, (long)((ulong)num2));
+					byte[] request = new byte[7U + blockLength];
+					request[0] = (byte)channel;
+					request[1] = GetByte(address, 2);
+					request[2] = GetByte(address, 1);
+					request[3] = GetByte(address, 0);
+					request[4] = (byte)blockLength;
+					Array.Copy(data, position + dataOffset, request, 5L, blockLength);
 					// The CRC is first seeded over the service id 52, then run over the frame
 					// without its last two bytes. The result is XORed with 0xFFFF and stored low
 					// byte first.
-					ushort value4 = CarEcuProtocolHelper.ComputeCrc(65535, new byte[]
+					ushort crc = ComputeCrc(65535, new byte[]
 					{
 						52
 					}, 1, 0);
-					value4 = CarEcuProtocolHelper.ComputeCrc(value4, array, array.Length - 2, 65535);
-					array[array.Length - 2] = GetByte(value4, 0);
-					array[array.Length - 1] = GetByte(value4, 1);
+					crc = ComputeCrc(crc, request, request.Length - 2, 65535);
+					request[request.Length - 2] = GetByte(crc, 0);
+					request[request.Length - 1] = GetByte(crc, 1);
 					// The unit is expected to answer with a single byte, 2.
-					if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, taskRequest, 52, array, new byte[]
+					if (!Send(this.exchangeSender, storage, 52, request, new byte[]
 					{
 						2
-					}, check))
+					}, scriptable))
 					{
 						return false;
 					}
 				}
-				num3 += num2;
+				position += blockLength;
 			}
 			return true;
 		}
 
-		private bool RunCompletionRoutine(IExchangeStorage taskRequest)
+		private bool RunCompletionRoutine(IExchangeStorage storage)
 		{
-			// Sends {130, 0} and expects {130, 1} back. A second request {130, 1} follows with
-			// result checking on.
-			byte[] array = new byte[2];
-			array[0] = 130;
-			if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, taskRequest, 49, array, new byte[]
+			// Sends {130, 0} and expects {130, 1} back. A second request {130, 1} follows as a
+			// scriptable entry, which carries the script event set below.
+			byte[] request = new byte[2];
+			request[0] = 130;
+			if (!Send(this.exchangeSender, storage, 49, request, new byte[]
 			{
 				130,
 				1
@@ -344,7 +344,7 @@ namespace CarEcuProtocol
 			{
 				return false;
 			}
-			if (!CarEcuProtocolHelper.TransportRead(this.exchangeSender, taskRequest, 49, new byte[]
+			if (!Send(this.exchangeSender, storage, 49, new byte[]
 			{
 				130,
 				1
@@ -352,77 +352,74 @@ namespace CarEcuProtocol
 			{
 				return false;
 			}
-			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)taskRequest.get_Items(taskRequest.count - 1U);
+			IScriptableExchangeData scriptableExchangeData = (IScriptableExchangeData)storage.get_Items(storage.count - 1U);
 			scriptableExchangeData.SetScriptEventByName(StringLookup.GetString(7642), StringLookup.GetString(20114));
 			return true;
 		}
 
-		private static bool IsValidRange(CarEcuProtocolHelper.CommChannel addrType, uint startaddr, uint endaddr)
+		private static bool IsValidRange(CommChannel channel, uint startAddress, uint endAddress)
 		{
-			bool result;
 			// Reversed bounds are rejected before the area checks.
-			if (startaddr > endaddr)
+			if (startAddress > endAddress)
 			{
-				result = false;
+				return false;
 			}
-			else if (addrType == CarEcuProtocolHelper.CommChannel.HighFlash && startaddr == 65536U && endaddr == 262143U)
+			else if (channel == CommChannel.HighFlash && startAddress == 65536U && endAddress == 262143U)
 			{
-				result = true;
+				return true;
 			}
-			else if (addrType == CarEcuProtocolHelper.CommChannel.LowFlash && startaddr == 32768U && endaddr == 65519U)
+			else if (channel == CommChannel.LowFlash && startAddress == 32768U && endAddress == 65519U)
 			{
-				result = true;
+				return true;
 			}
-			else if (addrType == CarEcuProtocolHelper.CommChannel.Configuration && startaddr == 0U)
+			else if (channel == CommChannel.Configuration && startAddress == 0U)
 			{
-				result = true;
+				return true;
 			}
 			else
 			{
 				Trace.WriteLine(StringLookup.GetString(4548));
-				result = false;
+				return false;
 			}
-			return result;
 		}
 
-		private static ushort ComputeCrc(ushort InCRC, byte[] InPointerData, int InDatalength, ushort InPolynom)
+		private static ushort ComputeCrc(ushort initialCrc, byte[] data, int length, ushort finalXor)
 		{
-			ushort num = InCRC;
+			ushort crc = initialCrc;
 			// Refuses to read past the buffer instead of indexing out of range.
-			bool flag = InPointerData.Length < InDatalength;
-			if (flag)
+			if (data.Length < length)
 			{
 				throw new Exception(StringLookup.GetString(20268));
 			}
-			for (int i = 0; i < InDatalength; i++)
+			for (int i = 0; i < length; i++)
 			{
-				byte b = InPointerData[i];
+				byte dataByte = data[i];
 				for (int j = 0; j < 8; j++)
 				{
 					// Bitwise, LSB-first CRC-16 with the reflected polynomial 0x8408. The final
 					// parameter is only XORed onto the result; it is not used as the polynomial.
-					if (((num ^ b) & 1) != 0)
+					if (((crc ^ dataByte) & 1) != 0)
 					{
-						num = (ushort)(num >> 1 ^ 33800);
+						crc = (ushort)(crc >> 1 ^ 33800);
 					}
 					else
 					{
-						num >>= 1;
+						crc >>= 1;
 					}
-					b >>= 1;
+					dataByte >>= 1;
 				}
 			}
-			return (ushort)(num ^ InPolynom);
+			return (ushort)(crc ^ finalXor);
 		}
 
-		internal static bool TransportRead(object sender, IExchangeStorage storage, byte service, byte[] request, byte[] expected, bool check)
+		internal static bool Send(object sender, IExchangeStorage storage, byte service, byte[] request, byte[] expected, bool scriptable)
 		{
-			return ((Kwp2000ExchangeSender)sender).Send(storage, service, request, expected, check);
+			return ((Kwp2000ExchangeSender)sender).Send(storage, service, request, expected, scriptable);
 		}
 
-		internal static bool TransportWrite(object sender, IExchangeStorage storage, byte service, byte[] request, byte[] expected, byte[] mask, bool check)
+		internal static bool SendWithVerificationMask(object sender, IExchangeStorage storage, byte service, byte[] request, byte[] expected, byte[] mask, bool scriptable)
 		{
-			return ((Kwp2000ExchangeSender)sender).SendWithVerificationMask(storage, service, request, expected, mask, check);
+			return ((Kwp2000ExchangeSender)sender).SendWithVerificationMask(storage, service, request, expected, mask, scriptable);
 		}
 
 		private object exchangeSender;

@@ -11,13 +11,13 @@ namespace RallaRix
     {
         #region Event Handlers
 
-        private void LoadSelectedItem(ComboBoxItem e)
+        private void LoadSelectedItem(ComboBoxItem item)
         {
             if (!helpBrowser.Visible) { return; }
             // The folder resolves against the executable's directory, not the working directory.
             string url = StringResources.StringLookup.GetString(15324)
                 + Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), StringResources.StringLookup.GetString(15356)))
-                + e.HelpPath;
+                + item.HelpPath;
 
             // Skipping an identical URL keeps a reselected device from reloading the page.
             if (helpBrowser.Url == null || helpBrowser.Url.ToString() != url)
@@ -33,12 +33,12 @@ namespace RallaRix
             }
         }
 
-        private void SetElementValue(string vin)
+        private void SetElementValue(string text)
         {
             if (helpBrowser.Document == null) { return; }
             HtmlElement element = helpBrowser.Document.GetElementById("txtVIN");
             if (element == null) { return; }
-            element.InnerHtml = vin;
+            element.InnerHtml = text;
         }
         /// <summary>
         /// Stores the selected item's value as the last used ECU type.
