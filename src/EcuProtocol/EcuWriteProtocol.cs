@@ -18,7 +18,7 @@ namespace EcuProtocol
 {
     class EcuWriteProtocol : ECUHelper
     {
-        private object mco;
+        private object exchangeSender;
 
         public EcuWriteProtocol(ECUType ecuType) : base(ecuType)
         {
@@ -26,7 +26,7 @@ namespace EcuProtocol
             IsoTpExchangeSender sender = new IsoTpExchangeSender(ISOTPPacket_PacketType.ISOTPPacket_PacketType_Request, ISOTPPacket_TargetAddressType.ISOTPPacket_TargetAddressType_Physical);
             sender.SetSourceAddress(0x7E0);
             sender.SetTargetAddress(0x7E8);
-            mco = sender;
+            exchangeSender = sender;
         }
 
         public override ECUFunctions[] ecuFunctions
@@ -40,22 +40,20 @@ namespace EcuProtocol
         {
             return Resources.M7_9_8Protocol();
         }
-        public override bool GenerateWriteSequence(ref List<IExchangeStorage> mainSequence, byte[] slaveData, object exchangeParameters)
+        public override bool GenerateWriteSequence(ref List<IExchangeStorage> mainSequence, byte[] image, object fileName)
         {
             if (mainSequence != null)
             {
-                bool retval = false;
                 if (ecuType == ECUType.M7_9_8)
                 {
-                    retval = writeFuse(ref mainSequence, slaveData);
-                    return retval;
+                    return WriteFlash(ref mainSequence, image);
                 }
                 return false;
             }
             return false;
         }
 
-        private bool writeFuse(ref List<IExchangeStorage> mainSequence, byte[] slaveData)
+        private bool WriteFlash(ref List<IExchangeStorage> mainSequence, byte[] image)
         {
             if (mainSequence == null)
             {
@@ -64,7 +62,7 @@ namespace EcuProtocol
 
             // 851968 is 0xD0000, so the image must span exactly address 0 through 0xCFFFF; every
             // region offset below indexes the image by its own device address.
-            if (slaveData.Length != 851968)
+            if (image.Length != 851968)
             {
                 MessageBox.Show(StringLookup.GetString(4090), StringLookup.GetString(4218));
                 return false;
@@ -76,7 +74,7 @@ namespace EcuProtocol
             // start counts as empty and never triggers the question.
             for (int i = 0; i < 32768; i++)
             {
-                if (slaveData[i] != 0xFF)
+                if (image[i] != 0xFF)
                 {
                     bootAreaUsed = true;
                     break;
@@ -96,32 +94,32 @@ namespace EcuProtocol
 
             // All commands go into this single storage entry, the one added to the list here.
             mainSequence.Add(new CoExchangeStorageClass());
-            IExchangeStorage iData = mainSequence[mainSequence.Count - 1];
+            IExchangeStorage storage = mainSequence[mainSequence.Count - 1];
 
             // Regions are sent in a fixed order: 0x18000-0x9FFFF, then 0xC0000-0xCFFFF, then
             // 0xA0000-0xBFFFF, and the boot area last.
             if (fullWrite)
             {
-                if (DevDataEraseInitiate(iData, 0x18000, 0x9FFFF, 10000))
+                if (DevDataEraseInitiate(storage, 0x18000, 0x9FFFF, 10000))
                 {
-                    if (!DevBlockDataAppend(iData, 0x18000, 0x9FFFF, slaveData, 0x18000, 254))
+                    if (!DevBlockDataAppend(storage, 0x18000, 0x9FFFF, image, 0x18000, 254))
                         return false;
                 }
                 else
                     return false;
 
-                if (DevDataEraseInitiate(iData, 0xC0000, 0xCFFFF, 10000))
+                if (DevDataEraseInitiate(storage, 0xC0000, 0xCFFFF, 10000))
                 {
-                    if (!DevBlockDataAppend(iData, 0xC0000, 0xCFFFF, slaveData, 0xC0000, 254))
+                    if (!DevBlockDataAppend(storage, 0xC0000, 0xCFFFF, image, 0xC0000, 254))
                         return false;
                 }
                 else
                     return false;
             }
 
-            if (DevDataEraseInitiate(iData, 0xA0000, 0xBFFFF, 10000))
+            if (DevDataEraseInitiate(storage, 0xA0000, 0xBFFFF, 10000))
             {
-                if (!DevBlockDataAppend(iData, 0xA0000, 0xBFFFF, slaveData, 0xA0000, 254))
+                if (!DevBlockDataAppend(storage, 0xA0000, 0xBFFFF, image, 0xA0000, 254))
                     return false;
             }
             else
@@ -129,9 +127,9 @@ namespace EcuProtocol
 
             if (fullWrite)
             {
-                if (DevDataEraseInitiate(iData, 0, 32767, 10000))
+                if (DevDataEraseInitiate(storage, 0, 32767, 10000))
                 {
-                    if (!DevBlockDataAppend(iData, 0, 32767, slaveData, 0, 254))
+                    if (!DevBlockDataAppend(storage, 0, 32767, image, 0, 254))
                         return false;
                 }
                 else
@@ -140,29 +138,29 @@ namespace EcuProtocol
 
             // The final command runs only after every region succeeded; any failure returns false
             // before it.
-            return ValidateBlockDataChecksum(iData);
+            return ValidateBlockDataChecksum(storage);
         }
 
         /// <summary>
         /// Fails for any range that CalcBlocksBootloader does not list, so callers must pass one of
         /// its exact address pairs.
         /// </summary>
-        private bool DevDataEraseInitiate(IExchangeStorage storage, UInt32 AddrFirst, UInt32 AddrLast, double TimeOut)
+        private bool DevDataEraseInitiate(IExchangeStorage storage, UInt32 addrFirst, UInt32 addrLast, double timeout)
         {
 
-            ushort RemBlockSize;
+            ushort blockId;
             IScriptableExchangeData data = null;
 
-            RemBlockSize = (ushort)0;
-            if (!CalcBlocksBootloader(AddrFirst, AddrLast, ref RemBlockSize))
+            blockId = 0;
+            if (!CalcBlocksBootloader(addrFirst, addrLast, ref blockId))
             {
                 return false;
             }
             else
             {
-                // The block number goes out high byte first; for block 256 that is 0x01 0x00, and
-                // the high byte 0x01 is the expected reply.
-                if (!SendStorageCommand(mco, storage, 0x31, new byte[] { GetByte(RemBlockSize, 1), GetByte(RemBlockSize, 0) }, new byte[] { GetByte(RemBlockSize, 1) }, true))
+                // The block identifier goes out high byte first; for block 256 that is 0x01 0x00,
+                // and the high byte 0x01 is the expected reply.
+                if (!SendStorageCommand(exchangeSender, storage, 0x31, new byte[] { GetByte(blockId, 1), GetByte(blockId, 0) }, new byte[] { GetByte(blockId, 1) }, true))
                 {
                     return false;
                 }
@@ -171,67 +169,67 @@ namespace EcuProtocol
                     // The timeout is attached to the command just added, which is the last item in
                     // the storage.
                     data = (IScriptableExchangeData)storage.get_Items(storage.count - 1);
-                    data.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(4344) + TimeOut + StringLookup.GetString(4438));
+                    data.SetScriptEventByName(StringLookup.GetString(4316), StringLookup.GetString(4344) + timeout + StringLookup.GetString(4438));
                 }
             }
 
             return true;
         }
 
-        private bool DevBlockDataAppend(IExchangeStorage storage, UInt32 AddrFirst, UInt32 AddrLast, byte[] Data, UInt32 InitAddr, UInt32 MaxBlockCount)
+        private bool DevBlockDataAppend(IExchangeStorage storage, UInt32 addrFirst, UInt32 addrLast, byte[] data, UInt32 initAddr, UInt32 maxTransferSize)
         {
-            UInt32 Length = 0;
-            ushort BlockNumber = 0;
-            int m_CalculatedBlockIndex = 0;
-            UInt32 TransferSize = 0;
+            UInt32 length = 0;
+            ushort blockId = 0;
+            int offset = 0;
+            UInt32 transferSize = 0;
 
             // Inclusive range, e.g. 0x18000..0x9FFFF gives 0x88000 = 557056 bytes.
-            Length = AddrLast - AddrFirst + 1;
+            length = addrLast - addrFirst + 1;
 
-            if (!CalcBlocksBootloader(AddrFirst, AddrLast, ref BlockNumber))
+            if (!CalcBlocksBootloader(addrFirst, addrLast, ref blockId))
             {
                 return false;
             }
 
             // 254 is the largest payload allowed per transfer command.
-            if (MaxBlockCount == 0 || MaxBlockCount > 254)
+            if (maxTransferSize == 0 || maxTransferSize > 254)
             {
                 return false;
             }
 
             // The start address and length each go out as three bytes, most significant first,
             // with a zero byte between them; every listed region fits in 24 bits.
-            if (!SendStorageCommand(mco, storage, 0x34, new byte[] { GetByte(AddrFirst, 2), GetByte(AddrFirst, 1), GetByte(AddrFirst, 0), 0x00,
-            GetByte(Length, 2), GetByte(Length, 1), GetByte(Length, 0) }, new byte[] { 0xFE }, false))
+            if (!SendStorageCommand(exchangeSender, storage, 0x34, new byte[] { GetByte(addrFirst, 2), GetByte(addrFirst, 1), GetByte(addrFirst, 0), 0x00,
+            GetByte(length, 2), GetByte(length, 1), GetByte(length, 0) }, new byte[] { 0xFE }, false))
             {
                 return false;
             }
 
             // With 254-byte chunks, 557056 bytes take 2193 full transfers plus one final 34-byte
             // transfer.
-            while (m_CalculatedBlockIndex < Length)
+            while (offset < length)
             {
-                TransferSize = Length - (UInt32)m_CalculatedBlockIndex;
-                if (TransferSize > MaxBlockCount)
+                transferSize = length - (UInt32)offset;
+                if (transferSize > maxTransferSize)
                 {
-                    TransferSize = MaxBlockCount;
+                    transferSize = maxTransferSize;
                 }
 
-                byte[] TransferData = new byte[TransferSize];
+                byte[] transferData = new byte[transferSize];
 
-                // InitAddr equals AddrFirst at every call here, so the image offset matches the
+                // initAddr equals addrFirst at every call here, so the image offset matches the
                 // device address.
-                Array.Copy(Data, InitAddr + m_CalculatedBlockIndex, TransferData, 0, TransferSize);
+                Array.Copy(data, initAddr + offset, transferData, 0, transferSize);
 
-                if (!SendStorageCommand(mco, storage, 0x36, TransferData, new byte[] { }, false))
+                if (!SendStorageCommand(exchangeSender, storage, 0x36, transferData, new byte[] { }, false))
                 {
                     return false;
                 }
 
-                m_CalculatedBlockIndex += (int)TransferSize;
+                offset += (int)transferSize;
             }
 
-            if (!SendStorageCommand(mco, storage, 0x37, new byte[] { }, new byte[] { }, false))
+            if (!SendStorageCommand(exchangeSender, storage, 0x37, new byte[] { }, new byte[] { }, false))
             {
                 return false;
             }
@@ -240,7 +238,7 @@ namespace EcuProtocol
 
         private bool ValidateBlockDataChecksum(IExchangeStorage storage)
         {
-            if (!SendStorageCommand(mco, storage, 0x11, new byte[] { 01 }, new byte[] { }, false))
+            if (!SendStorageCommand(exchangeSender, storage, 0x11, new byte[] { 01 }, new byte[] { }, false))
             {
                 return false;
             }
@@ -254,23 +252,23 @@ namespace EcuProtocol
         /// Only these four exact ranges are accepted; the returned number is the block identifier
         /// sent in the erase command.
         /// </summary>
-        private bool CalcBlocksBootloader(UInt32 AddrFirst, UInt32 AddrLast, ref ushort NumberOfBlocks)
+        private bool CalcBlocksBootloader(UInt32 addrFirst, UInt32 addrLast, ref ushort blockId)
         {
-            if (0x0000 == AddrFirst && 0x7fff == AddrLast)
+            if (0x0000 == addrFirst && 0x7fff == addrLast)
             {
-                NumberOfBlocks = 0;
+                blockId = 0;
             }
-            else if (0x18000 == AddrFirst && 0x9ffff == AddrLast)
+            else if (0x18000 == addrFirst && 0x9ffff == addrLast)
             {
-                NumberOfBlocks = 1;
+                blockId = 1;
             }
-            else if (0xC0000 == AddrFirst && 0xCffff == AddrLast)
+            else if (0xC0000 == addrFirst && 0xCffff == addrLast)
             {
-                NumberOfBlocks = 2;
+                blockId = 2;
             }
-            else if (0xA0000 == AddrFirst && 0xBffff == AddrLast)
+            else if (0xA0000 == addrFirst && 0xBffff == addrLast)
             {
-                NumberOfBlocks = 256;
+                blockId = 256;
             }
             else
             {
@@ -280,9 +278,9 @@ namespace EcuProtocol
 
         }
 
-        internal static bool SendStorageCommand(object sender, IExchangeStorage storage, byte command, byte[] data, byte[] expectedResponse, bool flag)
+        internal static bool SendStorageCommand(object sender, IExchangeStorage storage, byte command, byte[] data, byte[] expectedResponse, bool scriptable)
         {
-            return ((IsoTpExchangeSender)sender).Send(storage, command, data, expectedResponse, flag);
+            return ((IsoTpExchangeSender)sender).Send(storage, command, data, expectedResponse, scriptable);
         }
     }
 }

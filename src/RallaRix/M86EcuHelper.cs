@@ -63,7 +63,7 @@ namespace RallaRix
             return Properties.Resources.CA81_Audi_Freescale_NEW;
         }
 
-        public override bool GenerateReadSequence(ref List<IExchangeStorage> storage, object optionsNode)
+        public override bool GenerateReadSequence(ref List<IExchangeStorage> storage, object fileName)
         {
             if (storage == null)
             {
@@ -73,15 +73,15 @@ namespace RallaRix
             this.tableCatalog.SetAllColumnFlags(true, true);
             this.tableCatalog.SetColumnFlags(StringLookup.Get(4708), true, false);
             bool splitColumns = false;
-            uint[] flags = null;
-            string[] columns = this.tableCatalog.GetFlaggedColumnNames(ref splitColumns, ref flags);
+            uint[] checkedIndexes = null;
+            string[] columns = this.tableCatalog.GetFlaggedColumnNames(ref splitColumns, ref checkedIndexes);
             uint[] widths = new uint[] { 100u };
             if (splitColumns)
             {
                 widths = new uint[] { 70u, 30u };
             }
             ScriptAPILib.CoScriptUtilities coScriptUtilities = new ScriptAPILib.CoScriptUtilities();
-            string text = (string)coScriptUtilities.ShowCheckList(StringLookup.Get(222), StringLookup.Get(268), widths, columns, flags, true, StringLookup.Get(348));
+            string text = (string)coScriptUtilities.ShowCheckList(StringLookup.Get(222), StringLookup.Get(268), widths, columns, checkedIndexes, true, StringLookup.Get(348));
             // A null or empty result from the check list ends the call with success and nothing
             // added to storage.
             if (string.IsNullOrEmpty(text))
@@ -90,7 +90,7 @@ namespace RallaRix
             }
             // The check list returns the chosen names joined by '|'.
             this.tableCatalog.FlagColumnsByName(text.Split(new char[] { '|' }));
-            return this.ReadRanges(ref storage, this.tableCatalog, (string)optionsNode, StringLookup.Get(64), 4096u);
+            return this.ReadRanges(ref storage, this.tableCatalog, (string)fileName, StringLookup.Get(64), 4096u);
         }
 
         /// <summary>
@@ -164,15 +164,15 @@ namespace RallaRix
             return this.scriptWriter.StoreScriptExchange(exchange, StringLookup.Get(1580));
         }
 
-        public override bool GenerateWriteSequence(ref List<IExchangeStorage> storage, byte[] datafile, object filename)
+        public override bool GenerateWriteSequence(ref List<IExchangeStorage> storage, byte[] image, object fileName)
         {
             if (storage == null)
             {
                 return false;
             }
-            // This reads the length of the file on disk, not of datafile. The two must match for
+            // This reads the length of the file on disk, not of image. The two must match for
             // the size check to mean anything.
-            long fileLength = new FileInfo((string)filename).Length;
+            long fileLength = new FileInfo((string)fileName).Length;
             this.tableCatalog.SetAllColumnFlags(false, false);
             // The file size alone picks the layout. A full image flags both tables and sets the
             // segment size to segmentEnd minus segmentStart. A reduced image flags only the one
@@ -195,15 +195,15 @@ namespace RallaRix
                 return false;
             }
             bool splitColumns = false;
-            uint[] flags = null;
-            string[] columns = this.tableCatalog.GetFlaggedColumnNames(ref splitColumns, ref flags);
+            uint[] checkedIndexes = null;
+            string[] columns = this.tableCatalog.GetFlaggedColumnNames(ref splitColumns, ref checkedIndexes);
             uint[] widths = new uint[] { 100u };
             if (splitColumns)
             {
                 widths = new uint[] { 70u, 30u };
             }
             ScriptAPILib.CoScriptUtilities coScriptUtilities = new ScriptAPILib.CoScriptUtilities();
-            string text = (string)coScriptUtilities.ShowCheckList(StringLookup.Get(1832), StringLookup.Get(1878), widths, columns, flags, true, StringLookup.Get(348));
+            string text = (string)coScriptUtilities.ShowCheckList(StringLookup.Get(1832), StringLookup.Get(1878), widths, columns, checkedIndexes, true, StringLookup.Get(348));
             // If nothing is chosen, the call returns true with storage left as it was, the same as
             // in the read path.
             if (string.IsNullOrEmpty(text))
@@ -211,7 +211,7 @@ namespace RallaRix
                 return true;
             }
             this.tableCatalog.FlagColumnsByName(text.Split(new char[] { '|' }));
-            return this.WriteRanges(ref storage, this.tableCatalog, (string)filename, StringLookup.Get(64), 32768u, 4096u);
+            return this.WriteRanges(ref storage, this.tableCatalog, (string)fileName, StringLookup.Get(64), 32768u, 4096u);
         }
 
         /// <summary>

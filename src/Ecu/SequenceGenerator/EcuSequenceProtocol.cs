@@ -53,37 +53,36 @@ namespace Ecu.SequenceGenerator
 		{
 			get
 			{
-				ECUFunctions[] e = new ECUFunctions[2];
-				e[1] = ECUFunctions.Write;
-				return e;
+				ECUFunctions[] functions = new ECUFunctions[2];
+				functions[1] = ECUFunctions.Write;
+				return functions;
 			}
 		}
 
 		public override string GetProtocolData()
 		{
-			ECUType ecuType = base.ecuType;
 			// Plain variants share one resource by bus type, and all Repair variants share
 			// another. Any other type gets null.
-			switch (ecuType)
+			switch (base.ecuType)
 			{
 			case ECUType.M74_5:
-				return (string)Resources.M74_5Protocol();
+				return Resources.M74_5Protocol();
 			case ECUType.M74_5_CAN:
-				return (string)Resources.M74_5CanProtocol();
+				return Resources.M74_5CanProtocol();
 			case ECUType.M74_5_Repair:
-				return (string)Resources.RepairProtocol();
+				return Resources.RepairProtocol();
 			case ECUType.M75:
-				return (string)Resources.M74_5Protocol();
+				return Resources.M74_5Protocol();
 			case ECUType.M75_Repair:
-				return (string)Resources.RepairProtocol();
+				return Resources.RepairProtocol();
 			case ECUType.Mikas12:
-				return (string)Resources.M74_5Protocol();
+				return Resources.M74_5Protocol();
 			case ECUType.Mikas12_Repair:
-				return (string)Resources.RepairProtocol();
+				return Resources.RepairProtocol();
 			case ECUType.M86_Protect:
-				return (string)Resources.M74_5CanProtocol();
+				return Resources.M74_5CanProtocol();
 			case ECUType.M86_Protect_Repair:
-				return (string)Resources.RepairProtocol();
+				return Resources.RepairProtocol();
 			}
 			return null;
 		}
@@ -94,7 +93,7 @@ namespace Ecu.SequenceGenerator
 			{
 				return false;
 			}
-			TableCatalog catalog = (TableCatalog)this.tableCatalog;
+			TableCatalog catalog = this.tableCatalog;
 			// A read always sets the segment flag for both tables and sets the segment size to
 			// zero. This happens whatever the ECU type, before the user picks what to include.
 			catalog.SetSegmentFlag(StringLookup.GetString(64), StringLookup.GetString(5498), true);
@@ -126,18 +125,18 @@ namespace Ecu.SequenceGenerator
 			return this.BuildReadSequence(ref storageCollection, catalog, (string)fileName, StringLookup.GetString(64), 4096u);
 		}
 
-		private bool BuildReadSequence(ref List<IExchangeStorage> storageCollection, TableCatalog catalog, string fileName, string seqName, uint maxBlockLength)
+		private bool BuildReadSequence(ref List<IExchangeStorage> storageCollection, TableCatalog catalog, string fileName, string tableName, uint maxBlockLength)
 		{
 			RangeAllocator allocator = null;
 			List<SegmentIndex.SourceEntry> sources = null;
-			catalog.GetRangeLists(seqName, fileName, out allocator, out sources);
+			catalog.GetRangeLists(tableName, fileName, out allocator, out sources);
 			// If there are no ranges and no sources, this returns true without adding any storage,
 			// so the caller gets an empty collection.
 			if (allocator.ranges.Count <= 0 && sources.Count <= 0)
 			{
 				return true;
 			}
-			ExchangeScriptWriter writer = (ExchangeScriptWriter)this.scriptWriter;
+			ExchangeScriptWriter writer = this.scriptWriter;
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			// The storage is added before the first store call. If a later store fails, a
 			// partially filled storage stays in the collection.
@@ -148,7 +147,7 @@ namespace Ecu.SequenceGenerator
 			}
 			if (allocator.ranges.Count > 0)
 			{
-				if (!writer.StoreScriptExchange(exchangeStorage, StringLookup.GetString(414) + seqName + StringLookup.GetString(450)))
+				if (!writer.StoreScriptExchange(exchangeStorage, StringLookup.GetString(414) + tableName + StringLookup.GetString(450)))
 				{
 					return false;
 				}
@@ -172,7 +171,7 @@ namespace Ecu.SequenceGenerator
 						{
 							blockLength = maxBlockLength;
 						}
-						if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(476) + seqName + StringLookup.GetString(508), address, blockLength)))
+						if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(476) + tableName + StringLookup.GetString(508), address, blockLength)))
 						{
 							return false;
 						}
@@ -184,22 +183,22 @@ namespace Ecu.SequenceGenerator
 			{
 				foreach (SegmentIndex.SourceEntry source in sources)
 				{
-					string text = StringLookup.GetString(598);
-					int num = 0;
+					string script = StringLookup.GetString(598);
+					int segmentIndex = 0;
 					// Segments are numbered in the order the dictionary enumerates them, starting
 					// from 0.
 					foreach (SegmentIndex.SegmentInfo segmentInfo in source.segments.Values)
 					{
-						text = text + string.Format(StringLookup.GetString(4852), new object[]
+						script = script + string.Format(StringLookup.GetString(4852), new object[]
 						{
-							num,
+							segmentIndex,
 							segmentInfo.SegmentOffset,
 							segmentInfo.SegmentLength,
 							segmentInfo.SegmentEnd
 						});
-						num++;
+						segmentIndex++;
 					}
-					if (!writer.StoreScriptExchange(exchangeStorage, text + string.Format(StringLookup.GetString(414) + seqName + StringLookup.GetString(1182), new object[0]) + source.TargetPath.Replace(StringLookup.GetString(1512), StringLookup.GetString(1518)) + StringLookup.GetString(1526)))
+					if (!writer.StoreScriptExchange(exchangeStorage, script + string.Format(StringLookup.GetString(414) + tableName + StringLookup.GetString(1182), new object[0]) + source.TargetPath.Replace(StringLookup.GetString(1512), StringLookup.GetString(1518)) + StringLookup.GetString(1526)))
 					{
 						return false;
 					}
@@ -214,7 +213,7 @@ namespace Ecu.SequenceGenerator
 			{
 				return false;
 			}
-			TableCatalog catalog = (TableCatalog)this.tableCatalog;
+			TableCatalog catalog = this.tableCatalog;
 			// Plain variants clear the segment flag and the Repair variants set it. Any other ECU
 			// type fails before the file is opened.
 			switch (base.ecuType)
@@ -238,8 +237,8 @@ namespace Ecu.SequenceGenerator
 				return false;
 			}
 			// FileInfo.Length throws if fileName is null and returns a long, so each size
-			// comparison widens the uint fields first.
-			long num = new FileInfo((string)fileName).Length;
+			// comparison widens the uint fields to long.
+			long fileLength = new FileInfo((string)fileName).Length;
 			switch (base.ecuType)
 			{
 			case ECUType.M74_5:
@@ -247,18 +246,18 @@ namespace Ecu.SequenceGenerator
 			case ECUType.M74_5_Repair:
 				// A file larger than flash is clamped to flashSize after a warning, so it can
 				// still match the whole-flash case below.
-				if (num > (long)((ulong)this.flashSize))
+				if (fileLength > this.flashSize)
 				{
-					MessageBox.Show(string.Format(StringLookup.GetString(10824), num, this.flashSize));
-					num = (long)((ulong)this.flashSize);
+					MessageBox.Show(string.Format(StringLookup.GetString(10824), fileLength, this.flashSize));
+					fileLength = this.flashSize;
 				}
 				// A file of calibrationSize plus trailerSize is clamped to calibrationSize, so it
 				// takes the calibration-only case. This and the check above apply only to the
 				// M74_5 variants.
-				if (num == (long)((ulong)(this.calibrationSize + this.trailerSize)))
+				if (fileLength == this.calibrationSize + this.trailerSize)
 				{
-					MessageBox.Show(string.Format(StringLookup.GetString(10824), num, this.calibrationSize));
-					num = (long)((ulong)this.calibrationSize);
+					MessageBox.Show(string.Format(StringLookup.GetString(10824), fileLength, this.calibrationSize));
+					fileLength = this.calibrationSize;
 				}
 				break;
 			}
@@ -267,7 +266,7 @@ namespace Ecu.SequenceGenerator
 			// The file size picks which tables are flagged: whole flash, the used span of the
 			// table named by lookup 64, or calibration only. Any other size shows the three
 			// accepted sizes and fails without writing anything.
-			if (num == (long)((ulong)this.flashSize))
+			if (fileLength == this.flashSize)
 			{
 				catalog.SetColumnFlags(StringLookup.GetString(64), true, true);
 				catalog.SetColumnFlags(StringLookup.GetString(116), true, false);
@@ -276,11 +275,11 @@ namespace Ecu.SequenceGenerator
 				// value.
 				catalog.SetSegmentSize(StringLookup.GetString(116), StringLookup.GetString(104), this.regionEnd - this.regionStart);
 			}
-			else if (num == (long)((ulong)usedSpan))
+			else if (fileLength == usedSpan)
 			{
 				catalog.SetColumnFlags(StringLookup.GetString(64), true, true);
 			}
-			else if (num == (long)((ulong)this.calibrationSize))
+			else if (fileLength == this.calibrationSize)
 			{
 				catalog.SetColumnFlags(StringLookup.GetString(116), true, true);
 				// A calibration-only write sets the segment size to zero, the same value the read
@@ -312,16 +311,16 @@ namespace Ecu.SequenceGenerator
 			return this.BuildWriteSequence(ref storageCollection, catalog, (string)fileName, StringLookup.GetString(64), 32768u, 4096u);
 		}
 
-		private bool BuildWriteSequence(ref List<IExchangeStorage> storageCollection, TableCatalog catalog, string fileName, string seqName, uint eraseBlockLength, uint writeBlockLength)
+		private bool BuildWriteSequence(ref List<IExchangeStorage> storageCollection, TableCatalog catalog, string fileName, string tableName, uint eraseBlockLength, uint writeBlockLength)
 		{
 			RangeAllocator allocator = null;
 			List<SegmentIndex.SourceEntry> sources = null;
-			catalog.GetRangeLists(seqName, fileName, out allocator, out sources);
+			catalog.GetRangeLists(tableName, fileName, out allocator, out sources);
 			if (allocator.ranges.Count <= 0 && sources.Count <= 0)
 			{
 				return true;
 			}
-			ExchangeScriptWriter writer = (ExchangeScriptWriter)this.scriptWriter;
+			ExchangeScriptWriter writer = this.scriptWriter;
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			storageCollection.Add(exchangeStorage);
 			if (!writer.StoreScriptExchange(exchangeStorage, StringLookup.GetString(354)))
@@ -332,7 +331,7 @@ namespace Ecu.SequenceGenerator
 			// read sequence the ranges come first and the sources second.
 			if (sources.Count > 0)
 			{
-				if (!writer.StoreScriptExchange(exchangeStorage, StringLookup.GetString(414) + seqName + StringLookup.GetString(450)))
+				if (!writer.StoreScriptExchange(exchangeStorage, StringLookup.GetString(414) + tableName + StringLookup.GetString(450)))
 				{
 					return false;
 				}
@@ -340,7 +339,7 @@ namespace Ecu.SequenceGenerator
 				{
 					foreach (SegmentIndex.SegmentInfo segmentInfo in source.segments.Values)
 					{
-						if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(414) + seqName + StringLookup.GetString(1960), new object[]
+						if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(414) + tableName + StringLookup.GetString(1960), new object[]
 						{
 							source.SourcePath.Replace(StringLookup.GetString(1512), StringLookup.GetString(1518)),
 							segmentInfo.SegmentEnd,
@@ -357,7 +356,7 @@ namespace Ecu.SequenceGenerator
 			{
 				// This erase command uses a fixed address and length that do not come from any
 				// range. It is issued once, before the per-range erases.
-				if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(2300) + seqName + StringLookup.GetString(508), 12586752, 128)))
+				if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(2300) + tableName + StringLookup.GetString(508), 12586752, 128)))
 				{
 					return false;
 				}
@@ -380,7 +379,7 @@ namespace Ecu.SequenceGenerator
 							{
 								blockLength = eraseBlockLength;
 							}
-							if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(2300) + seqName + StringLookup.GetString(508), address, blockLength)))
+							if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(2300) + tableName + StringLookup.GetString(508), address, blockLength)))
 							{
 								return false;
 							}
@@ -403,7 +402,7 @@ namespace Ecu.SequenceGenerator
 						{
 							blockLength = writeBlockLength;
 						}
-						if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(2334) + seqName + StringLookup.GetString(508), address, blockLength)))
+						if (!writer.StoreScriptExchange(exchangeStorage, string.Format(StringLookup.GetString(2334) + tableName + StringLookup.GetString(508), address, blockLength)))
 						{
 							return false;
 						}
@@ -414,9 +413,9 @@ namespace Ecu.SequenceGenerator
 			return writer.StoreScriptExchange(exchangeStorage, StringLookup.GetString(1580));
 		}
 
-		private object scriptWriter;
+		private ExchangeScriptWriter scriptWriter;
 
-		private object tableCatalog;
+		private TableCatalog tableCatalog;
 
 		private object configuration;
 
