@@ -36,28 +36,28 @@ namespace RallaRix
         /// NullReferenceException on the member access, unless the value is only handed on as a
         /// string.
         /// </summary>
-        internal static object XmlSelectNode(object e, object o)
+        internal static object XmlSelectNode(object node, object xpath)
         {
             // SelectSingleNode returns null when nothing matches and throws XPathException for an
             // invalid expression.
-            return ((XmlNode)e).SelectSingleNode((string)o);
+            return ((XmlNode)node).SelectSingleNode((string)xpath);
         }
 
-        internal static object GetXmlNodeValue(object e)
+        internal static object GetXmlNodeValue(object node)
         {
             // Element and document nodes have a null Value; only text-like and attribute nodes
             // carry one.
-            return ((XmlNode)e).Value;
+            return ((XmlNode)node).Value;
         }
 
-        internal static void PostLogString(object e, LogStringType o, object @as)
+        internal static void PostLogString(object logHelper, LogStringType type, object text)
         {
-            ((ILogHelper)e).PostString(o, (string)@as);
+            ((ILogHelper)logHelper).PostString(type, (string)text);
         }
 
-        internal static void SetControlText(object e, object o)
+        internal static void SetControlText(object control, object text)
         {
-            ((Control)e).Text = (string)o;
+            ((Control)control).Text = (string)text;
         }
 
         internal static bool ReturnTrue()
@@ -70,257 +70,257 @@ namespace RallaRix
             return false;
         }
 
-        internal static object GetComboBoxItems(object e)
+        internal static object GetComboBoxItems(object comboBox)
         {
-            return ((ComboBox)e).Items;
+            return ((ComboBox)comboBox).Items;
         }
 
-        internal static void ClearComboBoxItems(object e)
+        internal static void ClearComboBoxItems(object items)
         {
-            ((ComboBox.ObjectCollection)e).Clear();
+            ((ComboBox.ObjectCollection)items).Clear();
         }
 
-        internal static void SetComboItemGroup(object e, bool value)
+        internal static void SetComboItemGroup(object item, bool value)
         {
-            ((ComboBoxItem)e).GroupItem = value;
+            ((ComboBoxItem)item).GroupItem = value;
         }
 
-        internal static int AddComboItem(object e, object o)
+        internal static int AddComboItem(object items, object item)
         {
             // The returned index is where the item landed; in a sorted combo box it is not
             // necessarily the last position.
-            return ((ComboBox.ObjectCollection)e).Add(o);
+            return ((ComboBox.ObjectCollection)items).Add(item);
         }
 
-        internal static object GetComboItemAt(object e, int o)
+        internal static object GetComboItemAt(object items, int index)
         {
-            return ((ComboBox.ObjectCollection)e)[o];
+            return ((ComboBox.ObjectCollection)items)[index];
         }
 
-        internal static void SetComboItemAvailable(object e, bool value)
+        internal static void SetComboItemAvailable(object item, bool value)
         {
-            ((ComboBoxItem)e).Available = value;
+            ((ComboBoxItem)item).Available = value;
         }
 
-        internal static int GetComboItemCount(object e)
+        internal static int GetComboItemCount(object items)
         {
-            return ((ComboBox.ObjectCollection)e).Count;
+            return ((ComboBox.ObjectCollection)items).Count;
         }
 
-        internal static object GetDeviceGuid(object e)
+        internal static object GetDeviceGuid(object device)
         {
-            return ((IDevice)e).GUID;
+            return ((IDevice)device).GUID;
         }
 
-        internal static void UninitDevice(object e)
+        internal static void UninitDevice(object device)
         {
-            ((IDevice)e).Uninit();
+            ((IDevice)device).Uninit();
         }
 
-        internal static bool OpenCoSenselock(object e, object o)
+        internal static bool OpenCoSenselock(object senselock, object hardwareId)
         {
-            return ((CoSenselockUtilityClass)e).Open(o);
+            return ((CoSenselockUtilityClass)senselock).Open(hardwareId);
         }
 
-        internal static DialogResult ShowMessage(object e)
+        internal static DialogResult ShowMessage(object text)
         {
-            return MessageBox.Show((string)e);
+            return MessageBox.Show((string)text);
         }
 
-        internal static bool IsPermanentlyAvailable(object e)
+        internal static bool IsPermanentlyAvailable(object item)
         {
-            return ((ComboBoxItem)e).PermanentlyAvailable;
+            return ((ComboBoxItem)item).PermanentlyAvailable;
         }
 
-        internal static bool IsGroupItem(object e)
+        internal static bool IsGroupItem(object item)
         {
-            return ((ComboBoxItem)e).GroupItem;
+            return ((ComboBoxItem)item).GroupItem;
         }
 
-        internal static ushort GetLicenseIndex(object e)
+        internal static ushort GetLicenseIndex(object item)
         {
-            return ((ComboBoxItem)e).LicenseIndex;
+            return ((ComboBoxItem)item).LicenseIndex;
         }
 
-        internal static bool CheckLicense2(object e, object o)
+        internal static bool CheckLicense(object senselock, object licenseIndex)
         {
-            return ((CoSenselockUtilityClass)e).CheckLicense(o);
+            return ((CoSenselockUtilityClass)senselock).CheckLicense(licenseIndex);
         }
 
-        internal static void CloseCoSenselock(object e)
+        internal static void CloseCoSenselock(object senselock)
         {
-            ((CoSenselockUtilityClass)e).Close();
+            ((CoSenselockUtilityClass)senselock).Close();
         }
 
-        internal static object GetSelectedComboItem(object e)
+        internal static object GetSelectedComboItem(object comboBox)
         {
-            return ((ComboBox)e).SelectedItem;
+            return ((ComboBox)comboBox).SelectedItem;
         }
 
-        internal static bool IsDeviceOpened(object e)
+        internal static bool IsDeviceOpened(object carApiUtilities)
         {
-            return ((CarAPIUtilities.CarAPIUtilities)e).DeviceOpened();
+            return ((CarAPIUtilities.CarAPIUtilities)carApiUtilities).DeviceOpened();
         }
 
-        internal static object GetComboItemValue(object e)
+        internal static object GetComboItemValue(object item)
         {
-            return ((ComboBoxItem)e).Value;
+            return ((ComboBoxItem)item).Value;
         }
 
-        internal static bool OpenDevice2(object e, DeviceType deviceType, object o, object @as)
+        internal static bool OpenDevice(object carApiUtilities, DeviceType deviceType, object port, object securityPort)
         {
-            return ((CarAPIUtilities.CarAPIUtilities)e).OpenDevice(deviceType, (string)o, (string)@as);
+            return ((CarAPIUtilities.CarAPIUtilities)carApiUtilities).OpenDevice(deviceType, (string)port, (string)securityPort);
         }
 
-        internal static bool LoadProtocol2(object e, object o)
+        internal static bool LoadProtocol(object ecuHelper, object carApiUtilities)
         {
-            return ((ECUHelper)e).LoadProtocol((CarAPIUtilities.CarAPIUtilities)o);
+            return ((ECUHelper)ecuHelper).LoadProtocol((CarAPIUtilities.CarAPIUtilities)carApiUtilities);
         }
 
-        internal static void CloseDevice2(object e)
+        internal static void CloseDevice(object carApiUtilities)
         {
-            ((CarAPIUtilities.CarAPIUtilities)e).CloseDevice();
+            ((CarAPIUtilities.CarAPIUtilities)carApiUtilities).CloseDevice();
         }
 
-        internal static object GetPrioritySender(object e)
+        internal static object GetPrioritySender(object protocolManager)
         {
-            return ((IProtocolManager)e).PrioritySender;
+            return ((IProtocolManager)protocolManager).PrioritySender;
         }
 
-        internal static object GetConnectionControl(object e)
+        internal static object GetConnectionControl(object prioritySender)
         {
-            return ((IPrioritySender)e).ConnectionControl;
+            return ((IPrioritySender)prioritySender).ConnectionControl;
         }
 
-        internal static object GetExchange(object e)
+        internal static object GetExchange(object connectionControl)
         {
-            return ((IConnectionControl)e).Exchange;
+            return ((IConnectionControl)connectionControl).Exchange;
         }
 
-        internal static object GetSequenceExecutor(object e)
+        internal static object GetSequenceExecutor(object exchange)
         {
-            return ((IExchange)e).SequenceExecutor;
+            return ((IExchange)exchange).SequenceExecutor;
         }
 
-        internal static bool ConnectControl(object e)
+        internal static bool ConnectControl(object connectionControl)
         {
-            return ((IConnectionControl)e).Connect();
+            return ((IConnectionControl)connectionControl).Connect();
         }
 
-        internal static bool DisconnectControl(object e)
+        internal static bool DisconnectControl(object connectionControl)
         {
-            return ((IConnectionControl)e).Disconnect();
+            return ((IConnectionControl)connectionControl).Disconnect();
         }
 
-        internal static void SleepThread(int e)
+        internal static void SleepThread(int milliseconds)
         {
             // This blocks the calling thread; on the UI thread the form stops repainting and
             // handling input for the whole interval.
-            Thread.Sleep(e);
+            Thread.Sleep(milliseconds);
         }
 
-        internal static ConnectionState GetConnectionState(object e)
+        internal static ConnectionState GetConnectionState(object connectionControl)
         {
-            return ((IConnectionControl)e).ConnectionState;
+            return ((IConnectionControl)connectionControl).ConnectionState;
         }
 
-        internal static object GetProtocol(object e)
+        internal static object GetProtocol(object protocolManager)
         {
-            return ((IProtocolManager)e).Protocol;
+            return ((IProtocolManager)protocolManager).Protocol;
         }
 
-        internal static object GetProtocolParameters(object e)
+        internal static object GetProtocolParameters(object protocol)
         {
-            return ((IProtocol)e).Parameters;
+            return ((IProtocol)protocol).Parameters;
         }
 
-        internal static object GetGroupsList(object e)
+        internal static object GetGroupsList(object parameters)
         {
-            return ((IParameters)e).GroupsList;
+            return ((IParameters)parameters).GroupsList;
         }
 
-        internal static object GetGroupByName2(object e, object o)
+        internal static object GetGroupByName(object groupsList, object name)
         {
-            return ((IExchangeGroupsList)e).GetGroupByName((string)o);
+            return ((IExchangeGroupsList)groupsList).GetGroupByName((string)name);
         }
 
-        internal static object GetUnitsList(object e)
+        internal static object GetUnitsList(object group)
         {
-            return ((IExchangeGroup)e).UnitsList;
+            return ((IExchangeGroup)group).UnitsList;
         }
 
-        internal static object GetUnitItem(object e, uint o)
+        internal static object GetUnitItem(object unitsList, uint index)
         {
-            return ((IExchangeUnitsList)e).get_Items(o);
+            return ((IExchangeUnitsList)unitsList).get_Items(index);
         }
 
-        internal static object GetExchangeUnitItem(object e, uint o)
+        internal static object GetExchangeUnitItem(object unit, uint index)
         {
-            return ((IExchangeUnit)e).get_Items(o);
+            return ((IExchangeUnit)unit).get_Items(index);
         }
 
-        internal static int GetSessionCount(object e)
+        internal static int GetSessionCount(object sessions)
         {
-            return ((Dictionary<int, EcuSession>)e).Count;
+            return ((Dictionary<int, EcuSession>)sessions).Count;
         }
 
-        internal static void SetResponseTag(object e, int o)
+        internal static void SetResponseTag(object responseParameter, int tag)
         {
-            ((IResponseParameter)e).tag = o;
+            ((IResponseParameter)responseParameter).tag = tag;
         }
 
-        internal static int GetResponseTag(object e)
+        internal static int GetResponseTag(object responseParameter)
         {
-            return ((IResponseParameter)e).tag;
+            return ((IResponseParameter)responseParameter).tag;
         }
 
-        internal static void AddChangeValueHandler(object e, object o)
+        internal static void AddChangeValueHandler(object responseParameter, object handler)
         {
-            ((_IResponseParameterEvents_Event)e).OnChangeValue += (_IResponseParameterEvents_OnChangeValueEventHandler)o;
+            ((_IResponseParameterEvents_Event)responseParameter).OnChangeValue += (_IResponseParameterEvents_OnChangeValueEventHandler)handler;
         }
 
-        internal static uint GetExchangeUnitCount(object e)
+        internal static uint GetExchangeUnitCount(object unit)
         {
-            return ((IExchangeUnit)e).count;
+            return ((IExchangeUnit)unit).count;
         }
 
-        internal static uint GetExchangeUnitsListCount(object e)
+        internal static uint GetExchangeUnitsListCount(object unitsList)
         {
-            return ((IExchangeUnitsList)e).count;
+            return ((IExchangeUnitsList)unitsList).count;
         }
 
-        internal static void RemoveChangeValueHandler(object e, object o)
+        internal static void RemoveChangeValueHandler(object responseParameter, object handler)
         {
-            ((_IResponseParameterEvents_Event)e).OnChangeValue -= (_IResponseParameterEvents_OnChangeValueEventHandler)o;
+            ((_IResponseParameterEvents_Event)responseParameter).OnChangeValue -= (_IResponseParameterEvents_OnChangeValueEventHandler)handler;
         }
 
-        internal static void RemoveResponseListener(object e, object o)
+        internal static void RemoveResponseListener(object responseParameter, object listener)
         {
-            ((IResponseParameter)e).RemoveListener(o);
+            ((IResponseParameter)responseParameter).RemoveListener(listener);
         }
 
-        internal static void AddResponseListener(object e, object o)
+        internal static void AddResponseListener(object responseParameter, object listener)
         {
-            ((IResponseParameter)e).AddListener(o);
+            ((IResponseParameter)responseParameter).AddListener(listener);
         }
 
-        internal static bool IsResponseListened(object e)
+        internal static bool IsResponseListened(object responseParameter)
         {
-            return ((IResponseParameter)e).Listened;
+            return ((IResponseParameter)responseParameter).Listened;
         }
 
-        internal static int IndexOfString(object e, object o)
+        internal static int IndexOfString(object text, object searchText)
         {
             // IndexOf(string) uses culture-sensitive comparison, returns -1 when absent and 0 for
             // an empty search string.
-            return ((string)e).IndexOf((string)o);
+            return ((string)text).IndexOf((string)searchText);
         }
 
-        internal static object SubstringFrom(object e, int o)
+        internal static object SubstringFrom(object text, int startIndex)
         {
             // A start index equal to the length gives an empty string; a negative index or one
             // past the end throws ArgumentOutOfRangeException.
-            return ((string)e).Substring(o);
+            return ((string)text).Substring(startIndex);
         }
 
         /// <summary>
@@ -328,169 +328,169 @@ namespace RallaRix
         /// other base. A null string gives 0, and base 16 allows a leading "0x", so "1A" and "0x1A"
         /// with base 16 both give 26. Text above the Int32 range throws OverflowException.
         /// </summary>
-        internal static int ParseIntWithBase(object e, int o)
+        internal static int ParseIntWithBase(object text, int fromBase)
         {
-            return Convert.ToInt32((string)e, o);
+            return Convert.ToInt32((string)text, fromBase);
         }
 
-        internal static object ConcatObjectArray(object e)
+        internal static object ConcatObjectArray(object parts)
         {
             // Null elements are treated as empty strings; a null array throws
             // ArgumentNullException.
-            return String.Concat((object[])e);
+            return String.Concat((object[])parts);
         }
 
-        internal static object GetResponseAbbreviation(object e)
+        internal static object GetResponseAbbreviation(object responseParameter)
         {
-            return ((IResponseParameter)e).Abbreviation;
+            return ((IResponseParameter)responseParameter).Abbreviation;
         }
 
-        internal static object ConcatStringArray(object e)
+        internal static object ConcatStringArray(object parts)
         {
-            return String.Concat((string[])e);
+            return String.Concat((string[])parts);
         }
 
-        internal static object BeginInvokeOn(object e, object o)
+        internal static object BeginInvokeOn(object control, object method)
         {
             // The delegate runs later on the thread that owns the control's handle; this throws if
             // the handle has not been created yet.
-            return ((Control)e).BeginInvoke((Delegate)o);
+            return ((Control)control).BeginInvoke((Delegate)method);
         }
 
-        internal static ProtocolType GetProtocolType(object e)
+        internal static ProtocolType GetProtocolType(object connectionControl)
         {
-            return ((IConnectionControl)e).ProtocolType;
+            return ((IConnectionControl)connectionControl).ProtocolType;
         }
 
-        internal static void AddConnectionStateHandler(object e, object o)
+        internal static void AddConnectionStateHandler(object connectionControl, object handler)
         {
-            ((_IConnectionControlEvents_Event)e).OnChangeConnectionState += (_IConnectionControlEvents_OnChangeConnectionStateEventHandler)o;
+            ((_IConnectionControlEvents_Event)connectionControl).OnChangeConnectionState += (_IConnectionControlEvents_OnChangeConnectionStateEventHandler)handler;
         }
 
-        internal static void AddSequenceStepHandler(object e, object o)
+        internal static void AddSequenceStepHandler(object sequenceExecutor, object handler)
         {
-            ((_ISequenceExecutorEvents_Event)e).OnSequenceStep += (_ISequenceExecutorEvents_OnSequenceStepEventHandler)o;
+            ((_ISequenceExecutorEvents_Event)sequenceExecutor).OnSequenceStep += (_ISequenceExecutorEvents_OnSequenceStepEventHandler)handler;
         }
 
-        internal static void AddSequenceCompleteHandler(object e, object o)
+        internal static void AddSequenceCompleteHandler(object sequenceExecutor, object handler)
         {
-            ((_ISequenceExecutorEvents_Event)e).OnSequenceComplete += (_ISequenceExecutorEvents_OnSequenceCompleteEventHandler)o;
+            ((_ISequenceExecutorEvents_Event)sequenceExecutor).OnSequenceComplete += (_ISequenceExecutorEvents_OnSequenceCompleteEventHandler)handler;
         }
 
-        internal static void RemoveConnectionStateHandler(object e, object o)
+        internal static void RemoveConnectionStateHandler(object connectionControl, object handler)
         {
-            ((_IConnectionControlEvents_Event)e).OnChangeConnectionState -= (_IConnectionControlEvents_OnChangeConnectionStateEventHandler)o;
+            ((_IConnectionControlEvents_Event)connectionControl).OnChangeConnectionState -= (_IConnectionControlEvents_OnChangeConnectionStateEventHandler)handler;
         }
 
-        internal static void RemoveSequenceStepHandler(object e, object o)
+        internal static void RemoveSequenceStepHandler(object sequenceExecutor, object handler)
         {
-            ((_ISequenceExecutorEvents_Event)e).OnSequenceStep -= (_ISequenceExecutorEvents_OnSequenceStepEventHandler)o;
+            ((_ISequenceExecutorEvents_Event)sequenceExecutor).OnSequenceStep -= (_ISequenceExecutorEvents_OnSequenceStepEventHandler)handler;
         }
 
-        internal static void RemoveSequenceCompleteHandler(object e, object o)
+        internal static void RemoveSequenceCompleteHandler(object sequenceExecutor, object handler)
         {
-            ((_ISequenceExecutorEvents_Event)e).OnSequenceComplete -= (_ISequenceExecutorEvents_OnSequenceCompleteEventHandler)o;
+            ((_ISequenceExecutorEvents_Event)sequenceExecutor).OnSequenceComplete -= (_ISequenceExecutorEvents_OnSequenceCompleteEventHandler)handler;
         }
 
-        internal static void SetControlEnabled(object e, bool o)
+        internal static void SetControlEnabled(object control, bool enabled)
         {
-            ((Control)e).Enabled = o;
+            ((Control)control).Enabled = enabled;
         }
 
-        internal static bool IsTextEmpty(object e)
+        internal static bool IsTextEmpty(object text)
         {
-            return String.IsNullOrEmpty((string)e);
+            return String.IsNullOrEmpty((string)text);
         }
 
-        internal static void SetProgressValue(object e, int o)
+        internal static void SetProgressValue(object progressBar, int value)
         {
-            ((ProgressBar)e).Value = o;
+            ((ProgressBar)progressBar).Value = value;
         }
 
-        internal static int GetStorageListCount(object e)
+        internal static int GetStorageListCount(object storages)
         {
-            return ((List<CarExchangeStorageLib.IExchangeStorage>)e).Count;
+            return ((List<CarExchangeStorageLib.IExchangeStorage>)storages).Count;
         }
 
-        internal static uint GetStorageItemCount(object e)
+        internal static uint GetStorageItemCount(object storage)
         {
-            return ((CarExchangeStorageLib.IExchangeStorage)e).count;
+            return ((CarExchangeStorageLib.IExchangeStorage)storage).count;
         }
 
-        internal static void ResetStopwatch(object e)
+        internal static void ResetStopwatch(object stopwatch)
         {
-            ((Stopwatch)e).Reset();
+            ((Stopwatch)stopwatch).Reset();
         }
 
-        internal static void StartStopwatch(object e)
+        internal static void StartStopwatch(object stopwatch)
         {
-            ((Stopwatch)e).Start();
+            ((Stopwatch)stopwatch).Start();
         }
 
-        internal static void SetTimerEnabled(object e, bool o)
+        internal static void SetTimerEnabled(object timer, bool enabled)
         {
-            ((System.Windows.Forms.Timer)e).Enabled = o;
+            ((System.Windows.Forms.Timer)timer).Enabled = enabled;
         }
 
-        internal static object GetStorageItem(object e, uint o)
+        internal static object GetStorageItem(object storage, uint index)
         {
-            return ((CarExchangeStorageLib.IExchangeStorage)e).get_Items(o);
+            return ((CarExchangeStorageLib.IExchangeStorage)storage).get_Items(index);
         }
 
-        internal static Packet_PacketType GetPacketType(object e)
+        internal static Packet_PacketType GetPacketType(object exchangeData)
         {
-            return ((CarExchangeStorageLib.IExchangeData)e).Type;
+            return ((CarExchangeStorageLib.IExchangeData)exchangeData).Type;
         }
 
-        internal static object GetExchangeData(object e)
+        internal static object GetExchangeData(object scriptableData)
         {
-            return ((CarExchangeStorageLib.IScriptableExchangeData)e).exchangeData;
+            return ((CarExchangeStorageLib.IScriptableExchangeData)scriptableData).exchangeData;
         }
 
-        internal static object GetPowerSupplyStatus(object e)
+        internal static object GetPowerSupplyStatus(object carApiUtilities)
         {
-            return ((CarAPIUtilities.CarAPIUtilities)e).CheckPowerSupply();
+            return ((CarAPIUtilities.CarAPIUtilities)carApiUtilities).CheckPowerSupply();
         }
 
-        internal static bool AreStringsEqual(object e, object o)
+        internal static bool AreStringsEqual(object first, object second)
         {
             // Both sides are cast to string first, so == compares contents ordinally; comparing as
             // object would test reference identity instead. Two nulls compare equal.
-            return (string)e == (string)o;
+            return (string)first == (string)second;
         }
 
-        internal static object ConcatThreeObjects(object e, object o, object @as)
+        internal static object ConcatThreeObjects(object first, object second, object third)
         {
-            return String.Concat(e, o, @as);
+            return String.Concat(first, second, third);
         }
 
-        internal static byte GetKwpEcuId(object e)
+        internal static byte GetKwpEcuId(object kwp2000)
         {
-            return ((IKWP2000)e).ecuID;
+            return ((IKWP2000)kwp2000).ecuID;
         }
 
-        internal static byte GetKwpTesterId(object e)
+        internal static byte GetKwpTesterId(object kwp2000)
         {
-            return ((IKWP2000)e).TesterID;
+            return ((IKWP2000)kwp2000).TesterID;
         }
 
         /// <summary>
         /// KWP2000 identifiers are one byte wide here, while the ISO 15765 variant below takes
         /// two-byte identifiers, matching the ecuID and TesterID getters of each interface.
         /// </summary>
-        internal static bool ProcessKwpSequence(object e, object o, object @as, bool aw, byte ax, byte ay)
+        internal static bool ProcessKwpSequence(object exchange, object storage, object errorText, bool flag, byte ecuId, byte testerId)
         {
-            return ((IKWP2000Exchange)e).ProcessSequence((CarAPILib.IExchangeStorage)o, @as, aw, ax, ay);
+            return ((IKWP2000Exchange)exchange).ProcessSequence((CarAPILib.IExchangeStorage)storage, errorText, flag, ecuId, testerId);
         }
 
-        internal static ushort GetIso15765EcuId(object e)
+        internal static ushort GetIso15765EcuId(object iso15765)
         {
-            return ((IISO15765)e).ecuID;
+            return ((IISO15765)iso15765).ecuID;
         }
 
-        internal static ushort GetIso15765TesterId(object e)
+        internal static ushort GetIso15765TesterId(object iso15765)
         {
-            return ((IISO15765)e).TesterID;
+            return ((IISO15765)iso15765).TesterID;
         }
 
         /// <summary>
@@ -498,44 +498,44 @@ namespace RallaRix
         /// interface from the CarExchangeStorageLib.IExchangeStorage used by the storage helpers,
         /// so passing one of those throws InvalidCastException unless it implements both.
         /// </summary>
-        internal static bool ProcessIsotpSequence(object e, object o, object @as, bool aw, ushort ax, ushort ay)
+        internal static bool ProcessIsotpSequence(object exchange, object storage, object errorText, bool flag, ushort ecuId, ushort testerId)
         {
-            return ((IISOTP)e).ProcessSequence((CarAPILib.IExchangeStorage)o, @as, aw, ax, ay);
+            return ((IISOTP)exchange).ProcessSequence((CarAPILib.IExchangeStorage)storage, errorText, flag, ecuId, testerId);
         }
 
-        internal static bool ProcessScriptSequence(object e, object o, object @as, bool aw)
+        internal static bool ProcessScriptSequence(object exchange, object storage, object errorText, bool flag)
         {
-            return ((IScriptExchange)e).ProcessSequence((CarAPILib.IExchangeStorage)o, @as, aw);
+            return ((IScriptExchange)exchange).ProcessSequence((CarAPILib.IExchangeStorage)storage, errorText, flag);
         }
 
-        internal static bool AreStringsDifferent(object e, object o)
+        internal static bool AreStringsDifferent(object first, object second)
         {
-            return (string)e != (string)o;
+            return (string)first != (string)second;
         }
 
-        internal static DialogResult ShowMessageWithButtons(object e, object o, MessageBoxButtons @as)
+        internal static DialogResult ShowMessageWithButtons(object text, object caption, MessageBoxButtons buttons)
         {
-            return MessageBox.Show((string)e, (string)o, @as);
+            return MessageBox.Show((string)text, (string)caption, buttons);
         }
 
-        internal static DialogResult ShowFormDialog(object e)
+        internal static DialogResult ShowFormDialog(object form)
         {
-            return ((System.Windows.Forms.Form)e).ShowDialog();
+            return ((System.Windows.Forms.Form)form).ShowDialog();
         }
 
-        internal static void StopStopwatch(object e)
+        internal static void StopStopwatch(object stopwatch)
         {
-            ((Stopwatch)e).Stop();
+            ((Stopwatch)stopwatch).Stop();
         }
 
-        internal static DialogResult ShowMessageBox(object e, object o)
+        internal static DialogResult ShowMessageBox(object text, object caption)
         {
-            return MessageBox.Show((string)e, (string)o);
+            return MessageBox.Show((string)text, (string)caption);
         }
 
-        internal static object GetControlText(object e)
+        internal static object GetControlText(object control)
         {
-            return ((Control)e).Text;
+            return ((Control)control).Text;
         }
 
         internal static DateTime GetCurrentTime()
@@ -545,30 +545,30 @@ namespace RallaRix
             return DateTime.Now;
         }
 
-        internal static object ConcatThreeStrings(object e, object o, object @as)
+        internal static object ConcatThreeStrings(object first, object second, object third)
         {
-            return String.Concat((string)e, (string)o, (string)@as);
+            return String.Concat((string)first, (string)second, (string)third);
         }
 
-        internal static void SetDialogFileName(object e, object o)
+        internal static void SetDialogFileName(object fileDialog, object fileName)
         {
-            ((FileDialog)e).FileName = (string)o;
+            ((FileDialog)fileDialog).FileName = (string)fileName;
         }
 
-        internal static DialogResult ShowCommonDialog(object e)
+        internal static DialogResult ShowCommonDialog(object dialog)
         {
-            return ((CommonDialog)e).ShowDialog();
+            return ((CommonDialog)dialog).ShowDialog();
         }
 
-        internal static object GetDialogFileName(object e)
+        internal static object GetDialogFileName(object fileDialog)
         {
-            return ((FileDialog)e).FileName;
+            return ((FileDialog)fileDialog).FileName;
         }
 
-        internal static object OpenFileStream(object e)
+        internal static object OpenFileStream(object path)
         {
             // The caller owns the returned stream and must dispose it, or the file stays locked.
-            return System.IO.File.OpenRead((string)e);
+            return System.IO.File.OpenRead((string)path);
         }
 
         internal static object GetDefaultEncoding()
@@ -578,46 +578,46 @@ namespace RallaRix
             return Encoding.Default;
         }
 
-        internal static object GetReaderBaseStream(object e)
+        internal static object GetReaderBaseStream(object reader)
         {
-            return ((BinaryReader)e).BaseStream;
+            return ((BinaryReader)reader).BaseStream;
         }
 
-        internal static long GetStreamLength(object e)
+        internal static long GetStreamLength(object stream)
         {
             // Length throws NotSupportedException on a stream that cannot seek.
-            return ((System.IO.Stream)e).Length;
+            return ((System.IO.Stream)stream).Length;
         }
 
-        internal static object ReadReaderBytes(object e, int o)
+        internal static object ReadReaderBytes(object reader, int count)
         {
             // Near the end of the stream this returns fewer bytes than requested rather than
             // throwing; a negative count throws.
-            return ((BinaryReader)e).ReadBytes(o);
+            return ((BinaryReader)reader).ReadBytes(count);
         }
 
-        internal static object GetExceptionMessage(object e)
+        internal static object GetExceptionMessage(object exception)
         {
-            return ((Exception)e).Message;
+            return ((Exception)exception).Message;
         }
 
-        internal static void PostLogData(object e, object o, object @as)
+        internal static void PostLogData(object logHelper, object name, object data)
         {
-            ((ILogHelper)e).PostData((string)o, @as);
+            ((ILogHelper)logHelper).PostData((string)name, data);
         }
 
-        internal static bool LoadXmlDocument2(object e, object o)
+        internal static bool LoadXmlDocument(object document, object xml)
         {
             // loadXML reports malformed input by returning false rather than throwing, so the
             // result must be checked before the document is used.
-            return ((IXMLDOMDocument)e).loadXML((string)o);
+            return ((IXMLDOMDocument)document).loadXML((string)xml);
         }
 
-        internal static object GetXmlFirstChild(object e)
+        internal static object GetXmlFirstChild(object document)
         {
             // The first child can be an XML declaration, processing instruction or comment rather
             // than the document element, and is null for an empty document.
-            return ((IXMLDOMDocument)e).firstChild;
+            return ((IXMLDOMDocument)document).firstChild;
         }
     }
 }

@@ -12,54 +12,54 @@ namespace RallaRix
 {
     public partial class RallaRix : Form
     {
-        internal static object ExportStorageToXml(object e)
+        internal static object ExportStorageToXml(object storage)
         {
             // Every helper here casts its argument. An object of the wrong type throws
             // InvalidCastException, and a null passes the cast but throws on member access.
-            return ((global::CarExchangeStorageLib.IExchangeStorage)e).ExportToXML();
+            return ((global::CarExchangeStorageLib.IExchangeStorage)storage).ExportToXML();
         }
 
-        internal static object AppendXmlNode(object e, object o)
+        internal static object AppendXmlNode(object parentNode, object newChild)
         {
             // Returns the appended node, which MSXML may move from its old parent.
-            return ((MSXML2.IXMLDOMNode)e).appendChild((MSXML2.IXMLDOMNode)o);
+            return ((MSXML2.IXMLDOMNode)parentNode).appendChild((MSXML2.IXMLDOMNode)newChild);
         }
 
-        internal static void SaveXmlDocument(object e, object o)
+        internal static void SaveXmlDocument(object document, object path)
         {
-            ((MSXML2.IXMLDOMDocument)e).save(o);
+            ((MSXML2.IXMLDOMDocument)document).save(path);
         }
 
-        internal static bool IsCheckBoxChecked(object e)
+        internal static bool IsCheckBoxChecked(object checkBox)
         {
-            return ((CheckBox)e).Checked;
+            return ((CheckBox)checkBox).Checked;
         }
 
-        internal static void SetFormTopMost(object e, bool o)
+        internal static void SetFormTopMost(object form, bool topMost)
         {
-            ((Form)e).TopMost = o;
+            ((Form)form).TopMost = topMost;
         }
 
-        internal static MouseButtons GetLinkClickButton(object e)
+        internal static MouseButtons GetLinkClickButton(object linkClickedArgs)
         {
-            return ((LinkLabelLinkClickedEventArgs)e).Button;
+            return ((LinkLabelLinkClickedEventArgs)linkClickedArgs).Button;
         }
 
-        internal static void SaveAndOpenServiceLog(object e)
+        internal static void SaveAndOpenServiceLog(object service)
         {
-            ((Service)e).SaveAndOpenLogFile();
+            ((Service)service).SaveAndOpenLogFile();
         }
 
-        internal static int GetDrawItemIndex(object e)
+        internal static int GetDrawItemIndex(object drawItemArgs)
         {
             // This can be -1 when the combo draws its edit area with nothing selected, so it must
             // be checked before indexing Items.
-            return ((DrawItemEventArgs)e).Index;
+            return ((DrawItemEventArgs)drawItemArgs).Index;
         }
 
-        internal static object GetControlFont(object e)
+        internal static object GetControlFont(object control)
         {
-            return ((Control)e).Font;
+            return ((Control)control).Font;
         }
 
         internal static object GetBlackBrush()
@@ -69,9 +69,9 @@ namespace RallaRix
             return Brushes.Black;
         }
 
-        internal static bool IsItemAvailable(object e)
+        internal static bool IsItemAvailable(object item)
         {
-            return ((ComboBoxItem)e).Available;
+            return ((ComboBoxItem)item).Available;
         }
 
         internal static Color GetBlackColor()
@@ -89,61 +89,61 @@ namespace RallaRix
             return Brushes.Gray;
         }
 
-        internal static void DrawItemBackground(object e)
+        internal static void DrawItemBackground(object drawItemArgs)
         {
-            ((DrawItemEventArgs)e).DrawBackground();
+            ((DrawItemEventArgs)drawItemArgs).DrawBackground();
         }
 
-        internal static object GetItemParent(object e)
+        internal static object GetItemParent(object item)
         {
-            return ((ComboBoxItem)e).Parent;
+            return ((ComboBoxItem)item).Parent;
         }
 
-        internal static object GetDrawItemGraphics(object e)
+        internal static object GetDrawItemGraphics(object drawItemArgs)
         {
-            return ((DrawItemEventArgs)e).Graphics;
+            return ((DrawItemEventArgs)drawItemArgs).Graphics;
         }
 
-        internal static Rectangle GetDrawItemBounds(object e)
+        internal static Rectangle GetDrawItemBounds(object drawItemArgs)
         {
-            return ((DrawItemEventArgs)e).Bounds;
+            return ((DrawItemEventArgs)drawItemArgs).Bounds;
         }
 
-        internal static void DrawItemText(object e, object o, object @as, object aw, RectangleF ax)
+        internal static void DrawItemText(object graphics, object text, object font, object brush, RectangleF layoutRectangle)
         {
-            ((Graphics)e).DrawString((string)o, (Font)@as, (Brush)aw, ax);
+            ((Graphics)graphics).DrawString((string)text, (Font)font, (Brush)brush, layoutRectangle);
         }
 
-        internal static void DrawItemFocusRectangle(object e)
+        internal static void DrawItemFocusRectangle(object drawItemArgs)
         {
-            ((DrawItemEventArgs)e).DrawFocusRectangle();
+            ((DrawItemEventArgs)drawItemArgs).DrawFocusRectangle();
         }
 
-        internal static object GetEcuFunctions(object e)
+        internal static object GetEcuFunctions(object ecuHelper)
         {
-            return ((ECUHelper)e).ecuFunctions;
+            return ((ECUHelper)ecuHelper).ecuFunctions;
         }
 
-        internal static char GetPressedKeyChar(object e)
+        internal static char GetPressedKeyChar(object keyPressArgs)
         {
-            return ((KeyPressEventArgs)e).KeyChar;
+            return ((KeyPressEventArgs)keyPressArgs).KeyChar;
         }
 
-        internal static bool TryFocusControl(object e)
+        internal static bool TryFocusControl(object control)
         {
             // Returns false when the control cannot take focus, for example while it is hidden or
             // disabled.
-            return ((Control)e).Focus();
+            return ((Control)control).Focus();
         }
 
-        internal static bool IsControlVisible(object e)
+        internal static bool IsControlVisible(object control)
         {
-            return ((Control)e).Visible;
+            return ((Control)control).Visible;
         }
 
-        internal static void SetControlVisible(object e, bool o)
+        internal static void SetControlVisible(object control, bool visible)
         {
-            ((Control)e).Visible = o;
+            ((Control)control).Visible = visible;
         }
 
         internal static Rectangle GetVirtualScreenBounds()
@@ -153,9 +153,9 @@ namespace RallaRix
             return SystemInformation.VirtualScreen;
         }
 
-        internal static void SetFormSize(object e, Size o)
+        internal static void SetFormSize(object form, Size size)
         {
-            ((Form)e).Size = o;
+            ((Form)form).Size = size;
         }
 
         internal static object GetExecutablePath()
@@ -163,49 +163,49 @@ namespace RallaRix
             return Application.ExecutablePath;
         }
 
-        internal static object GetDirectoryOfPath(object e)
+        internal static object GetDirectoryOfPath(object path)
         {
             // Returns null for a root path, and Path.Combine then throws on it.
-            return Path.GetDirectoryName((string)e);
+            return Path.GetDirectoryName((string)path);
         }
 
-        internal static object CombinePaths(object e, object o)
+        internal static object CombinePaths(object firstPath, object secondPath)
         {
             // If the second part is rooted, the first part is dropped. Null in either part throws.
-            return Path.Combine((string)e, (string)o);
+            return Path.Combine((string)firstPath, (string)secondPath);
         }
 
-        internal static object GetFullFilePath(object e)
+        internal static object GetFullFilePath(object path)
         {
             // A relative path is resolved against the process's current directory, which is not
             // necessarily the executable's folder.
-            return Path.GetFullPath((string)e);
+            return Path.GetFullPath((string)path);
         }
 
-        internal static object GetItemHelpPath(object e)
+        internal static object GetItemHelpPath(object item)
         {
-            return ((ComboBoxItem)e).HelpPath;
+            return ((ComboBoxItem)item).HelpPath;
         }
 
-        internal static object GetBrowserUrl(object e)
+        internal static object GetBrowserUrl(object browser)
         {
-            return ((WebBrowser)e).Url;
+            return ((WebBrowser)browser).Url;
         }
 
-        internal static bool AreUrisEqual(object e, object o)
+        internal static bool AreUrisEqual(object first, object second)
         {
             // Uri's == operator compares values and accepts null, so two nulls are equal and one
             // null is not. Url is null before any page has loaded.
-            return (Uri)e == (Uri)o;
+            return (Uri)first == (Uri)second;
         }
 
         /// <summary>
         /// Navigate only starts loading and returns at once; the page is not ready until ReadyState
         /// reaches Complete, and Document and Url may still refer to the previous page.
         /// </summary>
-        internal static void NavigateBrowser(object e, object o)
+        internal static void NavigateBrowser(object browser, object url)
         {
-            ((WebBrowser)e).Navigate((string)o);
+            ((WebBrowser)browser).Navigate((string)url);
         }
 
         /// <summary>
@@ -217,38 +217,38 @@ namespace RallaRix
             Application.DoEvents();
         }
 
-        internal static WebBrowserReadyState GetBrowserReadyState(object e)
+        internal static WebBrowserReadyState GetBrowserReadyState(object browser)
         {
-            return ((WebBrowser)e).ReadyState;
+            return ((WebBrowser)browser).ReadyState;
         }
 
-        internal static object GetBrowserDocument(object e)
+        internal static object GetBrowserDocument(object browser)
         {
-            return ((WebBrowser)e).Document;
+            return ((WebBrowser)browser).Document;
         }
 
-        internal static bool AreHtmlDocumentsEqual(object e, object o)
+        internal static bool AreHtmlDocumentsEqual(object first, object second)
         {
             // Uses the == operator that HtmlDocument defines, not a raw reference check, because
             // each call to Document may return a new wrapper object.
-            return (HtmlDocument)e == (HtmlDocument)o;
+            return (HtmlDocument)first == (HtmlDocument)second;
         }
 
-        internal static object GetHtmlElementById(object e, object o)
+        internal static object GetHtmlElementById(object htmlDocument, object id)
         {
             // Returns null when the page has no element with that id, so callers must check before
             // setting InnerHtml.
-            return ((HtmlDocument)e).GetElementById((string)o);
+            return ((HtmlDocument)htmlDocument).GetElementById((string)id);
         }
 
-        internal static bool AreHtmlElementsEqual(object e, object o)
+        internal static bool AreHtmlElementsEqual(object first, object second)
         {
-            return (HtmlElement)e == (HtmlElement)o;
+            return (HtmlElement)first == (HtmlElement)second;
         }
 
-        internal static void SetHtmlElementInnerHtml(object e, object o)
+        internal static void SetHtmlElementInnerHtml(object element, object html)
         {
-            ((HtmlElement)e).InnerHtml = (string)o;
+            ((HtmlElement)element).InnerHtml = (string)html;
         }
 
         internal static object GetAppSettings()
@@ -256,115 +256,115 @@ namespace RallaRix
             return global::RallaRix.Properties.Settings.Default;
         }
 
-        internal static void SetLastEcuType(object e, int value)
+        internal static void SetLastEcuType(object settings, int value)
         {
-            ((global::RallaRix.Properties.Settings)e).LastECUType = value;
+            ((global::RallaRix.Properties.Settings)settings).LastECUType = value;
         }
 
-        internal static void SaveAppSettings(object e)
+        internal static void SaveAppSettings(object settings)
         {
-            ((System.Configuration.SettingsBase)e).Save();
+            ((System.Configuration.SettingsBase)settings).Save();
         }
 
-        internal static int GetLastEcuType(object e)
+        internal static int GetLastEcuType(object settings)
         {
-            return ((global::RallaRix.Properties.Settings)e).LastECUType;
+            return ((global::RallaRix.Properties.Settings)settings).LastECUType;
         }
 
-        internal static object GetItemsEnumerator(object e)
+        internal static object GetItemsEnumerator(object items)
         {
-            return ((ComboBox.ObjectCollection)e).GetEnumerator();
+            return ((ComboBox.ObjectCollection)items).GetEnumerator();
         }
 
-        internal static object GetEnumeratorCurrent(object e)
+        internal static object GetEnumeratorCurrent(object enumerator)
         {
             // Only valid after AdvanceEnumerator has returned true.
-            return ((IEnumerator)e).Current;
+            return ((IEnumerator)enumerator).Current;
         }
 
-        internal static void SetComboSelectedItem(object e, object o)
+        internal static void SetComboSelectedItem(object comboBox, object item)
         {
-            ((ComboBox)e).SelectedItem = o;
+            ((ComboBox)comboBox).SelectedItem = item;
         }
 
-        internal static bool AdvanceEnumerator(object e)
+        internal static bool AdvanceEnumerator(object enumerator)
         {
             // The collection must not change while it is being enumerated, or the next MoveNext
             // throws.
-            return ((IEnumerator)e).MoveNext();
+            return ((IEnumerator)enumerator).MoveNext();
         }
 
-        internal static void DisposeObject(object e)
+        internal static void DisposeObject(object disposable)
         {
-            ((IDisposable)e).Dispose();
+            ((IDisposable)disposable).Dispose();
         }
 
-        internal static System.TimeSpan GetStopwatchElapsed(object e)
+        internal static System.TimeSpan GetStopwatchElapsed(object stopwatch)
         {
-            return ((Stopwatch)e).Elapsed;
+            return ((Stopwatch)stopwatch).Elapsed;
         }
 
         /// <summary>
         /// The format may only use {0} to {2}. A higher index throws FormatException.
         /// </summary>
-        internal static object FormatText(object e, object o, object @as, object aw)
+        internal static object FormatText(object format, object first, object second, object third)
         {
-            return string.Format((string)e, o, @as, aw);
+            return string.Format((string)format, first, second, third);
         }
 
-        internal static void DisposeForm(object e, bool o)
+        internal static void DisposeForm(object form, bool disposing)
         {
-            ((RallaRix)e).Dispose(o);
+            ((RallaRix)form).Dispose(disposing);
         }
 
-        internal static void SuspendControlLayout(object e)
+        internal static void SuspendControlLayout(object control)
         {
-            ((Control)e).SuspendLayout();
+            ((Control)control).SuspendLayout();
         }
 
-        internal static void SetControlLocation(object e, Point o)
+        internal static void SetControlLocation(object control, Point location)
         {
-            ((Control)e).Location = o;
+            ((Control)control).Location = location;
         }
 
-        internal static void SetControlName(object e, object o)
+        internal static void SetControlName(object control, object name)
         {
-            ((Control)e).Name = (string)o;
+            ((Control)control).Name = (string)name;
         }
 
-        internal static void SetControlSize(object e, Size o)
+        internal static void SetControlSize(object control, Size size)
         {
-            ((Control)e).Size = o;
+            ((Control)control).Size = size;
         }
 
-        internal static void SetControlTabIndex(object e, int o)
+        internal static void SetControlTabIndex(object control, int tabIndex)
         {
-            ((Control)e).TabIndex = o;
+            ((Control)control).TabIndex = tabIndex;
         }
 
-        internal static void SetButtonUseVisualStyleBackColor(object e, bool o)
+        internal static void SetButtonUseVisualStyleBackColor(object button, bool useVisualStyleBackColor)
         {
-            ((ButtonBase)e).UseVisualStyleBackColor = o;
+            ((ButtonBase)button).UseVisualStyleBackColor = useVisualStyleBackColor;
         }
 
-        internal static void AddControlClickHandler(object e, object o)
+        internal static void AddControlClickHandler(object control, object handler)
         {
-            ((Control)e).Click += (EventHandler)o;
+            ((Control)control).Click += (EventHandler)handler;
         }
 
-        internal static void SetControlAutoSize(object e, bool o)
+        internal static void SetControlAutoSize(object control, bool autoSize)
         {
-            ((Control)e).AutoSize = o;
+            ((Control)control).AutoSize = autoSize;
         }
 
-        internal static void SetFileDialogDefaultExt(object e, object o)
+        internal static void SetFileDialogDefaultExt(object fileDialog, object defaultExt)
         {
-            ((FileDialog)e).DefaultExt = (string)o;
+            ((FileDialog)fileDialog).DefaultExt = (string)defaultExt;
         }
 
-        internal static void SetFileDialogFilter(object e, object o)
+        internal static void SetFileDialogFilter(object fileDialog, object filter)
         {
-            ((FileDialog)e).Filter = (string)o;
+            ((FileDialog)fileDialog).Filter = (string)filter;
         }
 
         internal static Color GetWindowBackgroundColor()
@@ -372,18 +372,18 @@ namespace RallaRix
             return SystemColors.Window;
         }
 
-        internal static void SetControlBackColor(object e, Color o)
+        internal static void SetControlBackColor(object control, Color backColor)
         {
-            ((Control)e).BackColor = o;
+            ((Control)control).BackColor = backColor;
         }
 
         /// <summary>
         /// DrawItem is raised only in the owner-draw modes. In Normal mode the handler added below
         /// never runs, and ItemHeight has no effect.
         /// </summary>
-        internal static void SetComboDrawMode(object e, DrawMode o)
+        internal static void SetComboDrawMode(object comboBox, DrawMode drawMode)
         {
-            ((ComboBox)e).DrawMode = o;
+            ((ComboBox)comboBox).DrawMode = drawMode;
         }
 
         internal static Color GetWindowTextColor()
@@ -391,134 +391,134 @@ namespace RallaRix
             return SystemColors.WindowText;
         }
 
-        internal static void SetControlForeColor(object e, Color o)
+        internal static void SetControlForeColor(object control, Color foreColor)
         {
-            ((Control)e).ForeColor = o;
+            ((Control)control).ForeColor = foreColor;
         }
 
-        internal static void SetListFormattingEnabled(object e, bool o)
+        internal static void SetListFormattingEnabled(object listControl, bool formattingEnabled)
         {
-            ((ListControl)e).FormattingEnabled = o;
+            ((ListControl)listControl).FormattingEnabled = formattingEnabled;
         }
 
-        internal static void SetComboItemHeight(object e, int o)
+        internal static void SetComboItemHeight(object comboBox, int itemHeight)
         {
-            ((ComboBox)e).ItemHeight = o;
+            ((ComboBox)comboBox).ItemHeight = itemHeight;
         }
 
-        internal static void AddComboItems(object e, object o)
+        internal static void AddComboItems(object items, object newItems)
         {
-            ((ComboBox.ObjectCollection)e).AddRange((object[])o);
+            ((ComboBox.ObjectCollection)items).AddRange((object[])newItems);
         }
 
-        internal static void AddComboDrawItemHandler(object e, object o)
+        internal static void AddComboDrawItemHandler(object comboBox, object handler)
         {
-            ((ComboBox)e).DrawItem += (DrawItemEventHandler)o;
+            ((ComboBox)comboBox).DrawItem += (DrawItemEventHandler)handler;
         }
 
-        internal static void AddComboSelectedIndexChangedHandler(object e, object o)
+        internal static void AddComboSelectedIndexChangedHandler(object comboBox, object handler)
         {
-            ((ComboBox)e).SelectedIndexChanged += (EventHandler)o;
+            ((ComboBox)comboBox).SelectedIndexChanged += (EventHandler)handler;
         }
 
-        internal static void AddControlKeyPressHandler(object e, object o)
+        internal static void AddControlKeyPressHandler(object control, object handler)
         {
-            ((Control)e).KeyPress += (KeyPressEventHandler)o;
+            ((Control)control).KeyPress += (KeyPressEventHandler)handler;
         }
 
-        internal static void AddComboDropDownClosedHandler(object e, object o)
+        internal static void AddComboDropDownClosedHandler(object comboBox, object handler)
         {
-            ((ComboBox)e).DropDownClosed += (EventHandler)o;
+            ((ComboBox)comboBox).DropDownClosed += (EventHandler)handler;
         }
 
-        internal static void AddCheckBoxCheckedChangedHandler(object e, object o)
+        internal static void AddCheckBoxCheckedChangedHandler(object checkBox, object handler)
         {
-            ((CheckBox)e).CheckedChanged += (EventHandler)o;
+            ((CheckBox)checkBox).CheckedChanged += (EventHandler)handler;
         }
 
-        internal static void SetLabelTabStop(object e, bool o)
+        internal static void SetLabelTabStop(object label, bool tabStop)
         {
-            ((Label)e).TabStop = o;
+            ((Label)label).TabStop = tabStop;
         }
 
-        internal static void AddLinkLabelLinkClickedHandler(object e, object o)
+        internal static void AddLinkLabelLinkClickedHandler(object linkLabel, object handler)
         {
-            ((LinkLabel)e).LinkClicked += (LinkLabelLinkClickedEventHandler)o;
+            ((LinkLabel)linkLabel).LinkClicked += (LinkLabelLinkClickedEventHandler)handler;
         }
 
-        internal static void SetControlAnchor(object e, AnchorStyles o)
+        internal static void SetControlAnchor(object control, AnchorStyles anchor)
         {
-            ((Control)e).Anchor = o;
+            ((Control)control).Anchor = anchor;
         }
 
-        internal static void SetControlMinimumSize(object e, Size o)
+        internal static void SetControlMinimumSize(object control, Size minimumSize)
         {
-            ((Control)e).MinimumSize = o;
+            ((Control)control).MinimumSize = minimumSize;
         }
 
-        internal static void SetTimerInterval(object e, int o)
+        internal static void SetTimerInterval(object timer, int interval)
         {
-            ((Timer)e).Interval = o;
+            ((Timer)timer).Interval = interval;
         }
 
-        internal static void AddTimerTickHandler(object e, object o)
+        internal static void AddTimerTickHandler(object timer, object handler)
         {
-            ((Timer)e).Tick += (EventHandler)o;
+            ((Timer)timer).Tick += (EventHandler)handler;
         }
 
-        internal static void SetContainerAutoScaleDimensions(object e, SizeF o)
+        internal static void SetContainerAutoScaleDimensions(object container, SizeF autoScaleDimensions)
         {
-            ((ContainerControl)e).AutoScaleDimensions = o;
+            ((ContainerControl)container).AutoScaleDimensions = autoScaleDimensions;
         }
 
-        internal static void SetContainerAutoScaleMode(object e, AutoScaleMode o)
+        internal static void SetContainerAutoScaleMode(object container, AutoScaleMode autoScaleMode)
         {
-            ((ContainerControl)e).AutoScaleMode = o;
+            ((ContainerControl)container).AutoScaleMode = autoScaleMode;
         }
 
-        internal static void SetFormClientSize(object e, Size o)
+        internal static void SetFormClientSize(object form, Size clientSize)
         {
-            ((Form)e).ClientSize = o;
+            ((Form)form).ClientSize = clientSize;
         }
 
-        internal static object GetChildControls(object e)
+        internal static object GetChildControls(object control)
         {
-            return ((Control)e).Controls;
+            return ((Control)control).Controls;
         }
 
-        internal static void AddChildControl(object e, object o)
+        internal static void AddChildControl(object controls, object control)
         {
-            ((Control.ControlCollection)e).Add((Control)o);
+            ((Control.ControlCollection)controls).Add((Control)control);
         }
 
-        internal static void SetFormBorderStyle(object e, FormBorderStyle o)
+        internal static void SetFormBorderStyle(object form, FormBorderStyle borderStyle)
         {
-            ((Form)e).FormBorderStyle = o;
+            ((Form)form).FormBorderStyle = borderStyle;
         }
 
-        internal static void SetFormMaximizeBox(object e, bool o)
+        internal static void SetFormMaximizeBox(object form, bool maximizeBox)
         {
-            ((Form)e).MaximizeBox = o;
+            ((Form)form).MaximizeBox = maximizeBox;
         }
 
-        internal static void SetFormMinimizeBox(object e, bool o)
+        internal static void SetFormMinimizeBox(object form, bool minimizeBox)
         {
-            ((Form)e).MinimizeBox = o;
+            ((Form)form).MinimizeBox = minimizeBox;
         }
 
-        internal static void SetControlIdentifier(object e, object o)
+        internal static void SetControlIdentifier(object control, object name)
         {
-            ((Control)e).Name = (string)o;
+            ((Control)control).Name = (string)name;
         }
 
-        internal static void ResumeControlLayout(object e, bool o)
+        internal static void ResumeControlLayout(object control, bool performLayout)
         {
-            ((Control)e).ResumeLayout(o);
+            ((Control)control).ResumeLayout(performLayout);
         }
 
-        internal static void PerformControlLayout(object e)
+        internal static void PerformControlLayout(object control)
         {
-            ((Control)e).PerformLayout();
+            ((Control)control).PerformLayout();
         }
 
         public partial class ComboBoxItem
