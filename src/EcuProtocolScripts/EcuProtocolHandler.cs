@@ -21,30 +21,30 @@ namespace EcuProtocolScripts
 {
 	internal class EcuProtocolHandler : ECUHelper
 	{
-		private object scriptWriter;
+		private ExchangeScriptWriter scriptWriter;
 
 		private object protocolContext;
 
-		private object tableCatalog;
+		private TableCatalog tableCatalog;
 
-		private uint parameter1;
+		private uint flashStart;
 
-		private uint parameter2;
+		private uint flashSize;
 
-		private uint parameter3;
+		private uint partStart;
 
-		private uint parameter4;
+		private uint partSize;
 
-		private uint parameter5;
+		private uint areaStart;
 
-		private uint parameter6;
+		private uint areaSize;
 
-		private uint parameter7;
+		private uint partOffset;
 
 		/// <summary>
-		/// Memory map of each Delphi type: lookup 64 from parameter1 with parameter2 bytes,
-		/// lookup 5550 from parameter3 with parameter4 bytes, lookup 4708 from parameter5 with
-		/// parameter6 bytes, and parameter7 the place of 5550 in a file of 64's span.
+		/// Memory map of each Delphi type: lookup 64 from flashStart with flashSize bytes,
+		/// lookup 5550 from partStart with partSize bytes, lookup 4708 from areaStart with
+		/// areaSize bytes, and partOffset where lookup 5550 sits in a file of lookup 64's span.
 		/// </summary>
 		public EcuProtocolHandler(ECUType ecuType) : base(ecuType)
 		{
@@ -54,41 +54,41 @@ namespace EcuProtocolScripts
 			{
 			case ECUType.Delphi_MR140:
 			case ECUType.Delphi_MR140_Repair:
-				this.parameter1 = 0x0u;
-				this.parameter2 = 0x80000u;
-				this.parameter3 = 0x10000u;
-				this.parameter4 = 0x10000u;
-				this.parameter5 = 0x0u;
-				this.parameter6 = 0x10000u;
-				this.parameter7 = 0x10000u;
+				this.flashStart = 0x0u;
+				this.flashSize = 0x80000u;
+				this.partStart = 0x10000u;
+				this.partSize = 0x10000u;
+				this.areaStart = 0x0u;
+				this.areaSize = 0x10000u;
+				this.partOffset = 0x10000u;
 				break;
 			case ECUType.Delphi_HV240:
 			case ECUType.Delphi_HV240_Repair:
-				this.parameter1 = 0x0u;
-				this.parameter2 = 0x100000u;
-				this.parameter3 = 0x20000u;
-				this.parameter4 = 0x20000u;
-				this.parameter5 = 0x0u;
-				this.parameter6 = 0x20000u;
-				this.parameter7 = 0x20000u;
+				this.flashStart = 0x0u;
+				this.flashSize = 0x100000u;
+				this.partStart = 0x20000u;
+				this.partSize = 0x20000u;
+				this.areaStart = 0x0u;
+				this.areaSize = 0x20000u;
+				this.partOffset = 0x20000u;
 				break;
 			case ECUType.Delphi_MT05_opdot2:
-				this.parameter1 = 0x0u;
-				this.parameter2 = 0x100000u;
-				this.parameter3 = 0xE0000u;
-				this.parameter4 = 0x20000u;
-				this.parameter5 = 0x0u;
-				this.parameter6 = 0x20000u;
-				this.parameter7 = 0xE0000u;
+				this.flashStart = 0x0u;
+				this.flashSize = 0x100000u;
+				this.partStart = 0xE0000u;
+				this.partSize = 0x20000u;
+				this.areaStart = 0x0u;
+				this.areaSize = 0x20000u;
+				this.partOffset = 0xE0000u;
 				break;
 			}
-			NotifyStatus(this.tableCatalog, StringLookup.Get(64));
-			SendCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(64), "", false, false, StringLookup.Get(64));
-			SendCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(5550), "", false, false, StringLookup.Get(5550));
-			SendCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(4708), "", false, false, StringLookup.Get(4708));
-			SendBlockCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(64), StringLookup.Get(5498), this.parameter1, this.parameter2, 0u);
-			SendBlockCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(5550), StringLookup.Get(104), this.parameter3, this.parameter4, 0u);
-			SendBlockCommand(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(4708), StringLookup.Get(5498), this.parameter5, this.parameter6, 0u);
+			AddTable(this.tableCatalog, StringLookup.Get(64));
+			AddColumn(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(64), "", false, false, StringLookup.Get(64));
+			AddColumn(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(5550), "", false, false, StringLookup.Get(5550));
+			AddColumn(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(4708), "", false, false, StringLookup.Get(4708));
+			ReserveContiguousRange(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(64), StringLookup.Get(5498), this.flashStart, this.flashSize, 0u);
+			ReserveContiguousRange(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(5550), StringLookup.Get(104), this.partStart, this.partSize, 0u);
+			ReserveContiguousRange(this.tableCatalog, StringLookup.Get(64), StringLookup.Get(4708), StringLookup.Get(5498), this.areaStart, this.areaSize, 0u);
 		}
 
 		public override ECUFunctions[] ecuFunctions
@@ -108,55 +108,55 @@ namespace EcuProtocolScripts
 			return (string)GetProtocolResource();
 		}
 
-		public override bool GenerateReadSequence(ref List<IExchangeStorage> exchanges, object parameter)
+		public override bool GenerateReadSequence(ref List<IExchangeStorage> exchanges, object fileName)
 		{
 			// A null list is rejected before any catalog state is changed.
 			if (exchanges == null)
 			{
 				return false;
 			}
-			// The segment size, the segment flag and the column modes are set on the catalog
+			// The segment size, the segment flag and the column flags are set on the catalog
 			// before its flagged columns are read. This way the checklist is built from the
 			// updated state.
-			SetParameterValue(this.tableCatalog, StringLookup.Get(5550), StringLookup.Get(104), 0u);
-			SetFlag(this.tableCatalog, StringLookup.Get(4708), StringLookup.Get(5498), true);
-			SetModes(this.tableCatalog, true, true);
-			bool flag = false;
-			uint[] array = null;
-			// The flag and the array are filled by the catalog and decide the layout values passed
-			// to the checklist. When the flag is false, one value (100) is passed; otherwise two
-			// values (70 and 30) are passed.
-			string[] array2 = ((TableCatalog)this.tableCatalog).GetFlaggedColumnNames(ref flag, ref array);
-			uint[] input;
-			if (!flag)
+			SetSegmentSize(this.tableCatalog, StringLookup.Get(5550), StringLookup.Get(104), 0u);
+			SetSegmentFlag(this.tableCatalog, StringLookup.Get(4708), StringLookup.Get(5498), true);
+			SetAllColumnFlags(this.tableCatalog, true, true);
+			bool hasValues = false;
+			uint[] checkedIndexes = null;
+			// hasValues and checkedIndexes are filled by the catalog. hasValues decides the column
+			// widths passed to the checklist: when no column has a value, one width (100) is
+			// passed; otherwise two widths (70 and 30) are passed.
+			string[] columnNames = this.tableCatalog.GetFlaggedColumnNames(ref hasValues, ref checkedIndexes);
+			uint[] columnWidths;
+			if (!hasValues)
 			{
-				input = new uint[]
+				columnWidths = new uint[]
 				{
 					100u
 				};
 			}
 			else
 			{
-				input = new uint[]
+				columnWidths = new uint[]
 				{
 					70u,
 					30u
 				};
 			}
 			CoScriptUtilities coScriptUtilities = new CoScriptUtilitiesClass();
-			string text = (string)coScriptUtilities.ShowCheckList(StringLookup.Get(222), StringLookup.Get(268), input, array2, array, true, StringLookup.Get(348));
+			string selection = (string)coScriptUtilities.ShowCheckList(StringLookup.Get(222), StringLookup.Get(268), columnWidths, columnNames, checkedIndexes, true, StringLookup.Get(348));
 			// A null or empty result from the checklist ends the method with true and adds no
 			// exchange. Otherwise the '|'-separated names are flagged before the sequence is built
 			// from them.
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(selection))
 			{
-				((TableCatalog)this.tableCatalog).FlagColumnsByName(text.Split(new char[]
+				this.tableCatalog.FlagColumnsByName(selection.Split(new char[]
 				{
 					'|'
 				}));
-				// Here, parameter must be a string (or null) because of the cast. The block size
+				// Here, fileName must be a string (or null) because of the cast. The block size
 				// of 512 caps each chunk command in BuildExchangeSequence.
-				return this.BuildExchangeSequence(ref exchanges, (TableCatalog)this.tableCatalog, (string)parameter, StringLookup.Get(64), 512u);
+				return this.BuildExchangeSequence(ref exchanges, this.tableCatalog, (string)fileName, StringLookup.Get(64), 512u);
 			}
 			return true;
 		}
@@ -166,66 +166,66 @@ namespace EcuProtocolScripts
 		/// size shows both and fails. Repair types write lookup 4708 through its range, the
 		/// others leave it to the scripts; only its flag changes, and the read sets it back.
 		/// </summary>
-		public override bool GenerateWriteSequence(ref List<IExchangeStorage> exchanges, byte[] data, object parameter)
+		public override bool GenerateWriteSequence(ref List<IExchangeStorage> exchanges, byte[] data, object fileName)
 		{
 			if (exchanges == null)
 			{
 				return false;
 			}
 			bool repair = base.ecuType == ECUType.Delphi_MR140_Repair || base.ecuType == ECUType.Delphi_HV240_Repair;
-			SetFlag(this.tableCatalog, StringLookup.Get(4708), StringLookup.Get(5498), repair);
-			long length = GetFileLength(new FileInfo((string)parameter));
-			SetModes(this.tableCatalog, false, false);
-			if (length == this.parameter2)
+			SetSegmentFlag(this.tableCatalog, StringLookup.Get(4708), StringLookup.Get(5498), repair);
+			long length = GetFileLength(new FileInfo((string)fileName));
+			SetAllColumnFlags(this.tableCatalog, false, false);
+			if (length == this.flashSize)
 			{
-				SetFileFlags(this.tableCatalog, StringLookup.Get(64), true, true);
-				SetFileFlags(this.tableCatalog, StringLookup.Get(5550), true, false);
-				SetParameterValue(this.tableCatalog, StringLookup.Get(5550), StringLookup.Get(104), this.parameter7);
+				SetColumnFlags(this.tableCatalog, StringLookup.Get(64), true, true);
+				SetColumnFlags(this.tableCatalog, StringLookup.Get(5550), true, false);
+				SetSegmentSize(this.tableCatalog, StringLookup.Get(5550), StringLookup.Get(104), this.partOffset);
 			}
-			else if (length == this.parameter4)
+			else if (length == this.partSize)
 			{
-				SetFileFlags(this.tableCatalog, StringLookup.Get(5550), true, true);
-				SetParameterValue(this.tableCatalog, StringLookup.Get(5550), StringLookup.Get(104), 0u);
+				SetColumnFlags(this.tableCatalog, StringLookup.Get(5550), true, true);
+				SetSegmentSize(this.tableCatalog, StringLookup.Get(5550), StringLookup.Get(104), 0u);
 			}
 			else
 			{
-				ShowMessageBox(FormatThree(StringLookup.Get(10918), this.parameter2, this.parameter4));
+				ShowMessageBox(FormatString(StringLookup.Get(10918), this.flashSize, this.partSize));
 				return false;
 			}
-			bool flag = false;
-			uint[] array = null;
-			string[] array2 = ((TableCatalog)this.tableCatalog).GetFlaggedColumnNames(ref flag, ref array);
-			uint[] input = flag ? new uint[] { 70u, 30u } : new uint[] { 100u };
-			string text = (string)ShowCheckListDialog(new CoScriptUtilitiesClass(), StringLookup.Get(1832), StringLookup.Get(1878), input, array2, array, true, StringLookup.Get(348));
-			if (IsEmptyString(text))
+			bool hasValues = false;
+			uint[] checkedIndexes = null;
+			string[] columnNames = this.tableCatalog.GetFlaggedColumnNames(ref hasValues, ref checkedIndexes);
+			uint[] columnWidths = hasValues ? new uint[] { 70u, 30u } : new uint[] { 100u };
+			string selection = (string)ShowCheckList(new CoScriptUtilitiesClass(), StringLookup.Get(1832), StringLookup.Get(1878), columnWidths, columnNames, checkedIndexes, true, StringLookup.Get(348));
+			if (IsNullOrEmptyString(selection))
 			{
 				return true;
 			}
-			AddLines(this.tableCatalog, SplitString(text, new char[] { '|' }));
-			return this.BuildSegmentExchangeSequence(ref exchanges, (TableCatalog)this.tableCatalog, (string)parameter, StringLookup.Get(64), 512u);
+			FlagColumnsByName(this.tableCatalog, SplitString(selection, new char[] { '|' }));
+			return this.BuildSegmentExchangeSequence(ref exchanges, this.tableCatalog, (string)fileName, StringLookup.Get(64), 512u);
 		}
 
-		private bool BuildExchangeSequence(ref List<IExchangeStorage> exchanges, TableCatalog catalog, string sourceName, string fileName, uint blockSize)
+		private bool BuildExchangeSequence(ref List<IExchangeStorage> exchanges, TableCatalog catalog, string fileName, string tableName, uint blockSize)
 		{
 			RangeAllocator allocator = null;
-			List<SegmentIndex.SourceEntry> list = null;
-			catalog.GetRangeLists(fileName, sourceName, out allocator, out list);
+			List<SegmentIndex.SourceEntry> sources = null;
+			catalog.GetRangeLists(tableName, fileName, out allocator, out sources);
 			// The storage is only created and added to exchanges when there is at least one range
 			// or one source entry. With nothing to transfer, the method reports success and leaves
 			// exchanges untouched.
-			if (allocator.ranges.Count <= 0 && list.Count <= 0)
+			if (allocator.ranges.Count <= 0 && sources.Count <= 0)
 			{
 				return true;
 			}
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
-			// The storage is added before any script is stored. If a later CheckStorage fails, the
-			// caller still holds a partly filled storage in exchanges.
+			// The storage is added before any script is stored. If a later StoreScriptExchange
+			// fails, the caller still holds a partly filled storage in exchanges.
 			exchanges.Add(exchangeStorage);
 			SetScriptEvent(exchangeStorage, StringLookup.Get(5608), StringLookup.Get(5644));
-			// Every CheckStorage result is checked and the first failure returns false at once.
-			// Later commands are then not written, so the script order inside a storage always
-			// matches the order of these calls.
-			if (!CheckStorage(this.scriptWriter, exchangeStorage, StringLookup.Get(5802)))
+			// Every StoreScriptExchange result is checked and the first failure returns false at
+			// once. Later commands are then not written, so the script order inside a storage
+			// always matches the order of these calls.
+			if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, StringLookup.Get(5802)))
 			{
 				return false;
 			}
@@ -233,7 +233,7 @@ namespace EcuProtocolScripts
 			// BuildSegmentExchangeSequence writes the segment commands first and the ranges after.
 			if (allocator.ranges.Count > 0)
 			{
-				if (!CheckStorage(this.scriptWriter, exchangeStorage, StringLookup.Get(414) + fileName + StringLookup.Get(450)))
+				if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, StringLookup.Get(414) + tableName + StringLookup.Get(450)))
 				{
 					return false;
 				}
@@ -242,47 +242,47 @@ namespace EcuProtocolScripts
 					string command = string.Concat(new string[]
 					{
 						StringLookup.Get(5860),
-						fileName,
+						tableName,
 						StringLookup.Get(5906),
 						string.Format(StringLookup.Get(5954), rangeEntry.Start, rangeEntry.Length),
 						StringLookup.Get(5990),
-						fileName,
+						tableName,
 						StringLookup.Get(6180),
 						string.Format(StringLookup.Get(6212), rangeEntry.Start, rangeEntry.Length - 1u),
 						StringLookup.Get(6342)
 					});
-					if (!CheckStorage(this.scriptWriter, exchangeStorage, command))
+					if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, command))
 					{
 						return false;
 					}
-					uint num = 0u;
+					uint offset = 0u;
 					// When Length is zero, no chunk commands are written for this range, though
 					// its header command above still is.
-					while (num < rangeEntry.Length)
+					while (offset < rangeEntry.Length)
 					{
-						uint address = rangeEntry.Start + num;
-						uint num2 = rangeEntry.Length - num;
+						uint address = rangeEntry.Start + offset;
+						uint remaining = rangeEntry.Length - offset;
 						// Each chunk is the smaller of what is left and blockSize, so the loop
 						// ends exactly at Start + Length. For example, Length 1300 with blockSize
 						// 512 gives chunks of 512, 512 and 276 at offsets 0, 512 and 1024.
-						uint num3 = (num2 < blockSize) ? num2 : blockSize;
-						if (!CheckStorage(this.scriptWriter, exchangeStorage, string.Format(StringLookup.Get(476) + fileName + StringLookup.Get(508), address, num3)))
+						uint chunk = (remaining < blockSize) ? remaining : blockSize;
+						if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, string.Format(StringLookup.Get(476) + tableName + StringLookup.Get(508), address, chunk)))
 						{
 							return false;
 						}
-						num += num3;
+						offset += chunk;
 					}
 				}
 			}
-			foreach (SegmentIndex.SourceEntry sourceEntry in list)
+			foreach (SegmentIndex.SourceEntry sourceEntry in sources)
 			{
-				string text = StringLookup.Get(598);
+				string segmentText = StringLookup.Get(598);
 				int index = 0;
 				// The index counts segments within one source entry only and restarts at 0 for the
 				// next entry. It follows the enumeration order of the segments dictionary.
 				foreach (SegmentIndex.SegmentInfo segmentInfo in sourceEntry.segments.Values)
 				{
-					text += string.Format(StringLookup.Get(4852), new object[]
+					segmentText += string.Format(StringLookup.Get(4852), new object[]
 					{
 						index,
 						segmentInfo.SegmentOffset,
@@ -292,57 +292,57 @@ namespace EcuProtocolScripts
 					index++;
 				}
 				// The target path is rewritten with a string replacement before it goes into the
-				// command. The segment header accumulated in text is placed ahead of the
-				// file-specific command.
-				string command = text + string.Format(StringLookup.Get(414) + fileName + StringLookup.Get(1182), new object[0]) + sourceEntry.TargetPath.Replace(StringLookup.Get(1512), StringLookup.Get(1518)) + StringLookup.Get(1526);
-				if (!CheckStorage(this.scriptWriter, exchangeStorage, command))
+				// command. The segment header accumulated in segmentText is placed ahead of the
+				// table-specific command.
+				string command = segmentText + string.Format(StringLookup.Get(414) + tableName + StringLookup.Get(1182), new object[0]) + sourceEntry.TargetPath.Replace(StringLookup.Get(1512), StringLookup.Get(1518)) + StringLookup.Get(1526);
+				if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, command))
 				{
 					return false;
 				}
 			}
-			return CheckStorage(this.scriptWriter, exchangeStorage, StringLookup.Get(1580));
+			return StoreScriptExchange(this.scriptWriter, exchangeStorage, StringLookup.Get(1580));
 		}
 
-		private bool BuildSegmentExchangeSequence(ref List<IExchangeStorage> exchanges, TableCatalog catalog, string sourceName, string fileName, uint blockSize)
+		private bool BuildSegmentExchangeSequence(ref List<IExchangeStorage> exchanges, TableCatalog catalog, string fileName, string tableName, uint blockSize)
 		{
 			RangeAllocator allocator = null;
-			List<SegmentIndex.SourceEntry> list = null;
-			catalog.GetRangeLists(fileName, sourceName, out allocator, out list);
+			List<SegmentIndex.SourceEntry> sources = null;
+			catalog.GetRangeLists(tableName, fileName, out allocator, out sources);
 			// This uses the same empty check as BuildExchangeSequence. Nothing is added to
 			// exchanges when there are no ranges and no source entries.
-			if (allocator.ranges.Count <= 0 && list.Count <= 0)
+			if (allocator.ranges.Count <= 0 && sources.Count <= 0)
 			{
 				return true;
 			}
 			IExchangeStorage exchangeStorage = new CoExchangeStorageClass();
 			exchanges.Add(exchangeStorage);
 			SetScriptEvent(exchangeStorage, StringLookup.Get(5608), StringLookup.Get(5644));
-			if (!CheckStorage(this.scriptWriter, exchangeStorage, StringLookup.Get(6696)))
+			if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, StringLookup.Get(6696)))
 			{
 				return false;
 			}
 			// The segment header command is only written when at least one source entry exists.
 			// The range loop below runs regardless.
-			if (list.Count > 0)
+			if (sources.Count > 0)
 			{
-				if (!CheckStorage(this.scriptWriter, exchangeStorage, StringLookup.Get(414) + fileName + StringLookup.Get(450)))
+				if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, StringLookup.Get(414) + tableName + StringLookup.Get(450)))
 				{
 					return false;
 				}
-				foreach (SegmentIndex.SourceEntry sourceEntry in list)
+				foreach (SegmentIndex.SourceEntry sourceEntry in sources)
 				{
 					foreach (SegmentIndex.SegmentInfo segmentInfo in sourceEntry.segments.Values)
 					{
 						// Here the source path, not the target path, goes into the command. The
 						// format arguments are End, Length and Offset, in that order.
-						string command = string.Format(StringLookup.Get(414) + fileName + StringLookup.Get(6860), new object[]
+						string command = string.Format(StringLookup.Get(414) + tableName + StringLookup.Get(6860), new object[]
 						{
 							sourceEntry.SourcePath.Replace(StringLookup.Get(1512), StringLookup.Get(1518)),
 							segmentInfo.SegmentEnd,
 							segmentInfo.SegmentLength,
 							segmentInfo.SegmentOffset
 						});
-						if (!CheckStorage(this.scriptWriter, exchangeStorage, command))
+						if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, command))
 						{
 							return false;
 						}
@@ -353,24 +353,24 @@ namespace EcuProtocolScripts
 			{
 				// One header command per range carries the full start and length, followed by
 				// chunk commands of at most blockSize each.
-				if (!CheckStorage(this.scriptWriter, exchangeStorage, string.Format(StringLookup.Get(2300) + fileName + StringLookup.Get(508), rangeEntry.Start, rangeEntry.Length)))
+				if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, string.Format(StringLookup.Get(2300) + tableName + StringLookup.Get(508), rangeEntry.Start, rangeEntry.Length)))
 				{
 					return false;
 				}
-				uint num = 0u;
-				while (num < rangeEntry.Length)
+				uint offset = 0u;
+				while (offset < rangeEntry.Length)
 				{
-					uint address = rangeEntry.Start + num;
-					uint num2 = rangeEntry.Length - num;
-					uint num3 = (num2 < blockSize) ? num2 : blockSize;
-					if (!CheckStorage(this.scriptWriter, exchangeStorage, string.Format(StringLookup.Get(2334) + fileName + StringLookup.Get(508), address, num3)))
+					uint address = rangeEntry.Start + offset;
+					uint remaining = rangeEntry.Length - offset;
+					uint chunk = (remaining < blockSize) ? remaining : blockSize;
+					if (!StoreScriptExchange(this.scriptWriter, exchangeStorage, string.Format(StringLookup.Get(2334) + tableName + StringLookup.Get(508), address, chunk)))
 					{
 						return false;
 					}
-					num += num3;
+					offset += chunk;
 				}
 			}
-			return CheckStorage(this.scriptWriter, exchangeStorage, StringLookup.Get(7034));
+			return StoreScriptExchange(this.scriptWriter, exchangeStorage, StringLookup.Get(7034));
 		}
 
 		internal static void RaiseError(object helper, object args)
@@ -456,42 +456,42 @@ namespace EcuProtocolScripts
 			return string.Concat((string)first, (string)second);
 		}
 
-		internal static void NotifyStatus(object catalog, object name)
+		internal static void AddTable(object catalog, object tableName)
 		{
-			((TableCatalog)catalog).AddTable((string)name);
+			((TableCatalog)catalog).AddTable((string)tableName);
 		}
 
-		internal static void SendCommand(object catalog, object table, object column, object value, bool first, bool second, object extra)
+		internal static void AddColumn(object catalog, object tableName, object columnName, object columnValue, bool firstFlag, bool secondFlag, object tag)
 		{
-			((TableCatalog)catalog).AddColumn((string)table, (string)column, (string)value, first, second, (string)extra);
+			((TableCatalog)catalog).AddColumn((string)tableName, (string)columnName, (string)columnValue, firstFlag, secondFlag, (string)tag);
 		}
 
-		internal static void SendBlockCommand(object catalog, object table, object column, object value, uint start, uint length, uint step)
+		internal static void ReserveContiguousRange(object catalog, object tableName, object columnName, object segmentName, uint offset, uint length, uint end)
 		{
-			((TableCatalog)catalog).ReserveContiguousRange((string)table, (string)column, (string)value, start, length, step);
+			((TableCatalog)catalog).ReserveContiguousRange((string)tableName, (string)columnName, (string)segmentName, offset, length, end);
 		}
 
-		internal static void SetParameterValue(object catalog, object table, object segment, uint size)
+		internal static void SetSegmentSize(object catalog, object columnName, object segmentName, uint size)
 		{
-			((TableCatalog)catalog).SetSegmentSize((string)table, (string)segment, size);
+			((TableCatalog)catalog).SetSegmentSize((string)columnName, (string)segmentName, size);
 		}
 
-		internal static void SetFlag(object catalog, object table, object segment, bool flag)
+		internal static void SetSegmentFlag(object catalog, object columnName, object segmentName, bool compressed)
 		{
-			((TableCatalog)catalog).SetSegmentFlag((string)table, (string)segment, flag);
+			((TableCatalog)catalog).SetSegmentFlag((string)columnName, (string)segmentName, compressed);
 		}
 
-		internal static void SetModes(object catalog, bool first, bool second)
+		internal static void SetAllColumnFlags(object catalog, bool marked, bool selected)
 		{
-			((TableCatalog)catalog).SetAllColumnFlags(first, second);
+			((TableCatalog)catalog).SetAllColumnFlags(marked, selected);
 		}
 
-		internal static object ShowCheckListDialog(object utilities, object title, object caption, object input, object items, object flags, bool multiple, object header)
+		internal static object ShowCheckList(object utilities, object title, object caption, object columnWidths, object items, object checkedIndexes, bool multiSelect, object buttonText)
 		{
-			return ((IScriptUtilities)utilities).ShowCheckList((string)title, (string)caption, input, items, flags, multiple, (string)header);
+			return ((IScriptUtilities)utilities).ShowCheckList((string)title, (string)caption, columnWidths, items, checkedIndexes, multiSelect, (string)buttonText);
 		}
 
-		internal static bool IsEmptyString(object text)
+		internal static bool IsNullOrEmptyString(object text)
 		{
 			return string.IsNullOrEmpty((string)text);
 		}
@@ -501,19 +501,19 @@ namespace EcuProtocolScripts
 			return ((string)text).Split((char[])separators);
 		}
 
-		internal static void AddLines(object catalog, object names)
+		internal static void FlagColumnsByName(object catalog, object columnNames)
 		{
-			((TableCatalog)catalog).FlagColumnsByName((string[])names);
+			((TableCatalog)catalog).FlagColumnsByName((string[])columnNames);
 		}
 
-		internal static int CountDataRanges(object ranges)
+		internal static int CountRanges(object ranges)
 		{
 			return ((List<RangeAllocator.RangeEntry>)ranges).Count;
 		}
 
-		internal static int CountModules(object entries)
+		internal static int CountSources(object sources)
 		{
-			return ((List<SegmentIndex.SourceEntry>)entries).Count;
+			return ((List<SegmentIndex.SourceEntry>)sources).Count;
 		}
 
 		internal static void SetScriptEvent(object storage, object name, object script)
@@ -521,29 +521,29 @@ namespace EcuProtocolScripts
 			((IExchangeStorage)storage).SetScriptEventByName((string)name, (string)script);
 		}
 
-		internal static bool CheckStorage(object writer, object storage, object script)
+		internal static bool StoreScriptExchange(object writer, object storage, object scriptEvent)
 		{
-			return ((ExchangeScriptWriter)writer).StoreScriptExchange((IExchangeStorage)storage, (string)script);
+			return ((ExchangeScriptWriter)writer).StoreScriptExchange((IExchangeStorage)storage, (string)scriptEvent);
 		}
 
-		internal static object ConcatThree(object first, object second, object third)
+		internal static object ConcatStrings(object first, object second, object third)
 		{
 			return string.Concat((string)first, (string)second, (string)third);
 		}
 
-		internal static object FormatThree(object format, object first, object second)
+		internal static object FormatString(object format, object first, object second)
 		{
 			return string.Format((string)format, first, second);
 		}
 
-		internal static object ConcatArray(object parts)
+		internal static object ConcatStrings(object parts)
 		{
 			return string.Concat((string[])parts);
 		}
 
-		internal static object FormatWithArgs(object format, object arguments)
+		internal static object FormatStringArray(object format, object args)
 		{
-			return string.Format((string)format, (object[])arguments);
+			return string.Format((string)format, (object[])args);
 		}
 
 		internal static object ReplaceText(object text, object oldValue, object newValue)
@@ -551,7 +551,7 @@ namespace EcuProtocolScripts
 			return ((string)text).Replace((string)oldValue, (string)newValue);
 		}
 
-		internal static object ConcatFour(object first, object second, object third, object fourth)
+		internal static object ConcatStrings(object first, object second, object third, object fourth)
 		{
 			return string.Concat((string)first, (string)second, (string)third, (string)fourth);
 		}
@@ -561,9 +561,9 @@ namespace EcuProtocolScripts
 			return ((FileInfo)file).Length;
 		}
 
-		internal static void SetFileFlags(object catalog, object name, bool first, bool second)
+		internal static void SetColumnFlags(object catalog, object columnName, bool marked, bool selected)
 		{
-			((TableCatalog)catalog).SetColumnFlags((string)name, first, second);
+			((TableCatalog)catalog).SetColumnFlags((string)columnName, marked, selected);
 		}
 
 		internal static DialogResult ShowMessageBox(object text)

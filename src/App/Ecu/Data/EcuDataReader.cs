@@ -33,16 +33,16 @@ namespace App.Ecu.Data
 		{
 			scriptWriter = new ExchangeScriptWriter();
 			tableCatalog = new TableCatalog();
-			SelectStorage(tableCatalog, StringLookup.GetString(64));
-			ConfigureDataTransfer(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(64), "", false, false, StringLookup.GetString(64));
-			ConfigureDataTransfer(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(116), "", false, false, StringLookup.GetString(116));
-			ConfigureDataTransfer(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(4708), "", false, false, StringLookup.GetString(4708));
-			TransferBlock(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(64), StringLookup.GetString(104), 0x0u, 0x80000u, 0u);
-			TransferBlock(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(116), StringLookup.GetString(104), 0x10000u, 0x10000u, 0u);
-			TransferBlock(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(4708), StringLookup.GetString(104), 0x0u, 0x10000u, 0u);
-			SelectStorage(tableCatalog, StringLookup.GetString(4776));
-			ConfigureDataTransfer(tableCatalog, StringLookup.GetString(4776), StringLookup.GetString(4794), "", false, false, StringLookup.GetString(4794));
-			TransferBlock(tableCatalog, StringLookup.GetString(4776), StringLookup.GetString(4794), StringLookup.GetString(104), 0x0u, 0x200u, 0u);
+			AddTable(tableCatalog, StringLookup.GetString(64));
+			AddColumn(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(64), "", false, false, StringLookup.GetString(64));
+			AddColumn(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(116), "", false, false, StringLookup.GetString(116));
+			AddColumn(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(4708), "", false, false, StringLookup.GetString(4708));
+			ReserveContiguousRange(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(64), StringLookup.GetString(104), 0x0u, 0x80000u, 0u);
+			ReserveContiguousRange(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(116), StringLookup.GetString(104), 0x10000u, 0x10000u, 0u);
+			ReserveContiguousRange(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(4708), StringLookup.GetString(104), 0x0u, 0x10000u, 0u);
+			AddTable(tableCatalog, StringLookup.GetString(4776));
+			AddColumn(tableCatalog, StringLookup.GetString(4776), StringLookup.GetString(4794), "", false, false, StringLookup.GetString(4794));
+			ReserveContiguousRange(tableCatalog, StringLookup.GetString(4776), StringLookup.GetString(4794), StringLookup.GetString(104), 0x0u, 0x200u, 0u);
 		}
 
 		public override ECUHelper.ECUFunctions[] ecuFunctions
@@ -65,52 +65,52 @@ namespace App.Ecu.Data
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public override bool GenerateReadSequence(ref List<IExchangeStorage> storages, object protocolManagerObject)
+		public override bool GenerateReadSequence(ref List<IExchangeStorage> storages, object fileName)
 		{
 			if (storages == null)
 			{
 				return false;
 			}
-			// These segment sizes and session flags are set on the catalog before the column list
+			// These segment sizes and column flags are set on the catalog before the column list
 			// is read, so the checklist reflects them.
-			SendCommand(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(104), 0u);
-			SendCommand(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), 0u);
-			SendCommand(tableCatalog, StringLookup.GetString(4708), StringLookup.GetString(104), 0u);
+			SetSegmentSize(tableCatalog, StringLookup.GetString(64), StringLookup.GetString(104), 0u);
+			SetSegmentSize(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), 0u);
+			SetSegmentSize(tableCatalog, StringLookup.GetString(4708), StringLookup.GetString(104), 0u);
 			// The extra segment size is set only when the catalog already contains that table.
-			if (CheckStatusFlag(tableCatalog, StringLookup.GetString(4776)))
+			if (ContainsTable(tableCatalog, StringLookup.GetString(4776)))
 			{
-				SendCommand(tableCatalog, StringLookup.GetString(4794), StringLookup.GetString(104), 0u);
+				SetSegmentSize(tableCatalog, StringLookup.GetString(4794), StringLookup.GetString(104), 0u);
 			}
-			SetSessionState(tableCatalog, true, true);
-			ApplyOption(tableCatalog, StringLookup.GetString(4708), true, false);
-			bool hasFlags = false;
-			uint[] columnFlags = null;
-			// hasFlags decides the column layout of the checklist. columnFlags gives the items
-			// shown as ticked at the start.
-			string[] columnNames = tableCatalog.GetFlaggedColumnNames(ref hasFlags, ref columnFlags);
-			// One column at 100, or two columns at 70 and 30 when the items carry flags.
+			SetAllColumnFlags(tableCatalog, true, true);
+			SetColumnFlags(tableCatalog, StringLookup.GetString(4708), true, false);
+			bool hasValues = false;
+			uint[] checkedIndexes = null;
+			// hasValues decides the column layout of the checklist. checkedIndexes gives the
+			// items shown as ticked at the start.
+			string[] columnNames = tableCatalog.GetFlaggedColumnNames(ref hasValues, ref checkedIndexes);
+			// One column at 100, or two columns at 70 and 30 when the items carry values.
 			uint[] columnWidths = new uint[1] { 100u };
-			if (hasFlags)
+			if (hasValues)
 			{
 				columnWidths = new uint[2] { 70u, 30u };
 			}
 			CoScriptUtilities scriptUtilities = new CoScriptUtilitiesClass();
-			string selection = (string)PromptCheckList(scriptUtilities, StringLookup.GetString(222), StringLookup.GetString(268), columnWidths, columnNames, columnFlags, true, StringLookup.GetString(348));
+			string selection = (string)ShowCheckList(scriptUtilities, StringLookup.GetString(222), StringLookup.GetString(268), columnWidths, columnNames, checkedIndexes, true, StringLookup.GetString(348));
 			if (IsNullOrEmptyString(selection))
 			{
 				return true;
 			}
 			// The checklist returns the ticked items joined by '|'. They are split back into names
 			// and flagged in the catalog before the read sequences are built.
-			LogLines(tableCatalog, SplitString(selection, new char[1] { '|' }));
-			// protocolManagerObject must be a string here, because the cast throws otherwise. The
-			// first table is read in 4096-byte blocks. The second, in 256-byte blocks, is added
-			// only if the first succeeded.
-			if (!AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.GetString(64), 4096u))
+			FlagColumnsByName(tableCatalog, SplitString(selection, new char[1] { '|' }));
+			// fileName must be a string here, because the cast throws otherwise. The first table
+			// is read in 4096-byte blocks. The second, in 256-byte blocks, is added only if the
+			// first succeeded.
+			if (!AddTableReadSequence(ref storages, tableCatalog, (string)fileName, StringLookup.GetString(64), 4096u))
 			{
 				return false;
 			}
-			return AddTableReadSequence(ref storages, tableCatalog, (string)protocolManagerObject, StringLookup.GetString(4776), 256u);
+			return AddTableReadSequence(ref storages, tableCatalog, (string)fileName, StringLookup.GetString(4776), 256u);
 		}
 
 		/// <summary>
@@ -127,61 +127,61 @@ namespace App.Ecu.Data
 			long fileLength = GetFileLength(new FileInfo((string)fileName));
 			tableCatalog.GetUsedBounds(StringLookup.GetString(64), out uint fullStart, out uint fullSize);
 			tableCatalog.GetUsedBounds(StringLookup.GetString(116), out uint partStart, out uint partSize);
-			SetSessionState(tableCatalog, false, false);
+			SetAllColumnFlags(tableCatalog, false, false);
 			if (fileLength == fullSize)
 			{
-				ApplyOption(tableCatalog, StringLookup.GetString(64), true, true);
-				ApplyOption(tableCatalog, StringLookup.GetString(116), true, false);
+				SetColumnFlags(tableCatalog, StringLookup.GetString(64), true, true);
+				SetColumnFlags(tableCatalog, StringLookup.GetString(116), true, false);
 				// In a file of lookup 64's span, lookup 116 sits at its distance from 64's start.
-				SendCommand(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), partStart - fullStart);
+				SetSegmentSize(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), partStart - fullStart);
 			}
 			else if (fileLength == partSize)
 			{
-				ApplyOption(tableCatalog, StringLookup.GetString(116), true, true);
-				SendCommand(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), 0u);
+				SetColumnFlags(tableCatalog, StringLookup.GetString(116), true, true);
+				SetSegmentSize(tableCatalog, StringLookup.GetString(116), StringLookup.GetString(104), 0u);
 			}
 			else
 			{
-				ShowMessage(FormatString(StringLookup.GetString(10918), fullSize, partSize));
+				ShowMessageBox(FormatString(StringLookup.GetString(10918), fullSize, partSize));
 				return false;
 			}
-			bool hasFlags = false;
-			uint[] columnFlags = null;
-			string[] columnNames = tableCatalog.GetFlaggedColumnNames(ref hasFlags, ref columnFlags);
+			bool hasValues = false;
+			uint[] checkedIndexes = null;
+			string[] columnNames = tableCatalog.GetFlaggedColumnNames(ref hasValues, ref checkedIndexes);
 			uint[] columnWidths = new uint[1] { 100u };
-			if (hasFlags)
+			if (hasValues)
 			{
 				columnWidths = new uint[2] { 70u, 30u };
 			}
 			CoScriptUtilities scriptUtilities = new CoScriptUtilitiesClass();
-			string selection = (string)PromptCheckList(scriptUtilities, StringLookup.GetString(1832), StringLookup.GetString(1878), columnWidths, columnNames, columnFlags, true, StringLookup.GetString(348));
+			string selection = (string)ShowCheckList(scriptUtilities, StringLookup.GetString(1832), StringLookup.GetString(1878), columnWidths, columnNames, checkedIndexes, true, StringLookup.GetString(348));
 			if (IsNullOrEmptyString(selection))
 			{
 				return true;
 			}
-			LogLines(tableCatalog, SplitString(selection, new char[1] { '|' }));
-			return AddTableDualReadSequence(ref storages, tableCatalog, (string)fileName, StringLookup.GetString(64), 32768u, 4096u);
+			FlagColumnsByName(tableCatalog, SplitString(selection, new char[1] { '|' }));
+			return AddTableWriteSequence(ref storages, tableCatalog, (string)fileName, StringLookup.GetString(64), 32768u, 4096u);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private bool AddTableReadSequence(ref List<IExchangeStorage> storages, TableCatalog catalog, string protocolKey, string tableName, uint blockSize)
+		private bool AddTableReadSequence(ref List<IExchangeStorage> storages, TableCatalog catalog, string fileName, string tableName, uint blockSize)
 		{
 			RangeAllocator allocator;
 			List<SegmentIndex.SourceEntry> sources;
-			catalog.GetRangeLists(tableName, protocolKey, out allocator, out sources);
-			if (GetBlockCount(allocator.ranges) <= 0 && GetStorageCount(sources) <= 0)
+			catalog.GetRangeLists(tableName, fileName, out allocator, out sources);
+			if (CountRanges(allocator.ranges) <= 0 && CountSources(sources) <= 0)
 			{
 				return true;
 			}
 			IExchangeStorage storage = new CoExchangeStorageClass();
 			storages.Add(storage);
-			if (!ValidateStorageEntry(scriptWriter, storage, StringLookup.GetString(354)))
+			if (!StoreScriptExchange(scriptWriter, storage, StringLookup.GetString(354)))
 			{
 				return false;
 			}
-			if (GetBlockCount(allocator.ranges) > 0)
+			if (CountRanges(allocator.ranges) > 0)
 			{
-				if (!ValidateStorageEntry(scriptWriter, storage, ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(450))))
+				if (!StoreScriptExchange(scriptWriter, storage, ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(450))))
 				{
 					return false;
 				}
@@ -204,7 +204,7 @@ namespace App.Ecu.Data
 						}
 						// The format gets the address as argument 0 and the block length as
 						// argument 1.
-						if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(476), tableName, StringLookup.GetString(508)), address, chunk)))
+						if (!StoreScriptExchange(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(476), tableName, StringLookup.GetString(508)), address, chunk)))
 						{
 							return false;
 						}
@@ -212,7 +212,7 @@ namespace App.Ecu.Data
 					}
 				}
 			}
-			if (GetStorageCount(sources) > 0)
+			if (CountSources(sources) > 0)
 			{
 				foreach (SegmentIndex.SourceEntry source in sources)
 				{
@@ -223,7 +223,7 @@ namespace App.Ecu.Data
 					int segmentIndex = 0;
 					foreach (SegmentIndex.SegmentInfo segment in source.segments.Values)
 					{
-						segmentText = (string)AppendString(segmentText, FormatStringArray(StringLookup.GetString(4852), new object[4]
+						segmentText = (string)ConcatStrings(segmentText, FormatStringArray(StringLookup.GetString(4852), new object[4]
 						{
 							segmentIndex,
 							segment.SegmentOffset,
@@ -235,35 +235,35 @@ namespace App.Ecu.Data
 					// One script entry per source: the collected segment text, the table header,
 					// the target path with one substring replaced, and a fixed suffix, joined in
 					// that order.
-					if (!ValidateStorageEntry(scriptWriter, storage, JoinFourStrings(segmentText, FormatStringArray(ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(1182)), new object[0]), ReplaceText(source.TargetPath, StringLookup.GetString(1512), StringLookup.GetString(1518)), StringLookup.GetString(1526))))
+					if (!StoreScriptExchange(scriptWriter, storage, ConcatStrings(segmentText, FormatStringArray(ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(1182)), new object[0]), ReplaceText(source.TargetPath, StringLookup.GetString(1512), StringLookup.GetString(1518)), StringLookup.GetString(1526))))
 					{
 						return false;
 					}
 				}
 			}
 			// The closing entry is written only after every range and source entry succeeded.
-			return ValidateStorageEntry(scriptWriter, storage, StringLookup.GetString(1580));
+			return StoreScriptExchange(scriptWriter, storage, StringLookup.GetString(1580));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private bool AddTableDualReadSequence(ref List<IExchangeStorage> storages, TableCatalog catalog, string protocolKey, string tableName, uint firstBlockSize, uint secondBlockSize)
+		private bool AddTableWriteSequence(ref List<IExchangeStorage> storages, TableCatalog catalog, string fileName, string tableName, uint firstBlockSize, uint secondBlockSize)
 		{
 			RangeAllocator allocator;
 			List<SegmentIndex.SourceEntry> sources;
-			catalog.GetRangeLists(tableName, protocolKey, out allocator, out sources);
-			if (GetBlockCount(allocator.ranges) <= 0 && GetStorageCount(sources) <= 0)
+			catalog.GetRangeLists(tableName, fileName, out allocator, out sources);
+			if (CountRanges(allocator.ranges) <= 0 && CountSources(sources) <= 0)
 			{
 				return true;
 			}
 			IExchangeStorage storage = new CoExchangeStorageClass();
 			storages.Add(storage);
-			if (!ValidateStorageEntry(scriptWriter, storage, StringLookup.GetString(354)))
+			if (!StoreScriptExchange(scriptWriter, storage, StringLookup.GetString(354)))
 			{
 				return false;
 			}
-			if (GetStorageCount(sources) > 0)
+			if (CountSources(sources) > 0)
 			{
-				if (!ValidateStorageEntry(scriptWriter, storage, ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(450))))
+				if (!StoreScriptExchange(scriptWriter, storage, ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(450))))
 				{
 					return false;
 				}
@@ -271,7 +271,7 @@ namespace App.Ecu.Data
 				{
 					foreach (SegmentIndex.SegmentInfo segment in source.segments.Values)
 					{
-						if (!ValidateStorageEntry(scriptWriter, storage, FormatStringArray(ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(1960)), new object[4]
+						if (!StoreScriptExchange(scriptWriter, storage, FormatStringArray(ConcatStrings(StringLookup.GetString(414), tableName, StringLookup.GetString(1960)), new object[4]
 						{
 							ReplaceText(source.SourcePath, StringLookup.GetString(1512), StringLookup.GetString(1518)),
 							segment.SegmentEnd,
@@ -284,10 +284,10 @@ namespace App.Ecu.Data
 					}
 				}
 			}
-			if (GetBlockCount(allocator.ranges) > 0)
+			if (CountRanges(allocator.ranges) > 0)
 			{
-				// Each range is read twice: once with firstBlockSize and once with
-				// secondBlockSize, each pass under its own script prefix.
+				// Each range gets two passes: lookup 2300 in firstBlockSize blocks, then lookup 2334
+				// in secondBlockSize blocks.
 				foreach (RangeAllocator.RangeEntry range in allocator.ranges)
 				{
 					// A firstBlockSize of zero skips the first pass for every range.
@@ -302,7 +302,7 @@ namespace App.Ecu.Data
 							{
 								chunk = firstBlockSize;
 							}
-							if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(2300), tableName, StringLookup.GetString(508)), address, chunk)))
+							if (!StoreScriptExchange(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(2300), tableName, StringLookup.GetString(508)), address, chunk)))
 							{
 								return false;
 							}
@@ -320,7 +320,7 @@ namespace App.Ecu.Data
 						{
 							chunk = secondBlockSize;
 						}
-						if (!ValidateStorageEntry(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(2334), tableName, StringLookup.GetString(508)), address, chunk)))
+						if (!StoreScriptExchange(scriptWriter, storage, FormatString(ConcatStrings(StringLookup.GetString(2334), tableName, StringLookup.GetString(508)), address, chunk)))
 						{
 							return false;
 						}
@@ -328,11 +328,11 @@ namespace App.Ecu.Data
 					}
 				}
 			}
-			return ValidateStorageEntry(scriptWriter, storage, StringLookup.GetString(1580));
+			return StoreScriptExchange(scriptWriter, storage, StringLookup.GetString(1580));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void RaiseEcuError(object helper, object args)
+		internal static void RaiseError(object helper, object args)
 		{
 			((ECUHelper)helper).FireOnError((RallaRix.ErrorEventArgs)args);
 		}
@@ -398,57 +398,57 @@ namespace App.Ecu.Data
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static uint ParseHexUInt(object text, int fromBase)
+		internal static uint ParseUInt32(object text, int fromBase)
 		{
 			return Convert.ToUInt32((string)text, fromBase);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void SelectStorage(object catalog, object tableName)
+		internal static void AddTable(object catalog, object tableName)
 		{
 			((TableCatalog)catalog).AddTable((string)tableName);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void ConfigureDataTransfer(object catalog, object tableName, object columnName, object columnType, bool firstFlag, bool secondFlag, object description)
+		internal static void AddColumn(object catalog, object tableName, object columnName, object columnValue, bool firstFlag, bool secondFlag, object tag)
 		{
-			((TableCatalog)catalog).AddColumn((string)tableName, (string)columnName, (string)columnType, firstFlag, secondFlag, (string)description);
+			((TableCatalog)catalog).AddColumn((string)tableName, (string)columnName, (string)columnValue, firstFlag, secondFlag, (string)tag);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void TransferBlock(object catalog, object tableName, object columnName, object segmentName, uint start, uint length, uint size)
+		internal static void ReserveContiguousRange(object catalog, object tableName, object columnName, object segmentName, uint offset, uint length, uint end)
 		{
-			((TableCatalog)catalog).ReserveContiguousRange((string)tableName, (string)columnName, (string)segmentName, start, length, size);
+			((TableCatalog)catalog).ReserveContiguousRange((string)tableName, (string)columnName, (string)segmentName, offset, length, end);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void SendCommand(object catalog, object tableName, object segmentName, uint size)
+		internal static void SetSegmentSize(object catalog, object columnName, object segmentName, uint size)
 		{
-			((TableCatalog)catalog).SetSegmentSize((string)tableName, (string)segmentName, size);
+			((TableCatalog)catalog).SetSegmentSize((string)columnName, (string)segmentName, size);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static bool CheckStatusFlag(object catalog, object tableName)
+		internal static bool ContainsTable(object catalog, object tableName)
 		{
 			return ((TableCatalog)catalog).ContainsTable((string)tableName);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void SetSessionState(object catalog, bool firstFlag, bool secondFlag)
+		internal static void SetAllColumnFlags(object catalog, bool marked, bool selected)
 		{
-			((TableCatalog)catalog).SetAllColumnFlags(firstFlag, secondFlag);
+			((TableCatalog)catalog).SetAllColumnFlags(marked, selected);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void ApplyOption(object catalog, object tableName, bool firstFlag, bool secondFlag)
+		internal static void SetColumnFlags(object catalog, object columnName, bool marked, bool selected)
 		{
-			((TableCatalog)catalog).SetColumnFlags((string)tableName, firstFlag, secondFlag);
+			((TableCatalog)catalog).SetColumnFlags((string)columnName, marked, selected);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object PromptCheckList(object scriptUtilities, object title, object caption, object widths, object items, object checkedItems, bool multiSelect, object separator)
+		internal static object ShowCheckList(object utilities, object title, object caption, object columnWidths, object items, object checkedIndexes, bool multiSelect, object buttonText)
 		{
-			return ((ScriptAPILib.IScriptUtilities)scriptUtilities).ShowCheckList((string)title, (string)caption, widths, items, checkedItems, multiSelect, (string)separator);
+			return ((ScriptAPILib.IScriptUtilities)utilities).ShowCheckList((string)title, (string)caption, columnWidths, items, checkedIndexes, multiSelect, (string)buttonText);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -465,27 +465,27 @@ namespace App.Ecu.Data
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void LogLines(object catalog, object names)
+		internal static void FlagColumnsByName(object catalog, object columnNames)
 		{
-			((TableCatalog)catalog).FlagColumnsByName((string[])names);
+			((TableCatalog)catalog).FlagColumnsByName((string[])columnNames);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static int GetBlockCount(object ranges)
+		internal static int CountRanges(object ranges)
 		{
 			return ((List<RangeAllocator.RangeEntry>)ranges).Count;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static int GetStorageCount(object sources)
+		internal static int CountSources(object sources)
 		{
 			return ((List<SegmentIndex.SourceEntry>)sources).Count;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static bool ValidateStorageEntry(object writer, object storage, object script)
+		internal static bool StoreScriptExchange(object writer, object storage, object scriptEvent)
 		{
-			return ((ExchangeScriptWriter)writer).StoreScriptExchange((IExchangeStorage)storage, (string)script);
+			return ((ExchangeScriptWriter)writer).StoreScriptExchange((IExchangeStorage)storage, (string)scriptEvent);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -507,7 +507,7 @@ namespace App.Ecu.Data
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object AppendString(object first, object second)
+		internal static object ConcatStrings(object first, object second)
 		{
 			return string.Concat((string)first, (string)second);
 		}
@@ -519,7 +519,7 @@ namespace App.Ecu.Data
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object JoinFourStrings(object first, object second, object third, object fourth)
+		internal static object ConcatStrings(object first, object second, object third, object fourth)
 		{
 			return string.Concat((string)first, (string)second, (string)third, (string)fourth);
 		}
@@ -531,7 +531,7 @@ namespace App.Ecu.Data
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static DialogResult ShowMessage(object text)
+		internal static DialogResult ShowMessageBox(object text)
 		{
 			return MessageBox.Show((string)text);
 		}
