@@ -103,7 +103,7 @@ namespace CarAPIUtilities
                     return false;
                 }
             }
-            catch (System.Exception excep)
+            catch (System.Exception)
             {
                 // Any exception thrown while opening leaves both devices detached and cleared, and
                 // the caller gets false.
@@ -156,7 +156,7 @@ namespace CarAPIUtilities
                 }
             }
 
-            catch (System.Exception excep)
+            catch (System.Exception)
             {
                 this.CloseDiagDevices();
                 return false;
@@ -205,7 +205,7 @@ namespace CarAPIUtilities
                     return false;
                 }
             }
-            catch (System.Exception excep)
+            catch (System.Exception)
             {
                 this.CloseDiagDevices();
                 return false;
@@ -247,7 +247,7 @@ namespace CarAPIUtilities
 					return false;
 				}
             }
-            catch (System.Exception excep)
+            catch (System.Exception)
             {
                 this.CloseDiagDevices();
                 return false;
@@ -259,44 +259,44 @@ namespace CarAPIUtilities
         /*********************************************************/
         public string CheckPowerSupply()
         {
-            object dummy;
+            object adcValue;
             double powerValue;
-            string res = "";
+            string status = "";
 
             // An empty string means no reading was taken, either because the device is not opened
             // or because the ADC returned null.
             if (!DeviceOpened())
                 return "";
 
-            dummy = powerManager.GetADCValue("ADC_4");
+            adcValue = powerManager.GetADCValue("ADC_4");
 
-            if (dummy == null)
+            if (adcValue == null)
                 return "";
 
             // This is an unboxing cast, so it succeeds only if the returned object is a boxed
             // double. Any other boxed type throws InvalidCastException.
-            powerValue = (double)dummy;
-            res = powerValue.ToString() + "V";
+            powerValue = (double)adcValue;
+            status = powerValue.ToString() + "V";
 
             // A reading is logged only when it moves more than 0.2 V from the last logged value,
             // so slow drift still gets logged once it adds up. For example, 12.5 is logged, 12.6
             // is not, and 12.8 is logged because it differs from 12.5 by 0.3.
             if (Math.Abs(powerValue - lastVoltage) > 0.2)
             {
-                logObj.PostString(LogStringType.LOG_STRING_TYPE_DIAGNOSTIC_DEVICE, "Battery: " + res);
+                logObj.PostString(LogStringType.LOG_STRING_TYPE_DIAGNOSTIC_DEVICE, "Battery: " + status);
                 lastVoltage = powerValue;
             }
 
             // The bounds 12 and 14 both count as OK. Only values strictly below 12 or strictly
             // above 14 are flagged.
             if (12 > powerValue)
-                res = "Low Battery! " + res;
+                status = "Low Battery! " + status;
             else if (14 < powerValue)
-                res = "High Battery! " + res;
+                status = "High Battery! " + status;
             else
-                res = "Battery OK! " + res;
+                status = "Battery OK! " + status;
 
-            return res;
+            return status;
         }
     }
 }

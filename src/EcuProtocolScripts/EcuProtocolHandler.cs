@@ -461,9 +461,9 @@ namespace EcuProtocolScripts
 			((TableCatalog)catalog).AddTable((string)tableName);
 		}
 
-		internal static void AddColumn(object catalog, object tableName, object columnName, object columnValue, bool firstFlag, bool secondFlag, object tag)
+		internal static void AddColumn(object catalog, object tableName, object columnName, object columnValue, bool marked, bool selected, object suffix)
 		{
-			((TableCatalog)catalog).AddColumn((string)tableName, (string)columnName, (string)columnValue, firstFlag, secondFlag, (string)tag);
+			((TableCatalog)catalog).AddColumn((string)tableName, (string)columnName, (string)columnValue, marked, selected, (string)suffix);
 		}
 
 		internal static void ReserveContiguousRange(object catalog, object tableName, object columnName, object segmentName, uint offset, uint length, uint end)

@@ -38,8 +38,7 @@ namespace EcuWriteSequences
             if (storages == null)
                 return false;
 
-            ECUType ecu = this.ecuType;
-            switch (ecu)
+            switch (this.ecuType)
             {
                 case ECUType.ME17_9_7_UAZ_M_E3:
                     {
@@ -342,19 +341,19 @@ namespace EcuWriteSequences
                 return false;
 
             position = 0L;
-            while (position < (long)length)
+            while (position < length)
             {
                 // The last chunk takes whatever remains. For 0x8000 bytes in 240-byte packets that
                 // is 136 full packets and one of 128 bytes.
-                chunkSize = (uint)((long)length - position);
+                chunkSize = (uint)(length - position);
                 if (packetSize < chunkSize)
                     chunkSize = packetSize;
 
-                chunk = new byte[(long)chunkSize];
+                chunk = new byte[chunkSize];
                 // Copies from source at sourceOffset + position, so source must hold at least
                 // sourceOffset + length bytes or Array.Copy throws. For the 0xA0040000..0xA00FFFFF
                 // block that means 0x40000 + 0xC0000 = 0x100000 bytes.
-                Array.Copy(source, (long)sourceOffset + position, chunk, 0L, (long)chunkSize);
+                Array.Copy(source, sourceOffset + position, chunk, 0L, chunkSize);
                 if (!this.AddRequest(storage, 54, chunk, new byte[] { }, false))
                     return false;
 
@@ -427,7 +426,7 @@ namespace EcuWriteSequences
             {
                 item = new CoScriptableExchangeDataClass();
                 item.exchangeData = this.CreateExchangeData(serviceId, requestData, responseData);
-                storage.AddItem((IExchangeData)item);
+                storage.AddItem(item);
             }
             else
             {

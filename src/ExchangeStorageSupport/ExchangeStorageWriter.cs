@@ -41,7 +41,7 @@ namespace ExchangeStorageSupport
 			{
 				return false;
 			}
-			sequence.Add((IExchangeStorage) new global::CarExchangeStorageLib.CoExchangeStorageClass());
+			sequence.Add(new CoExchangeStorageClass());
 			// Every step goes into the storage just added, the list's last one.
 			IExchangeStorage storage = sequence[sequence.Count - 1];
 			// The erase covers both regions at once and must run before any write. Both endpoints
@@ -79,12 +79,12 @@ namespace ExchangeStorageSupport
 			byte[] request = new byte[7]
 			{
 				2,
-				GetByte(start, (byte) 2),
-				GetByte(start, (byte) 1),
-				GetByte(start, (byte) 0),
-				GetByte(end, (byte) 2),
-				GetByte(end, (byte) 1),
-				GetByte(end, (byte) 0)
+				GetByte(start, 2),
+				GetByte(start, 1),
+				GetByte(start, 0),
+				GetByte(end, 2),
+				GetByte(end, 1),
+				GetByte(end, 0)
 			};
 			if(!SendExchangeCommand(exchangeSender, storage, 49, request, new byte[1] { 2 }, true))
 			{
@@ -93,7 +93,7 @@ namespace ExchangeStorageSupport
 			// The script event is attached to the item the preceding send just appended, so
 			// nothing may be added between the two calls.
 			IScriptableExchangeData item = (IScriptableExchangeData) GetItem(storage, GetItemCount(storage) - 1u);
-			SetScriptEvent(item, StringLookup.GetString(4316), JoinText(StringLookup.GetString(4344), (object) timeout, StringLookup.GetString(4438)));
+			SetScriptEvent(item, StringLookup.GetString(4316), JoinText(StringLookup.GetString(4344), timeout, StringLookup.GetString(4438)));
 			if(!SendExchangeCommand(exchangeSender, storage, 51, new byte[1] { 2 }, new byte[1] { 2 }, true))
 			{
 				return false;
@@ -123,13 +123,13 @@ namespace ExchangeStorageSupport
 			}
 			byte[] request = new byte[7]
 			{
-				GetByte(start, (byte) 2),
-				GetByte(start, (byte) 1),
-				GetByte(start, (byte) 0),
+				GetByte(start, 2),
+				GetByte(start, 1),
+				GetByte(start, 0),
 				0,
-				GetByte(length, (byte) 2),
-				GetByte(length, (byte) 1),
-				GetByte(length, (byte) 0)
+				GetByte(length, 2),
+				GetByte(length, 1),
+				GetByte(length, 0)
 			};
 			if(!SendExchangeCommand(exchangeSender, storage, 52, request, new byte[1] { 254 }, false))
 			{
@@ -137,10 +137,10 @@ namespace ExchangeStorageSupport
 			}
 			int offset = 0;
 			// Length is at most 851968, so the int offset cannot overflow.
-			while(offset < (long) (ulong) length)
+			while(offset < length)
 			{
 				// The last chunk is whatever remains when it is shorter than blockSize.
-				uint chunkSize = (uint) ((long) (ulong) length - offset);
+				uint chunkSize = (uint) (length - offset);
 				if(blockSize < chunkSize)
 				{
 					chunkSize = blockSize;
@@ -168,16 +168,16 @@ namespace ExchangeStorageSupport
 			byte[] request = new byte[11]
 			{
 				1,
-				GetByte(start, (byte) 2),
-				GetByte(start, (byte) 1),
-				GetByte(start, (byte) 0),
-				GetByte(end, (byte) 2),
-				GetByte(end, (byte) 1),
-				GetByte(end, (byte) 0),
-				GetByte(checksum, (byte) 3),
-				GetByte(checksum, (byte) 2),
-				GetByte(checksum, (byte) 1),
-				GetByte(checksum, (byte) 0)
+				GetByte(start, 2),
+				GetByte(start, 1),
+				GetByte(start, 0),
+				GetByte(end, 2),
+				GetByte(end, 1),
+				GetByte(end, 0),
+				GetByte(checksum, 3),
+				GetByte(checksum, 2),
+				GetByte(checksum, 1),
+				GetByte(checksum, 0)
 			};
 			if(!SendExchangeCommand(exchangeSender, storage, 49, request, new byte[1] { 1 }, false))
 			{
@@ -210,9 +210,9 @@ namespace ExchangeStorageSupport
 
 		public static uint ComputeCrc32(object data, uint offset, uint length)
 		{
-			if(((global::System.Array) data).Length < (long) (ulong) (offset + length))
+			if(((Array) data).Length < offset + length)
 			{
-				throw new global::System.Exception(StringLookup.GetString(4582));
+				throw new Exception(StringLookup.GetString(4582));
 			}
 			// Table is rebuilt on every call.
 			uint[] table = new uint[256];
@@ -279,7 +279,7 @@ namespace ExchangeStorageSupport
 
 		internal static void CopyBytes(object source, long sourceIndex, object destination, long destinationIndex, long length)
 		{
-			global::System.Array.Copy((global::System.Array) source, sourceIndex, (global::System.Array) destination, destinationIndex, length);
+			Array.Copy((Array) source, sourceIndex, (Array) destination, destinationIndex, length);
 		}
 
 		internal static uint ComputeChecksum(object data, uint offset, uint length)
@@ -289,7 +289,7 @@ namespace ExchangeStorageSupport
 
 		internal static void LogTrace(object message)
 		{
-			global::System.Diagnostics.Trace.WriteLine((string) message);
+			Trace.WriteLine((string) message);
 		}
 	}
 }

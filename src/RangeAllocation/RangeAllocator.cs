@@ -50,9 +50,9 @@ namespace RangeAllocation
                 uint entryEnd = entry.Start + entry.Length - 1u;
                 uint entryOffset = entry.Offset;
                 // Any range overlapping an existing one must keep the same start-minus-offset
-                // difference. For example, 0x100 at offset 0x10 conflicts with an existing 0x180
-                // at offset 0x90, since 0xF0 differs from 0xF0? No: both give 0xF0, so they agree,
-                // while offset 0x20 would throw.
+                // difference. For example, a new range at 0x100 with offset 0x10 and an overlapping
+                // existing one at 0x180 with offset 0x90 both give 0xF0, so they agree; the new
+                // range with offset 0x20 would give 0xE0 and throw.
                 if (entryStart <= end && entryEnd >= start && (long)start - (long)offset != (long)entryStart - (long)entryOffset)
                 {
                     throw new Exception();

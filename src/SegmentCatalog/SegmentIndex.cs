@@ -110,22 +110,22 @@ namespace SegmentCatalog
 		{
 			allocator = new RangeAllocator();
 			selected = new List<SegmentIndex.SourceEntry>();
-			SegmentIndex.SourceEntry[] array = this.GetEntries().Values.ToArray<SegmentIndex.SourceEntry>();
-			for (int i = 0; i < array.Length; i++)
+			SegmentIndex.SourceEntry[] allEntries = this.GetEntries().Values.ToArray<SegmentIndex.SourceEntry>();
+			for (int i = 0; i < allEntries.Length; i++)
 			{
-				if (!array[i].IsSelected)
+				if (!allEntries[i].IsSelected)
 				{
 					continue;
 				}
 				// A selected entry that is not marked is treated as an error and stops the whole
 				// build.
-				if (!array[i].IsMarked)
+				if (!allEntries[i].IsMarked)
 				{
 					throw new Exception();
 				}
 				// A copy of the struct, so the paths set here reach only the returned list and
 				// never the catalogue.
-				SegmentIndex.SourceEntry entry = array[i];
+				SegmentIndex.SourceEntry entry = allEntries[i];
 				entry.SourcePath = sourcePath;
 				// The suffix replaces the source file's extension. For example, "a.bin" with "hex"
 				// becomes "a.hex".

@@ -13,7 +13,7 @@ namespace Startup
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 			// Blocks until the main window closes.
-			Application.Run((Form) new RallaRix.RallaRix());
+			Application.Run(new RallaRix.RallaRix());
 		}
 	}
 }

@@ -37,11 +37,11 @@ namespace Catalog.Tables
             return tables.ContainsKey(tableName);
         }
 
-        public void AddColumn(string tableName, string columnName, string columnValue, bool firstFlag, bool secondFlag, string tag)
+        public void AddColumn(string tableName, string columnName, string columnValue, bool marked, bool selected, string suffix)
         {
             if (!tables.Keys.Contains(tableName)) throw new Exception();
 
-            tables[tableName].AddEntry(columnName, columnValue, firstFlag, secondFlag, tag);
+            tables[tableName].AddEntry(columnName, columnValue, marked, selected, suffix);
         }
 
         public void ReserveRange(string tableName, string columnName, string segmentName, uint offset, uint length, uint end, bool compressed)
@@ -97,8 +97,7 @@ namespace Catalog.Tables
 
         public uint GetUsedSpan(string columnName)
         {
-            uint length;
-            GetUsedBounds(columnName, out uint start, out length);
+            GetUsedBounds(columnName, out uint start, out uint length);
             return length;
         }
 
@@ -280,14 +279,14 @@ namespace Catalog.Tables
         /// <summary>
         /// An unknown table does not throw. The caller gets an empty allocator and an empty list.
         /// </summary>
-        public void GetRangeLists(string tableName, string columnName, out RangeAllocator allocator, out List<SegmentIndex.SourceEntry> entries)
+        public void GetRangeLists(string tableName, string sourcePath, out RangeAllocator allocator, out List<SegmentIndex.SourceEntry> entries)
         {
             allocator = new RangeAllocator();
             entries = new List<SegmentIndex.SourceEntry>();
             
             if (!this.tables.Keys.Contains(tableName)) return;
 
-            this.tables[tableName].BuildRangeLists(columnName, out allocator, out entries);
+            this.tables[tableName].BuildRangeLists(sourcePath, out allocator, out entries);
         }
 
         #endregion Methods

@@ -410,9 +410,9 @@ namespace App.Ecu.Data
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void AddColumn(object catalog, object tableName, object columnName, object columnValue, bool firstFlag, bool secondFlag, object tag)
+		internal static void AddColumn(object catalog, object tableName, object columnName, object columnValue, bool marked, bool selected, object suffix)
 		{
-			((TableCatalog)catalog).AddColumn((string)tableName, (string)columnName, (string)columnValue, firstFlag, secondFlag, (string)tag);
+			((TableCatalog)catalog).AddColumn((string)tableName, (string)columnName, (string)columnValue, marked, selected, (string)suffix);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
