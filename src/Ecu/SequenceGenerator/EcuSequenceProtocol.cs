@@ -115,7 +115,7 @@ namespace Ecu.SequenceGenerator
 				columnWidths[1] = 30u;
 			}
 			CoScriptUtilities coScriptUtilities = new CoScriptUtilitiesClass();
-			string text = (string)((IScriptUtilities)coScriptUtilities).ShowCheckList(StringLookup.GetString(222), StringLookup.GetString(268), columnWidths, names, flaggedIndices, true, StringLookup.GetString(348));
+			string text = (string)coScriptUtilities.ShowCheckList(StringLookup.GetString(222), StringLookup.GetString(268), columnWidths, names, flaggedIndices, true, StringLookup.GetString(348));
 			// The checklist returns the chosen names joined by '|'. Those names decide which
 			// columns are included when GetRangeLists builds the sequence.
 			catalog.FlagColumnsByName(text.Split(new char[]
@@ -303,7 +303,7 @@ namespace Ecu.SequenceGenerator
 				columnWidths[1] = 30u;
 			}
 			CoScriptUtilities coScriptUtilities = new CoScriptUtilitiesClass();
-			string text = (string)((IScriptUtilities)coScriptUtilities).ShowCheckList(StringLookup.GetString(1832), StringLookup.GetString(1878), columnWidths, names, flaggedIndices, true, StringLookup.GetString(348));
+			string text = (string)coScriptUtilities.ShowCheckList(StringLookup.GetString(1832), StringLookup.GetString(1878), columnWidths, names, flaggedIndices, true, StringLookup.GetString(348));
 			catalog.FlagColumnsByName(text.Split(new char[]
 			{
 				'|'
